@@ -130,7 +130,7 @@ namespace Collage {
         foreach (string key in keys) {
           keyList.Add(key);
         }
-        List<string> shuffled = GeometryHelper.smethod_30<string>(keyList);
+        List<string> shuffled = GeometryHelper.Shuffle<string>(keyList);
         List<AreaLayout> leaves = new List<AreaLayout>(shuffled.Count);
         foreach (string key in shuffled) {
           double ratio = ratios[key];
@@ -175,7 +175,7 @@ namespace Collage {
         bool improved = true;
         while (improved) {
           improved = false;
-          List<AreaLayout> nodes = GeometryHelper.smethod_30<AreaLayout>(GetInnerNodes());
+          List<AreaLayout> nodes = GeometryHelper.Shuffle<AreaLayout>(GetInnerNodes());
           foreach (AreaLayout node in nodes) {
             double before = Ratio;
             node.Toggle();

@@ -59,7 +59,7 @@ namespace Collage
             Fits = false;
             if (imgKeys.Count >= SplitThreshold)
             {
-                double percentageSpaceUsed = 0.4 + GeometryHelper.NextRandom() * 0.2;
+                double percentageSpaceUsed = 0.4 + GeometryHelper.RandomDouble() * 0.2;
                 Rect nextRectBlockA, nextRectBlockB;
                 if (bounds.Width >= bounds.Height)
                 {
@@ -100,9 +100,9 @@ namespace Collage
 
             if (!Fits)
             {
-                AreaLayout frame = AreaLayout.Create(imgKeyToWidthMap, blockRect.Width, blockRect.Height);
+                AreaLayout frame = AreaLayout.Build(imgKeyToWidthMap, blockRect.Width, blockRect.Height);
 
-                bool aspectRatioMatching = Math.Abs(frame.AspectRatio - (blockRect.Width / blockRect.Height)) < 0.01;
+                bool aspectRatioMatching = Math.Abs(frame.Ratio - (blockRect.Width / blockRect.Height)) < 0.01;
                 areaLayout = frame;
                 Fits = aspectRatioMatching;
                 blockA = null;
@@ -119,7 +119,7 @@ namespace Collage
             }
             else
             {
-                areaLayout.AddRects(rectList, new Rect(blockRect.X / scaleX, blockRect.Y / scaleY, blockRect.Width / scaleX, blockRect.Height / scaleY));
+                areaLayout.Arrange(rectList, new Rect(blockRect.X / scaleX, blockRect.Y / scaleY, blockRect.Width / scaleX, blockRect.Height / scaleY));
             }
         }
     }

@@ -28,8 +28,8 @@ namespace Collage {
 		/// </summary>
 		public void CreateFrameTiles() {
 			PhotoItems.Clear();
-			double centerSize = 0.4 + (GeometryHelper.smethod_25(10) / 100.0);
-			double split = ShouldSplitEvenly() ? 0.5 : (0.4 + (GeometryHelper.smethod_25(20) / 100.0));
+			double centerSize = 0.4 + (GeometryHelper.NextRandom(10) / 100.0);
+			double split = ShouldSplitEvenly() ? 0.5 : (0.4 + (GeometryHelper.NextRandom(20) / 100.0));
 			PictureItem tile = new FrameTile(null, new Rect(0.0, (1.0 + centerSize) / 2.0, split, (1.0 - centerSize) / 2.0), false);
 			PhotoItems.Add(tile);
 			tile = new FrameTile(null, new Rect(split, (1.0 + centerSize) / 2.0, 1.0 - split, (1.0 - centerSize) / 2.0), false);
@@ -42,7 +42,7 @@ namespace Collage {
 			PhotoItems.Add(tile);
 			// The top split is drawn separately, so without Symmetric the top and bottom bands may
 			// differ.
-			split = ShouldSplitEvenly() ? 0.5 : (0.4 + (GeometryHelper.smethod_25(20) / 100.0));
+			split = ShouldSplitEvenly() ? 0.5 : (0.4 + (GeometryHelper.NextRandom(20) / 100.0));
 			tile = new FrameTile(null, new Rect(0.0, 0.0, split, (1.0 - centerSize) / 2.0), false);
 			PhotoItems.Add(tile);
 			tile = new FrameTile(null, new Rect(split, 0.0, 1.0 - split, (1.0 - centerSize) / 2.0), false);
@@ -122,7 +122,7 @@ namespace Collage {
 				PictureItem selected = GetSelectedPhoto();
 				if (selected != null) {
 					selected.PicturePath = key;
-					selected.c46d79acd3d42a9a96fddef60577dadf3_0 = null;
+					selected.Placement = null;
 				}
 				else {
 					// Otherwise the largest tile is split and the new tile takes the returned
@@ -222,9 +222,9 @@ namespace Collage {
 						}
 						string centerPath = center.PicturePath;
 						center.PicturePath = selected.PicturePath;
-						center.c46d79acd3d42a9a96fddef60577dadf3_0 = null;
+						center.Placement = null;
 						selected.PicturePath = centerPath;
-						selected.c46d79acd3d42a9a96fddef60577dadf3_0 = null;
+						selected.Placement = null;
 					}
 					// Selection is cleared even when the selected tile is the centre.
 					ClearSelection();

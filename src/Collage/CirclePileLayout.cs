@@ -148,11 +148,11 @@ namespace Collage
 
                     if (h < w)
                     {
-                        centerx = (offx + (h / 2)) + ((w - h) * GeometryHelper.NextRandom());
+                        centerx = (offx + (h / 2)) + ((w - h) * GeometryHelper.RandomDouble());
                     }
                     else
                     {
-                        centery = (offy + (w / 2)) + ((h - w) * GeometryHelper.NextRandom());
+                        centery = (offy + (w / 2)) + ((h - w) * GeometryHelper.RandomDouble());
                     }
 
                     CircleSpot circlePos = new CircleSpot(centerx, centery, radius);
@@ -164,7 +164,7 @@ namespace Collage
                     int quot = 2 * count / 3;
                     int rem = count - quot;
 
-                    if (GeometryHelper.NextRandom() < 0.5)
+                    if (GeometryHelper.RandomDouble() < 0.5)
                     {
                         int tmp = quot;
                         quot = rem;
@@ -195,7 +195,7 @@ namespace Collage
                 if (contentViewHolder.Shape != shape)
                 {
                     contentViewHolder.Shape = shape;
-                    contentViewHolder.border = null;
+                    contentViewHolder.Placement = null;
                     contentViewHolder.SwitchHeight = -1.0;
                 }
             }
@@ -208,7 +208,7 @@ namespace Collage
                 if (contentViewHolder.Shape != shape)
                 {
                     contentViewHolder.Shape = shape;
-                    contentViewHolder.border = null;
+                    contentViewHolder.Placement = null;
                     contentViewHolder.SwitchHeight = -1.0;
                 }
             }

@@ -223,7 +223,7 @@ namespace Collage
             ArrayList shuffled = new ArrayList(this.ImageKeys.Count);
             for (int i = 0; i < this.ImageKeys.Count; i++)
             {
-                int index = GeometryHelper.RandomInt(list.Count);
+                int index = GeometryHelper.NextRandom(list.Count);
                 shuffled.Add(list[index]);
                 list.RemoveAt(index);
             }
@@ -1702,7 +1702,7 @@ namespace Collage
                 TransformGroup group = item.CreateTransform(viewWidth, viewHeight);
                 // The background rect is inflated by 5% of the mean of width and height. A 200 x
                 // 100 bounds gives 7.5 on each side.
-                Rect backgroundRect = GeometryHelper.InflateRect(bounds, (-(bounds.Width + bounds.Height) * 0.5) * 0.05, (-(bounds.Width + bounds.Height) * 0.5) * 0.05);
+                Rect backgroundRect = GeometryHelper.InsetRect(bounds, (-(bounds.Width + bounds.Height) * 0.5) * 0.05, (-(bounds.Width + bounds.Height) * 0.5) * 0.05);
                 DrawingVisual textVisual = new DrawingVisual();
                 // Background and text use separate visuals so each gets its own shadow, and
                 // BackgroundOpacity fades only the box. The background is added first so the text

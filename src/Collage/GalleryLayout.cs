@@ -50,15 +50,15 @@ namespace Collage
         }
 
         /// <summary>
-        /// A positive AspectRatio is a crop the user set; otherwise the bitmap's own width over
+        /// A positive WidthToHeight is a crop the user set; otherwise the bitmap's own width over
         /// height is used.
         /// </summary>
         public double GetItemAspectRatio(GalleryItem item)
         {
             double result;
-            if (item.AspectRatio > 0)
+            if (item.WidthToHeight > 0)
             {
-                result = item.AspectRatio;
+                result = item.WidthToHeight;
             }
             else
             {
@@ -112,7 +112,7 @@ namespace Collage
             BitmapImage bitmapImage;
             bitmapImage = this.ImageCache[item.PicturePath];
             double aspectRatio;
-            aspectRatio = ((item.AspectRatio > 0) ? item.AspectRatio : (bitmapImage.Width / bitmapImage.Height));
+            aspectRatio = ((item.WidthToHeight > 0) ? item.WidthToHeight : (bitmapImage.Width / bitmapImage.Height));
             double thickness;
             thickness = this.GetStripThickness(width, height);
             return this.UseColumns ? (thickness * (1.0 / aspectRatio)) : (thickness * aspectRatio);
@@ -338,9 +338,9 @@ namespace Collage
                 Rect rect;
                 rect = this.GetItemRect(i, width, height);
                 Rect frameRect;
-                frameRect = GeometryHelper.Inflate(rect, -padding, -padding);
+                frameRect = GeometryHelper.InsetRect(rect, -padding, -padding);
                 Rect hitRect;
-                hitRect = GeometryHelper.Inflate(frameRect, -0.5 * spacing, -0.5 * spacing);
+                hitRect = GeometryHelper.InsetRect(frameRect, -0.5 * spacing, -0.5 * spacing);
                 if (hitRect.Contains(point))
                 {
                     return i;
@@ -1131,7 +1131,7 @@ namespace Collage
                 Rect rect;
                 rect = this.GetItemRect(i, width, height);
                 Rect frameRect;
-                frameRect = GeometryHelper.Inflate(rect, -padding, -padding);
+                frameRect = GeometryHelper.InsetRect(rect, -padding, -padding);
                 // The frame goes in first so the photo covers its middle and only the padding
                 // shows as a border.
                 if (padding > 0.0)
@@ -1271,7 +1271,7 @@ namespace Collage
             {
                 GalleryItem item;
                 item = (GalleryItem)this.PhotoItems[this.SelectedImageIndex];
-                item.AspectRatio = aspectRatio;
+                item.WidthToHeight = aspectRatio;
                 item.Placement = placement;
             }
         }
@@ -1284,7 +1284,7 @@ namespace Collage
                 item = (GalleryItem)this.PhotoItems[this.SelectedImageIndex];
                 // A non-positive ratio makes GetItemLength and GetItemAspectRatio fall back to the
                 // bitmap's own ratio.
-                item.AspectRatio = -1.0;
+                item.WidthToHeight = -1.0;
                 item.Placement = null;
             }
         }

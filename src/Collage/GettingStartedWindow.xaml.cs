@@ -37,7 +37,7 @@ namespace Collage
 
         private void dontShowAgainCheckbox_Checked(object sender, RoutedEventArgs e)
         {
-            PersistentStore.SetBool("dontShowGettingStarted-BE5B4BC1-3742-4FA9-B9FD-49658C41B885", this.dontShowAgainCheckBox.IsChecked.Value);
+            PersistentStore.SetBool("", this.dontShowAgainCheckBox.IsChecked.Value);
         }
     }
 }

@@ -864,7 +864,7 @@ namespace Collage
                 {
                     if (this.ImageKeys.Count > 0)
                     {
-                        item = new DictionaryProcessor((string)this.ImageKeys[GeometryHelper.RandomIndex(this.ImageKeys.Count)]);
+                        item = new DictionaryProcessor((string)this.ImageKeys[GeometryHelper.NextRandom(this.ImageKeys.Count)]);
                     }
                     else
                     {
@@ -1200,7 +1200,7 @@ namespace Collage
             this.CurrentDragMode = OneBasedLevel.Level15;
             if (this.PickerSelectedIndex >= 0 && this.PickerSelectedIndex == this.HitTestFilledCell(point, width, height))
             {
-                this.OwnerWindow.ShowImagePicker(this.PickerSelectedIndex);
+                this.OwnerWindow.PickPicture(this.PickerSelectedIndex);
             }
             this.PickerSelectedIndex = -1;
         }

@@ -164,9 +164,9 @@ namespace Collage
                 Point previous = (Point)points[(((i - 1) + points.Count)) % points.Count];
                 Point current = (Point)points[i % points.Count];
                 Point next = (Point)points[(i + 1) % points.Count];
-                double previousLength = GeometryHelper.smethod_0(previous, current);
-                double nextLength = GeometryHelper.smethod_0(current, next);
-                double chordLength = GeometryHelper.smethod_0(previous, next);
+                double previousLength = GeometryHelper.Distance(previous, current);
+                double nextLength = GeometryHelper.Distance(current, next);
+                double chordLength = GeometryHelper.Distance(previous, next);
                 double halfAngle = Math.Acos((double)((((previousLength * previousLength) + (nextLength * nextLength)) - (chordLength * chordLength)) / ((2.0 * previousLength) * nextLength))) / 2.0;
                 double previousDirX = (previous.X - current.X) / previousLength;
                 double previousDirY = (previous.Y - current.Y) / previousLength;

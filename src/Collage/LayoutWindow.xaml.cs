@@ -25,7 +25,7 @@ namespace Collage
             if (document.Caption.Equals("pile") || document.Caption.Equals("circlepile"))
                 ((PhotoArrangement)document).BringSelectedToFront();
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -40,7 +40,7 @@ namespace Collage
             if (document.Caption.Equals("pile") || document.Caption.Equals("circlepile"))
                 ((PhotoArrangement)document).SendSelectedToBack();
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -55,7 +55,7 @@ namespace Collage
             if (document.Caption.Equals("pile") || document.Caption.Equals("circlepile"))
                 ((PhotoArrangement)document).NormalizeSizes();
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -72,7 +72,7 @@ namespace Collage
             if (document.Caption.Equals("pile") || document.Caption.Equals("circlepile"))
                 ((PhotoArrangement)document).GrowAllPictures();
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
          
             RefreshProperties();
             RefreshControls();
@@ -87,7 +87,7 @@ namespace Collage
             if (document.Caption.Equals("pile") || document.Caption.Equals("circlepile"))
                 ((PhotoArrangement)document).ShrinkAllPictures();
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -102,7 +102,7 @@ namespace Collage
             if (document.Caption.Equals("pile") || document.Caption.Equals("circlepile"))
                 ((PhotoArrangement)document).ArrangeInGrid();
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
                     
             RefreshProperties();
             RefreshControls();
@@ -117,9 +117,9 @@ namespace Collage
             // Only the pile caption acts here, not circlepile. The cast is to MainWindowContext
             // rather than PhotoArrangement.
             if (document.Caption.Equals("pile"))
-                ((MainWindowContext)document).spreadoutToMosaic();
+                ((MainWindowContext)document).ArrangeTiled();
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -134,7 +134,7 @@ namespace Collage
             if (document.Caption.Equals("pile") || document.Caption.Equals("circlepile"))
                 ((PhotoArrangement)document).ResetSelectedRotation();
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -150,7 +150,7 @@ namespace Collage
             {
                 MakeDocumentDirty(true, false, "cropSelectedTo");
                 document.SetBackgroundCrop(placement);
-                collageCanvas.InvalidateVisual();
+                collageView.InvalidateVisual();
                 RefreshProperties();
                 RefreshControls();
                 UpdateButtonStates();
@@ -170,7 +170,7 @@ namespace Collage
                         if (document.Caption.Equals("gallery"))
                             ((GalleryLayout)document).SetItemTransform(imageAspectRatio, placement);
                     }
-                    collageCanvas.InvalidateVisual();
+                    collageView.InvalidateVisual();
                     RefreshProperties();
                     RefreshControls();
                     UpdateButtonStates();
@@ -193,7 +193,7 @@ namespace Collage
                         ((GalleryLayout)document).ClearItemTransform();
                 }
 
-                collageCanvas.InvalidateVisual();
+                collageView.InvalidateVisual();
                 RefreshProperties();
                 RefreshControls();
                 UpdateButtonStates();
@@ -228,7 +228,7 @@ namespace Collage
             if (ZoomComboBox.SelectedIndex == 4)
                 ((GridLayout)document).SortItems(false, true, false);
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -259,7 +259,7 @@ namespace Collage
             if (ShapeComboBox.SelectedIndex == 4)
                 ((MosaicLayout)document).MergeBelow(true);
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -307,7 +307,7 @@ namespace Collage
 
             ((CirclePileLayout)document).SetAllItemColors(thisType);
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
             
             RefreshProperties();
             RefreshControls();
@@ -353,7 +353,7 @@ namespace Collage
 
             ((CirclePileLayout)document).SetSelectedItemColor(thisType);
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
                 
             RefreshProperties();
             RefreshControls();
@@ -368,7 +368,7 @@ namespace Collage
             if (document.Caption.Equals("pile") || document.Caption.Equals("circlepile"))
                 ((PhotoArrangement)document).GrowSelectedPicture();
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -383,7 +383,7 @@ namespace Collage
             if (document.Caption.Equals("pile") || document.Caption.Equals("circlepile"))
                 ((PhotoArrangement)document).ShrinkSelectedPicture();
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -398,7 +398,7 @@ namespace Collage
             if (document.Caption.Equals("pile") || document.Caption.Equals("circlepile"))
                 ((PhotoArrangement)document).RotateSelectedRight();
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -413,7 +413,7 @@ namespace Collage
             if (document.Caption.Equals("pile") || document.Caption.Equals("circlepile"))
                 ((PhotoArrangement)document).RotateSelectedLeft();
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -429,9 +429,9 @@ namespace Collage
             // indeterminate alike. This handler redraws but does not refresh panels, controls or
             // buttons.
             if (document.Caption.Equals("pile"))
-                ((MainWindowContext)document).changeInstantCameraBorder(instantCameraBorderCheckBox.IsChecked == true);
+                ((MainWindowContext)document).SetStretched(instantCameraBorderCheckBox.IsChecked == true);
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
         }
 
         private void changeStampBorder(object sender, RoutedEventArgs e)
@@ -442,9 +442,9 @@ namespace Collage
             // As with the instant camera border, only pile applies the change, and indeterminate
             // counts as unchecked.
             if (document.Caption.Equals("pile"))
-                ((MainWindowContext)document).changeStampBorder(dashCheck.IsChecked == true);
+                ((MainWindowContext)document).SetShaped(dashCheck.IsChecked == true);
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
         }
 
         private void increaseRowCount(object sender, RoutedEventArgs e)
@@ -459,7 +459,7 @@ namespace Collage
                 int val = ((GridLayout)document).Rows + 1;
                 ((GridLayout)document).SetRowCount(val);
 
-                collageCanvas.InvalidateVisual();
+                collageView.InvalidateVisual();
 
                 // All four row and column handlers rewrite both labels.
                 borderLabel.Content = "" + ((GridLayout)document).Rows;
@@ -484,7 +484,7 @@ namespace Collage
                 int val = ((GridLayout)document).Rows - 1;
                 ((GridLayout)document).SetRowCount(val);
 
-                collageCanvas.InvalidateVisual();
+                collageView.InvalidateVisual();
 
                 borderLabel.Content = "" + ((GridLayout)document).Rows;
                 colorLabel.Content = "" + ((GridLayout)document).Columns;
@@ -505,7 +505,7 @@ namespace Collage
                 int val = ((GridLayout)document).Columns + 1;
                 ((GridLayout)document).SetColumnCount(val);
 
-                collageCanvas.InvalidateVisual();
+                collageView.InvalidateVisual();
 
                 borderLabel.Content = "" + ((GridLayout)document).Rows;
                 colorLabel.Content = "" + ((GridLayout)document).Columns;
@@ -528,7 +528,7 @@ namespace Collage
                 int val = ((GridLayout)document).Columns - 1;
                 ((GridLayout)document).SetColumnCount(val);
 
-                collageCanvas.InvalidateVisual();
+                collageView.InvalidateVisual();
 
                 borderLabel.Content = "" + ((GridLayout)document).Rows;
                 colorLabel.Content = "" + ((GridLayout)document).Columns;
@@ -551,7 +551,7 @@ namespace Collage
                 ((GridLayout)document).AllowDuplicates = (duplicatesCheckBox.IsChecked == true);
                 ((GridLayout)document).ShuffleItems();
 
-                collageCanvas.InvalidateVisual();
+                collageView.InvalidateVisual();
 
                 RefreshProperties();
                 RefreshControls();
@@ -572,7 +572,7 @@ namespace Collage
             if (alignRightRadio.IsChecked == true)
                 document.ImageScale = VisibilityState.Visible;
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -587,8 +587,8 @@ namespace Collage
             {
                 MakeDocumentDirty(true, false, "setSelectedPictureAsCenter");
 
-                ((CenterFrameCollage)document).setSelectedPictureAsCenterPicture();
-                collageCanvas.InvalidateVisual();
+                ((CenterFrameCollage)document).SwapWithCenter();
+                collageView.InvalidateVisual();
             }
 
             RefreshProperties();
@@ -603,11 +603,11 @@ namespace Collage
             {
                 MakeDocumentDirty(true, false, "changeSymmetric");
 
-                ((CenterFrameCollage)document).isSymmetric = (shadowCheck.IsChecked == true);
+                ((CenterFrameCollage)document).Symmetric = (shadowCheck.IsChecked == true);
                 // ResetLayout follows the flag change so the layout is rebuilt with the new
                 // setting.
                 document.ResetLayout();
-                collageCanvas.InvalidateVisual();
+                collageView.InvalidateVisual();
 
                 RefreshProperties();
                 RefreshControls();
@@ -623,7 +623,7 @@ namespace Collage
             MakeDocumentDirty(true, false, "increaseHexagonPositions");
 
             ((TilePattern)document).FitGrid();
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -636,7 +636,7 @@ namespace Collage
             MakeDocumentDirty(true, false, "decreaseHexagonPositions");
 
             ((TilePattern)document).ReflowGrid();
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -670,7 +670,7 @@ namespace Collage
             else
             if (gridShapeComboBox.SelectedIndex == 4)
                 ((TilePattern)document).SetShape(BorderKind.Value4);
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -686,7 +686,7 @@ namespace Collage
             // Focus moves to the text box so the user can type at once.
             TextContentBox.Focus();
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -705,7 +705,7 @@ namespace Collage
             document.DuplicateTextItem();
             TextContentBox.Focus();
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -722,7 +722,7 @@ namespace Collage
 
             document.RemoveTextItem();
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -742,7 +742,7 @@ namespace Collage
             // selectedText is used only for the null check above.
             document.FitTextToPage();
 
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
 
             RefreshProperties();
             RefreshControls();
@@ -765,7 +765,7 @@ namespace Collage
             }
 
             // The canvas is redrawn even when no text is selected.
-            collageCanvas.InvalidateVisual();
+            collageView.InvalidateVisual();
         }
     }
 }

@@ -491,7 +491,7 @@ namespace Collage
 
 				// The crop and row count from the previous background are reset, because they do
 				// not apply to the new image.
-				this.document.BackgroundCrop = null;
+				this.document.BackgroundPlacement = null;
 				this.document.BackgroundImageRows = -1;
 
                 this.logoImage.Source = document.BackgroundImage;
@@ -536,7 +536,7 @@ namespace Collage
         public void ApplyPicture(string path, int index)
         {	
 			// A null bitmap leaves the document untouched and not marked dirty.
-			BitmapImage bitmap = GeometryHelper.LoadBitmap(path, false, 256);
+			BitmapImage bitmap = GeometryHelper.LoadImage(path, false, 256);
 			if (bitmap != null)
 			{
                 this.MakeDocumentDirty(true, false, "pickPicture");

@@ -36,7 +36,7 @@ namespace Collage
             {
                 document.SetTextAlignment(3);
             }
-            c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            collageView.InvalidateVisual();
             RefreshProperties();
             RefreshControls();
             UpdateButtonStates();
@@ -71,7 +71,7 @@ namespace Collage
                 {
                     MakeDocumentDirty(true, false, "textSizeComboBox_TextChanged");
                     item.FontSize = newSize;
-                    c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+                    collageView.InvalidateVisual();
                 }
             }
         }
@@ -94,7 +94,7 @@ namespace Collage
                 {
                     MakeDocumentDirty(true, false, "changeTextColor");
                     item.TextColor = dialog.SelectedColor;
-                    c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+                    collageView.InvalidateVisual();
                     TextColorSwatch.Fill = new SolidColorBrush(item.TextColor);
                     RefreshProperties();
                     RefreshControls();
@@ -114,7 +114,7 @@ namespace Collage
             {
                 MakeDocumentDirty(true, false, "changeTextDrawShadow");
                 item.HasShadow = ShadowCheckBox.IsChecked == true;
-                c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+                collageView.InvalidateVisual();
                 // Shadow sliders are usable only while the shadow is on; RefreshProperties applies
                 // the same rule.
                 ShadowXSlider.IsEnabled = item.HasShadow;
@@ -136,7 +136,7 @@ namespace Collage
                 // false.
                 MakeDocumentDirty(true, true, "changeTextShadowXOffset");
                 item.ShadowOffsetX = ShadowXSlider.Value;
-                c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+                collageView.InvalidateVisual();
             }
         }
 
@@ -151,7 +151,7 @@ namespace Collage
             {
                 MakeDocumentDirty(true, true, "changeTextShadowYOffset");
                 item.ShadowOffsetY = ShadowYSlider.Value;
-                c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+                collageView.InvalidateVisual();
             }
         }
 
@@ -166,7 +166,7 @@ namespace Collage
             {
                 MakeDocumentDirty(true, true, "changeTextShadowBlur");
                 item.ShadowBlur = ShadowBlurSlider.Value;
-                c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+                collageView.InvalidateVisual();
             }
         }
 
@@ -178,7 +178,7 @@ namespace Collage
             }
             MakeDocumentDirty(true, true, "rotateTextClockwise");
             document.RotateTextClockwise();
-            c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            collageView.InvalidateVisual();
             RefreshProperties();
             RefreshControls();
             UpdateButtonStates();
@@ -192,7 +192,7 @@ namespace Collage
             }
             MakeDocumentDirty(true, true, "rotateTextAntiClockwise");
             document.RotateTextCounterClockwise();
-            c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            collageView.InvalidateVisual();
             RefreshProperties();
             RefreshControls();
             UpdateButtonStates();
@@ -207,7 +207,7 @@ namespace Collage
             // Unlike the step rotations, a reset passes false as the second argument.
             MakeDocumentDirty(true, false, "rotateTextTo0");
             document.ResetTextRotation();
-            c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            collageView.InvalidateVisual();
             RefreshProperties();
             RefreshControls();
             UpdateButtonStates();
@@ -240,7 +240,7 @@ namespace Collage
                     item.Weight = dialog.FontWeight;
                     item.Style = dialog.FontStyle;
                 }
-                c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+                collageView.InvalidateVisual();
                 RefreshProperties();
                 RefreshControls();
                 UpdateButtonStates();
@@ -265,7 +265,7 @@ namespace Collage
                 {
                     MakeDocumentDirty(true, false, "changeTextBackgroundColor");
                     item.BackgroundColor = dialog.SelectedColor;
-                    c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+                    collageView.InvalidateVisual();
                     BackgroundColorSwatch.Fill = new SolidColorBrush(item.BackgroundColor);
                     RefreshProperties();
                     RefreshControls();
@@ -284,9 +284,9 @@ namespace Collage
             document.SetTextShadowY(OpacitySlider.Value);
             // The slider can raise ValueChanged while the XAML is still loading, before this field
             // is set.
-            if (c78ff3bef1cb3335addd8b46cf0726c29_0 != null)
+            if (collageView != null)
             {
-                c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+                collageView.InvalidateVisual();
             }
         }
 
@@ -298,9 +298,9 @@ namespace Collage
             }
             MakeDocumentDirty(true, true, "textBackgroundOpacityChanged");
             document.SetTextOpacity(BackgroundOpacitySlider.Value);
-            if (c78ff3bef1cb3335addd8b46cf0726c29_0 != null)
+            if (collageView != null)
             {
-                c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+                collageView.InvalidateVisual();
             }
         }
 
@@ -361,12 +361,12 @@ namespace Collage
             MakeDocumentDirty(true, false, "onScreenDrawingView_MouseLeftButtonDown");
             // Set for the duration of a press; mouse-up and mouse-leave clear it again.
             document.IsWatermarkPending = true;
-            Rect area = FitToView(new Rect(0d, 0d, c78ff3bef1cb3335addd8b46cf0726c29_0.ActualWidth, c78ff3bef1cb3335addd8b46cf0726c29_0.ActualHeight));
-            Point position = e.GetPosition(c78ff3bef1cb3335addd8b46cf0726c29_0);
+            Rect area = FitToView(new Rect(0d, 0d, collageView.ActualWidth, collageView.ActualHeight));
+            Point position = e.GetPosition(collageView);
             // Moves the point from view coordinates into the fitted collage area, using the same
             // FitToView result as BuildVisuals, so hit testing lines up with what is drawn.
             Point point = new Point(position.X - area.X, position.Y - area.Y);
-            document.HandleMouseDown(c78ff3bef1cb3335addd8b46cf0726c29_0, point, area.Width, area.Height, e);
+            document.HandleMouseDown(collageView, point, area.Width, area.Height, e);
             // An image selection takes precedence over a text selection when choosing the tab;
             // with neither, the current tab stays.
             if (document.SelectedImageIndex != -1)
@@ -378,7 +378,7 @@ namespace Collage
                 EditorTabs.SelectedIndex = 2;
                 TextContentBox.Focus();
             }
-            c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            collageView.InvalidateVisual();
             RefreshProperties();
             RefreshControls();
             UpdateButtonStates();
@@ -386,29 +386,29 @@ namespace Collage
 
         private void onScreenDrawingView_MouseMove(object sender, MouseEventArgs e)
         {
-            Rect area = FitToView(new Rect(0d, 0d, c78ff3bef1cb3335addd8b46cf0726c29_0.ActualWidth, c78ff3bef1cb3335addd8b46cf0726c29_0.ActualHeight));
-            Point position = e.GetPosition(c78ff3bef1cb3335addd8b46cf0726c29_0);
+            Rect area = FitToView(new Rect(0d, 0d, collageView.ActualWidth, collageView.ActualHeight));
+            Point position = e.GetPosition(collageView);
             Point point = new Point(position.X - area.X, position.Y - area.Y);
             // Only a drag with the button held marks the document dirty and repaints; plain
             // hovering just reports the position.
             if (e.LeftButton == MouseButtonState.Pressed)
             {
                 MakeDocumentDirty(false, true, "onScreenDrawingView_MouseMove");
-                document.HandleMouseMove(c78ff3bef1cb3335addd8b46cf0726c29_0, point, area.Width, area.Height);
-                c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+                document.HandleMouseMove(collageView, point, area.Width, area.Height);
+                collageView.InvalidateVisual();
                 return;
             }
-            document.HandleMouseInBounds(c78ff3bef1cb3335addd8b46cf0726c29_0, point, area.Width, area.Height);
+            document.HandleMouseInBounds(collageView, point, area.Width, area.Height);
         }
 
         private void onScreenDrawingView_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             document.IsWatermarkPending = false;
-            Rect area = FitToView(new Rect(0d, 0d, c78ff3bef1cb3335addd8b46cf0726c29_0.ActualWidth, c78ff3bef1cb3335addd8b46cf0726c29_0.ActualHeight));
-            Point position = e.GetPosition(c78ff3bef1cb3335addd8b46cf0726c29_0);
+            Rect area = FitToView(new Rect(0d, 0d, collageView.ActualWidth, collageView.ActualHeight));
+            Point position = e.GetPosition(collageView);
             Point point = new Point(position.X - area.X, position.Y - area.Y);
-            document.HandleMouseUp(c78ff3bef1cb3335addd8b46cf0726c29_0, point, area.Width, area.Height, e);
-            c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            document.HandleMouseUp(collageView, point, area.Width, area.Height, e);
+            collageView.InvalidateVisual();
             RefreshProperties();
             RefreshControls();
             UpdateButtonStates();
@@ -417,12 +417,12 @@ namespace Collage
         private void onScreenDrawingView_MouseLeave(object sender, MouseEventArgs e)
         {
             document.IsWatermarkPending = false;
-            Rect area = FitToView(new Rect(0d, 0d, c78ff3bef1cb3335addd8b46cf0726c29_0.ActualWidth, c78ff3bef1cb3335addd8b46cf0726c29_0.ActualHeight));
+            Rect area = FitToView(new Rect(0d, 0d, collageView.ActualWidth, collageView.ActualHeight));
             // A release outside the preview is replayed as a mouse-up at a point far outside any
             // item, so a drag in progress ends rather than staying attached to the pointer; the
             // event args passed on are null.
-            document.HandleMouseUp(c78ff3bef1cb3335addd8b46cf0726c29_0, new Point(-1e+06, -1e+06), area.Width, area.Height, null);
-            c78ff3bef1cb3335addd8b46cf0726c29_0.InvalidateVisual();
+            document.HandleMouseUp(collageView, new Point(-1e+06, -1e+06), area.Width, area.Height, null);
+            collageView.InvalidateVisual();
             RefreshProperties();
             RefreshControls();
             UpdateButtonStates();

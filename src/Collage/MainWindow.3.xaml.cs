@@ -17,6 +17,22 @@ namespace Collage {
     /// MainWindow - User interface for the application
     /// </summary>
     public partial class MainWindow : Window, IComponentConnector {
+        private bool _contentLoaded;
+
+        /// <summary>
+        /// Loads the compiled markup, which calls Connect for each element. The markup
+        /// compiler's own MainWindow.g.cs is left out of the build (see Collage.csproj), since
+        /// these files declare the fields and Connect themselves.
+        /// </summary>
+        public void InitializeComponent() {
+            if (_contentLoaded) {
+                return;
+            }
+            _contentLoaded = true;
+            System.Uri resourceLocater = new System.Uri("/Collage;component/mainwindow.xaml", System.UriKind.Relative);
+            System.Windows.Application.LoadComponent(this, resourceLocater);
+        }
+
         /// <summary>
         /// The XAML loader calls this once for each named or event-bearing element, passing an id
         /// that follows the element's order in the markup. Adding, removing or reordering elements
@@ -630,6 +646,11 @@ namespace Collage {
                     return;
                 case 164:
                     collageView = (CollageCanvas2)target;
+                    collageView.MouseLeftButtonDown += onScreenDrawingView_MouseLeftButtonDown;
+                    collageView.MouseMove += onScreenDrawingView_MouseMove;
+                    collageView.MouseLeftButtonUp += onScreenDrawingView_MouseLeftButtonUp;
+                    collageView.MouseLeave += onScreenDrawingView_MouseLeave;
+                    collageView.SizeChanged += myDrawingView_SizeChanged;
                     return;
                 case 165:
                     toolBorder = (Border)target;

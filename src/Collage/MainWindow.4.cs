@@ -59,7 +59,7 @@ namespace Collage
 				}
 				else
 				{
-					this.logoImage.Source = AppHelpers.LoadThumbnail(canvas.BackgroundImageName, false, 640);
+					this.logoImage.Source = GeometryHelper.LoadImage(canvas.BackgroundImageName, false, 640);
 				}
 			}
 			// Tiling controls work only with an opaque background that has an image. The add and
@@ -83,8 +83,8 @@ namespace Collage
 			if (canvas.Caption.Equals("pile"))
 			{
 				MainWindowContext pile = (MainWindowContext)canvas;
-				this.instantCameraBorderCheckBox.IsChecked = pile.HasInstantCameraBorder();
-				this.dashCheck.IsChecked = pile.UsesDashedBorder();
+				this.instantCameraBorderCheckBox.IsChecked = pile.IsStretched();
+				this.dashCheck.IsChecked = pile.IsShaped();
 			}
 			if (canvas.Caption.Equals("grid"))
 			{
@@ -102,7 +102,7 @@ namespace Collage
 			}
 			if (canvas.Caption.Equals("centerframe"))
 			{
-				this.shadowCheck.IsChecked = ((CenterFrameCollage)canvas).CenterFrameEnabled;
+				this.shadowCheck.IsChecked = ((CenterFrameCollage)canvas).Symmetric;
 			}
 			if (canvas.Caption.Equals("circlepile"))
 			{
@@ -154,7 +154,7 @@ namespace Collage
 
 		private void NewCmdExecuted(object sender, ExecutedRoutedEventArgs e)
 		{
-			AppHelpers.CollectGarbage();
+			GeometryHelper.ReleaseMemory();
 			string location = Assembly.GetExecutingAssembly().Location;
 			// A new collage starts another process of the same executable instead of resetting
 			// this window.
@@ -163,10 +163,10 @@ namespace Collage
 
 		private void OpenCmdExecuted(object sender, ExecutedRoutedEventArgs e)
 		{
-			AppHelpers.CollectGarbage();
+			GeometryHelper.ReleaseMemory();
 			OpenFileDialog openFileDialog = new OpenFileDialog();
 			openFileDialog.Filter = "Collage Design (.zalvolio)|*.zalvolio";
-			openFileDialog.InitialDirectory = AppHelpers.GetDefaultFolder();
+			openFileDialog.InitialDirectory = GeometryHelper.GetDefaultFolder();
 			openFileDialog.Title = "Open Collage";
 			openFileDialog.CheckFileExists = true;
 			openFileDialog.CheckPathExists = true;
@@ -180,7 +180,7 @@ namespace Collage
 			if ((flag.GetValueOrDefault() == flag2 & flag != null) && openFileDialog.FileNames.Length != 0)
 			{
 				string location = Assembly.GetExecutingAssembly().Location;
-				AppHelpers.Log("exepath:" + location);
+				GeometryHelper.Log("exepath:" + location);
 				// The path is quoted so that a path with spaces reaches the new process as one
 				// argument.
 				string arguments = string.Format("\"{0}\"", openFileDialog.FileName);
@@ -195,7 +195,7 @@ namespace Collage
 
 		private void SaveCmdExecuted(object sender, ExecutedRoutedEventArgs e)
 		{
-			AppHelpers.CollectGarbage();
+			GeometryHelper.ReleaseMemory();
 			// Without a known design path, saving falls back to the Save As dialog.
 			if (this.cachedPath == null)
 			{
@@ -205,7 +205,7 @@ namespace Collage
 			{
 				this.SaveToFile(this.cachedPath);
 			}
-			AppHelpers.CollectGarbage();
+			GeometryHelper.ReleaseMemory();
 		}
 
 		/// <summary>
@@ -299,7 +299,7 @@ namespace Collage
 				exportJob.Worker.DoWork += exportJob.DoExport;
 				exportJob.Worker.RunWorkerCompleted += delegate(object sender, RunWorkerCompletedEventArgs e)
 				{
-					AppHelpers.CollectGarbage();
+					GeometryHelper.ReleaseMemory();
 					// The result is expected to be a dictionary with the keys saveSuccess, toPrint
 					// and filename.
 					Dictionary<string, object> dictionary = (Dictionary<string, object>)e.Result;
@@ -328,7 +328,7 @@ namespace Collage
 							MessageBox.Show("An error occured while exporting this collage. Please export using File > Export As menu and print the exported file.\n\n" + ((this.pendingFileName != null) ? ("Error Detail For Support Team:\n\n" + this.pendingFileName) : ""), "An error occured while exporting this collage", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 						}
 					}
-					AppHelpers.CollectGarbage();
+					GeometryHelper.ReleaseMemory();
 				};
 				exportJob.Worker.RunWorkerAsync();
 				return;
@@ -372,8 +372,8 @@ namespace Collage
 			// Ceiling division, so the last strip may be shorter. With height 10000 and strips of
 			// 5232, this gives 1 full strip plus a remainder of 4768, so 2 fragments.
 			int fragmentCount = height / fragmentHeight + ((height % fragmentHeight > 0) ? 1 : 0);
-			AppHelpers.Log("Height Of One Fragment:" + fragmentHeight);
-			AppHelpers.Log("Number Of Fragments:" + fragmentCount);
+			GeometryHelper.Log("Height Of One Fragment:" + fragmentHeight);
+			GeometryHelper.Log("Number Of Fragments:" + fragmentCount);
 			// Quality arrives as a fraction and is clamped to 0..100 percent. For example, 0.85
 			// gives 85, and 1.2 gives 100.
 			int qualityPercent = (int)(quality * 100.0);
@@ -399,7 +399,7 @@ namespace Collage
 				double progressPerFragment = 90.0 * (1.0 / fragmentCount);
 				for (int fragment = 1; fragment <= fragmentCount; fragment++)
 				{
-					AppHelpers.CollectGarbage();
+					GeometryHelper.ReleaseMemory();
 					int progressBase = (int)(5.0 + (fragment - 1.0) * progressPerFragment);
 					RenderTargetBitmap tile = this.RenderTile(width, height, (fragment - 1) * fragmentHeight, fragmentHeight, worker, progressBase, progressPerFragment * 0.5);
 					tile.Freeze();
@@ -414,9 +414,9 @@ namespace Collage
 					MemoryStream tileStream = new MemoryStream();
 					encoder.Save(tileStream);
 					tileStream.Seek(0L, SeekOrigin.Begin);
-					AppHelpers.Log("jpeg memstream written for fragment:" + fragment);
+					GeometryHelper.Log("jpeg memstream written for fragment:" + fragment);
 					tile = null;
-					AppHelpers.CollectGarbage();
+					GeometryHelper.ReleaseMemory();
 					if (worker != null)
 					{
 						worker.ReportProgress((int)(progressBase + progressPerFragment * 0.65));
@@ -442,7 +442,7 @@ namespace Collage
 						compressor.Write_JFIF_header = true;
 						compressor.jpeg_start_compress(true);
 					}
-					AppHelpers.CollectGarbage();
+					GeometryHelper.ReleaseMemory();
 					if (worker != null)
 					{
 						worker.ReportProgress((int)(progressBase + progressPerFragment * 0.8));
@@ -467,13 +467,13 @@ namespace Collage
 					}
 					output.Flush();
 				}
-				AppHelpers.CollectGarbage();
+				GeometryHelper.ReleaseMemory();
 				// Must come after the last strip's scanlines. It completes the JPEG stream before
 				// the file is closed.
 				compressor.jpeg_finish_compress();
 				compressor.jpeg_destroy();
 				output.Dispose();
-				AppHelpers.Log("Output file written:" + filePath);
+				GeometryHelper.Log("Output file written:" + filePath);
 			}
 			catch (Exception ex)
 			{
@@ -536,11 +536,11 @@ namespace Collage
 				Process.Start("https://licensing.photo-app.example/pr?app=tcwin");
 				return;
 			}
-			AppHelpers.CollectGarbage();
+			GeometryHelper.ReleaseMemory();
 			SaveFileDialog saveFileDialog = new SaveFileDialog();
 			if (this.cachedPath == null)
 			{
-				saveFileDialog.FileName = Path.Combine(AppHelpers.GetDefaultFolder(), "Untitled-ZalvoLio-Exported-Image");
+				saveFileDialog.FileName = Path.Combine(GeometryHelper.GetDefaultFolder(), "Untitled-ZalvoLio-Exported-Image");
 			}
 			else
 			{
@@ -568,16 +568,16 @@ namespace Collage
 			{
 				this.ExportToFile(saveFileDialog.FileName, false);
 			}
-			AppHelpers.CollectGarbage();
+			GeometryHelper.ReleaseMemory();
 		}
 
 		private void SaveAsCmdExecuted(object sender, ExecutedRoutedEventArgs e)
 		{
-			AppHelpers.CollectGarbage();
+			GeometryHelper.ReleaseMemory();
 			SaveFileDialog saveFileDialog = new SaveFileDialog();
 			if (this.cachedPath == null)
 			{
-				saveFileDialog.FileName = Path.Combine(AppHelpers.GetDefaultFolder(), "Untitled");
+				saveFileDialog.FileName = Path.Combine(GeometryHelper.GetDefaultFolder(), "Untitled");
 			}
 			else
 			{
@@ -597,7 +597,7 @@ namespace Collage
 			{
 				this.SaveToFile(saveFileDialog.FileName);
 			}
-			AppHelpers.CollectGarbage();
+			GeometryHelper.ReleaseMemory();
 		}
 
 		private void PrintCmdExecuted(object sender, ExecutedRoutedEventArgs e)
@@ -606,7 +606,7 @@ namespace Collage
 			{
 				return;
 			}
-			AppHelpers.CollectGarbage();
+			GeometryHelper.ReleaseMemory();
 			MessageBoxResult messageBoxResult = MessageBox.Show("ZalvoLio would like to open this collage as a photo in the default photo viewer application on your system. You should then print the photo using this application.", "Print Collage", MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
 			if (messageBoxResult != MessageBoxResult.OK)
 			{
@@ -620,7 +620,7 @@ namespace Collage
 
 		private void CloseCmdExecuted(object sender, ExecutedRoutedEventArgs e)
 		{
-			AppHelpers.CollectGarbage();
+			GeometryHelper.ReleaseMemory();
 			this.Close();
 		}
 

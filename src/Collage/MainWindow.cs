@@ -172,7 +172,7 @@ namespace Collage
 		internal Button ExportButton;
 		internal ComboBox FontComboBox;
 		internal Border canvasBorder;
-		internal CollageCanvas2 drawingView;
+		internal CollageCanvas2 collageView;
 		internal Border toolBorder;
 		internal CheckBox SnapCheckBox;
 		internal CheckBox LockedCheckBox;
@@ -191,11 +191,11 @@ namespace Collage
 			this.layoutEntries = new ArrayList();
 			this.document = new MainWindowContext();
 			this.document.OwnerWindow = this;
-			AppHelpers.Initialize();
+			GeometryHelper.Initialize();
 			this.InitializeComponent();
 			this.ReloadCollageTypes();
 			this.RefreshPictureList();
-			this.drawingView.Owner = this;
+			this.collageView.Owner = this;
 			this.PopulateCollageCombo();
 			this.PopulateSizeCombo();
 			this.ApplyLayoutVisibility();
@@ -215,7 +215,7 @@ namespace Collage
 					}
 					catch (Exception ex)
 					{
-						AppHelpers.Log(ex.ToString());
+						GeometryHelper.Log(ex.ToString());
 					}
 				}
 			}
@@ -247,8 +247,8 @@ namespace Collage
 					}
 					catch (Exception ex)
 					{
-						AppHelpers.Log("Exception in update");
-						AppHelpers.Log(ex.ToString());
+						GeometryHelper.Log("Exception in update");
+						GeometryHelper.Log(ex.ToString());
 						return;
 					}
 				}
@@ -270,9 +270,9 @@ namespace Collage
 				if (!e.Cancelled && e.Error == null && e.Result != null)
 				{
 					string xmlOnline = Encoding.UTF8.GetString(e.Result);
-					AppHelpers.Log("=======Downloaded appcast============");
-					AppHelpers.Log(xmlOnline);
-					AppHelpers.Log("===================");
+					GeometryHelper.Log("=======Downloaded appcast============");
+					GeometryHelper.Log(xmlOnline);
+					GeometryHelper.Log("===================");
 					XmlDocument xmlDocument = new XmlDocument();
 					xmlDocument.XmlResolver = null;
 					xmlDocument.LoadXml(xmlOnline);
@@ -280,7 +280,7 @@ namespace Collage
 					XmlNode node = xmlDocument.SelectSingleNode(xpath);
 					XmlNode enclosureNode = node.SelectSingleNode("enclosure");
 					string onlineVersion = enclosureNode.Attributes["sparkle:version"].Value;
-					AppHelpers.Log("Online Version:" + onlineVersion);
+					GeometryHelper.Log("Online Version:" + onlineVersion);
 					this.setupDownloadUrl = enclosureNode.Attributes["url"].Value;
 					this.expectedShaSum = enclosureNode.Attributes["shasum"].Value;
 					XmlNode releaseNotesLinkNode = node.SelectSingleNode("releaseNotesLink");
@@ -294,14 +294,14 @@ namespace Collage
 					FirstRunMarker.Touch();
 					if (aboutVersion.CompareTo(vOnline) < 0)
 					{
-						AppHelpers.Log("=================== Requires Update =============");
+						GeometryHelper.Log("=================== Requires Update =============");
 						UpdateWindow updateWindow = new UpdateWindow(onlineVersion, aboutVersion.ToString(), releaseNotesLink);
 						updateWindow.Owner = this;
 						updateWindow.ShowDialog();
 					}
 					else if (aboutVersion.CompareTo(vOnline) == 0)
 					{
-						AppHelpers.Log("=================== Up to Date =============");
+						GeometryHelper.Log("=================== Up to Date =============");
 						if (this.userRequestedCheck)
 						{
 							string caption = "You're up-to-date!";
@@ -331,8 +331,8 @@ namespace Collage
 			}
 			catch (Exception ex)
 			{
-				AppHelpers.Log("Exception in DownloadAppcastDataCompleted");
-				AppHelpers.Log(ex.ToString());
+				GeometryHelper.Log("Exception in DownloadAppcastDataCompleted");
+				GeometryHelper.Log(ex.ToString());
 			}
 		}
 
@@ -351,8 +351,8 @@ namespace Collage
 			}
 			catch (Exception ex)
 			{
-				AppHelpers.Log("Exception in downloadUpdate");
-				AppHelpers.Log(ex.ToString());
+				GeometryHelper.Log("Exception in downloadUpdate");
+				GeometryHelper.Log(ex.ToString());
 			}
 		}
 
@@ -401,7 +401,7 @@ namespace Collage
 						byte[] hash = shaM.ComputeHash(fs);
 						sha1String = BitConverter.ToString(hash).Replace("-", string.Empty);
 						sha1String = sha1String.ToLower();
-						AppHelpers.Log("shasum:" + sha1String);
+						GeometryHelper.Log("shasum:" + sha1String);
 					}
 					if (this.expectedShaSum.Equals(sha1String))
 					{
@@ -421,8 +421,8 @@ namespace Collage
 			catch (Exception ex)
 			{
 				hasError = true;
-				AppHelpers.Log("Exception in DownloadSetupFileCompleted");
-				AppHelpers.Log(ex.ToString());
+				GeometryHelper.Log("Exception in DownloadSetupFileCompleted");
+				GeometryHelper.Log(ex.ToString());
 			}
 			if (hasError)
 			{
@@ -457,7 +457,7 @@ namespace Collage
 
 		private void myDrawingView_SizeChanged(object sender, SizeChangedEventArgs e)
 		{
-			AppHelpers.Log("myDrawingView_SizeChanged" + AppHelpers.GetDiagnostics());
+			GeometryHelper.Log("myDrawingView_SizeChanged" + GeometryHelper.GetDiagnostics());
 		}
 
 		public void ShowProgress(string message)
@@ -563,7 +563,7 @@ namespace Collage
 
 		public BitmapEncoder EncodeCollage(string format, double quality, int width, int height, bool includeMetadata)
 		{
-			AppHelpers.ReleaseMemory();
+			GeometryHelper.ReleaseMemory();
 			RenderTargetBitmap bmpCopy = this.RenderPage(width, height, null);
 			return this.CreateEncoder(bmpCopy, quality, format, includeMetadata);
 		}
@@ -617,7 +617,7 @@ namespace Collage
 			}
 			BitmapFrame bitmapFrame = BitmapFrame.Create(bitmap, null, bitmapMetadata, new ReadOnlyCollection<ColorContext>(list3));
 			result.Frames.Add(bitmapFrame);
-			AppHelpers.ReleaseMemory();
+			GeometryHelper.ReleaseMemory();
 			return result;
 		}
 	}

@@ -327,7 +327,7 @@ namespace Collage
                 }
             }
                 
-            return GeometryHelper.loadBitmapImage(name, false, 256);
+            return GeometryHelper.LoadImage(name, false, 256);
             
         }
 
@@ -349,7 +349,7 @@ namespace Collage
 				RefreshProperties();
 				RefreshControls();
 				UpdateButtonStates();
-				GeometryHelper.garbageCollect();
+				GeometryHelper.ReleaseMemory();
 				HideProgress("Added Pictures");
 			};
 			addImagesState.Worker.RunWorkerAsync();
@@ -362,7 +362,7 @@ namespace Collage
 
 		public void RemovePictures(ArrayList selectedDataObjects)
 		{
-            GeometryHelper.garbageCollect();
+            GeometryHelper.ReleaseMemory();
 			MakeDocumentDirty(true, false, "removePictures");
 			document.ApplyImageKeys(selectedDataObjects);
 			RefreshPictureList();
@@ -370,7 +370,7 @@ namespace Collage
 			RefreshProperties();
 			RefreshControls();
 			UpdateButtonStates();
-            GeometryHelper.garbageCollect();
+            GeometryHelper.ReleaseMemory();
 		}
 
 		public void ShowCorruptFileError()
@@ -382,7 +382,7 @@ namespace Collage
         {
 			byte[] firstbytes = GeometryHelper.encode("");
             byte[] version1Serialization = document.ToJsonBytes();
-			byte[] hashvalue1 = GeometryHelper.getHash(version1Serialization);
+			byte[] hashvalue1 = GeometryHelper.ComputeHash(version1Serialization);
 
 			string signature = "202," + version1Serialization.Length + ",";
 			
@@ -409,7 +409,7 @@ namespace Collage
             //Copy checksum of first 170 bytes
             byte[] firstbytes2 = new byte[170];
             Array.Copy(bytes, 0, firstbytes2, 0, 170);
-            byte[] bytes3 = GeometryHelper.getHash(firstbytes2);
+            byte[] bytes3 = GeometryHelper.ComputeHash(firstbytes2);
 			Array.Copy(bytes3, 0, bytes, filePosition, bytes3.Length);
 			filePosition += bytes3.Length;
 

@@ -44,7 +44,7 @@ namespace Collage {
 
 
 		public override double GetInitialAngle() {
-			return (((GeometryHelper.smethod_25(15) * 1.0) / 100.0) * GeometryHelper.smethod_27());
+			return (((GeometryHelper.NextRandom(15) * 1.0) / 100.0) * GeometryHelper.RandomSigned());
 		}
 
 
@@ -143,13 +143,13 @@ namespace Collage {
 					PipeSection sized = CreatePicture(section.PicturePath, GetImage(section.PicturePath, false, -1), side);
 					section.Spacing = sized.Spacing;
 					section.Radius = sized.Radius;
-					int pick = GeometryHelper.smethod_25(cells.Count);
+					int pick = GeometryHelper.NextRandom(cells.Count);
 					int cell = (int) cells[pick];
 					cells.RemoveAt(pick);
 					int row = cell / columns;
 					int column = cell % columns;
-					int xSign = GeometryHelper.smethod_27();
-					int ySign = GeometryHelper.smethod_27();
+					int xSign = GeometryHelper.RandomSigned();
+					int ySign = GeometryHelper.RandomSigned();
 					double xJitter = 0.1;
 					double yJitter = 0.1;
 					// Edge tiles are pushed inward with doubled jitter. Spacing shrinks by 0.9 for
@@ -176,8 +176,8 @@ namespace Collage {
 					}
 					// The centre is in canvas fractions: the middle of the cell plus a
 					// jitter-scaled offset, measured in cells.
-					double x = 1.0 / columns * column + ((0.5 + ((GeometryHelper.smethod_28() * xJitter) * xSign)) / columns);
-					double y = 1.0 / rows * row + ((0.5 + ((GeometryHelper.smethod_28() * yJitter) * ySign)) / rows);
+					double x = 1.0 / columns * column + ((0.5 + ((GeometryHelper.RandomDouble() * xJitter) * xSign)) / columns);
+					double y = 1.0 / rows * row + ((0.5 + ((GeometryHelper.RandomDouble() * yJitter) * ySign)) / rows);
 					section.Center = new Point(x, y);
 					PhotoItems.Add(section);
 				}
@@ -227,7 +227,7 @@ namespace Collage {
 					PipeSection picture = (PipeSection) remaining[index];
 					remaining.RemoveAt(index);
 					picture.Center = new Point(placed.Bounds.X + (0.5 * placed.Bounds.Width), placed.Bounds.Y + (0.5 * placed.Bounds.Height));
-					picture.Radius = ((GeometryHelper.smethod_25(10) * 1.0 / 150.0)) * GeometryHelper.smethod_27();
+					picture.Radius = ((GeometryHelper.NextRandom(10) * 1.0 / 150.0)) * GeometryHelper.RandomSigned();
 					double ratio = ratios[picture.PicturePath];
 					double scale;
 					// Fits the photo inside the inner box: wider photos are limited by width,

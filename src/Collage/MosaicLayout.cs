@@ -678,7 +678,7 @@ namespace Collage
                 if (!selected.IsPathEmpty())
                 {
                     Rect contentRect = GetTileContentRect(selected, margin, width, height);
-                    Rect imageRect = GeometryHelper.Deflate(contentRect, inset, inset);
+                    Rect imageRect = GeometryHelper.InsetRect(contentRect, inset, inset);
                     DrawFullImageToVisual(layer, GetImage(selected.PicturePath, finalRender, -1), imageRect, selected.Placement, 1.0);
                     opacity = 0.2;
                 }
@@ -713,7 +713,7 @@ namespace Collage
                                 // rect, and the photo sits inset inside it. The photo's corner
                                 // radius is reduced by the inset so the two outlines stay
                                 // concentric.
-                                imageRect = GeometryHelper.Deflate(tileRect, inset, inset);
+                                imageRect = GeometryHelper.InsetRect(tileRect, inset, inset);
                                 DrawingVisual frameVisual = new DrawingVisual();
                                 using (DrawingContext drawingContext = frameVisual.RenderOpen())
                                 {
@@ -737,15 +737,15 @@ namespace Collage
                             {
                                 double fittedHeight = tileRect.Height - 2.0 * inset;
                                 double fittedWidth = fittedHeight * (bitmapImage.Width / bitmapImage.Height);
-                                frameRect = GeometryHelper.Deflate(tileRect, (tileRect.Width - fittedWidth - 2.0 * inset) / 2.0, 0.0);
+                                frameRect = GeometryHelper.InsetRect(tileRect, (tileRect.Width - fittedWidth - 2.0 * inset) / 2.0, 0.0);
                             }
                             else
                             {
                                 double fittedWidth = tileRect.Width - 2.0 * inset;
                                 double fittedHeight = fittedWidth * (bitmapImage.Height / bitmapImage.Width);
-                                frameRect = GeometryHelper.Deflate(tileRect, 0.0, (tileRect.Height - fittedHeight - 2.0 * inset) / 2.0);
+                                frameRect = GeometryHelper.InsetRect(tileRect, 0.0, (tileRect.Height - fittedHeight - 2.0 * inset) / 2.0);
                             }
-                            imageRect = GeometryHelper.Deflate(frameRect, inset, inset);
+                            imageRect = GeometryHelper.InsetRect(frameRect, inset, inset);
                             DrawingVisual frameVisual = new DrawingVisual();
                             using (DrawingContext drawingContext = frameVisual.RenderOpen())
                             {
@@ -1623,7 +1623,7 @@ namespace Collage
             // press.
             if (PickerSelectedIndex >= 0 && PickerSelectedIndex == HitTestTileContent(point, width, height))
             {
-                OwnerWindow.ShowImagePicker(PickerSelectedIndex);
+                OwnerWindow.PickPicture(PickerSelectedIndex);
             }
             PickerSelectedIndex = -1;
         }

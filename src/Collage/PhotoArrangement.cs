@@ -198,7 +198,7 @@ namespace Collage
         /// </summary>
         public double GetRandomSpacing()
         {
-            return 0.1 + (double)GeometryHelper.RandomInt(80) / 100.0;
+            return 0.1 + (double)GeometryHelper.NextRandom(80) / 100.0;
         }
 
         public override void OnInitialize()
@@ -846,7 +846,7 @@ namespace Collage
                 {
                     // Ratio from 0.5 upward, with the crop centre inside the middle half of the
                     // image at scale 0.5.
-                    section.SwitchHeight = 0.5 + (double)GeometryHelper.RandomInt(100) / 100.0;
+                    section.SwitchHeight = 0.5 + (double)GeometryHelper.NextRandom(100) / 100.0;
                     section.Placement = new ImagePlacement(0.25 + GeometryHelper.RandomDouble() / 2.0, 0.25 + GeometryHelper.RandomDouble() / 2.0, 0.5);
                 }
             }
@@ -1162,7 +1162,7 @@ namespace Collage
             CurrentDragMode = OneBasedLevel.Level15;
             if (PickerSelectedIndex >= 0 && PickerSelectedIndex == HitTestPictureFrame(position, canvasWidth, canvasHeight))
             {
-                OwnerWindow.OnImagePickerClicked(PickerSelectedIndex);
+                OwnerWindow.PickPicture(PickerSelectedIndex);
             }
             PickerSelectedIndex = -1;
         }

@@ -51,7 +51,7 @@ namespace Collage
             }
             if (this.Placement != null)
             {
-                state.Add("panz", GeometryHelper.smethod_5(this.Placement));
+                state.Add("panz", GeometryHelper.PlacementToDictionary(this.Placement));
             }
             else
             {
@@ -79,7 +79,7 @@ namespace Collage
             }
             if (state.ContainsKey("panz"))
             {
-                this.Placement = GeometryHelper.smethod_9(((JObject)state["panz"]).ToObject<Dictionary<object, object>>());
+                this.Placement = GeometryHelper.PlacementFromDictionary(((JObject)state["panz"]).ToObject<Dictionary<object, object>>());
             }
             else
             {

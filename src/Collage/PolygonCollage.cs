@@ -965,7 +965,7 @@ internal class PolygonCollage : CollageCanvas
         if ((this.PickerSelectedIndex >= 0) && (this.PickerSelectedIndex == HitTestCellImage(point, width, height)))
         {
             // released over the same image picker button that was pressed
-            this.OwnerWindow.ShowImagePicker(this.PickerSelectedIndex);
+            this.OwnerWindow.PickPicture(this.PickerSelectedIndex);
         }
         this.PickerSelectedIndex = -1;
     }

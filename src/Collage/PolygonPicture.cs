@@ -42,7 +42,7 @@ namespace Collage
             point = new Point(width * point.X, height * point.Y);
             Point point2 = (Point)this.Vertices[1];
             point2 = new Point(width * point2.X, height * point2.Y);
-            double biggest = GeometryHelper.smethod_0(point, point2);
+            double biggest = GeometryHelper.Distance(point, point2);
             double smallest = biggest;
             int biggestIndex = 0;
             int smallestIndex = 0;
@@ -52,7 +52,7 @@ namespace Collage
                 point = new Point(width * point.X, height * point.Y);
                 point2 = (Point)this.Vertices[(i + 1) % this.Vertices.Count];
                 point2 = new Point(width * point2.X, height * point2.Y);
-                double length = GeometryHelper.smethod_0(point, point2);
+                double length = GeometryHelper.Distance(point, point2);
                 if (length > biggest)
                 {
                     biggest = length;
@@ -135,7 +135,7 @@ namespace Collage
         /// </summary>
         public ArrayList GetInsetVertices(double width, double height, double inset)
         {
-            GeometryHelper.smethod_43("verts" + this.Vertices);
+            GeometryHelper.Log("verts" + this.Vertices);
             // Pixel inset as a fraction of each axis: inset 10 on a 500-wide slot gives 0.02.
             double insetX = inset / width;
             double insetY = inset / height;
@@ -183,9 +183,9 @@ namespace Collage
                 Point previous = (Point)points[(i - 1 + points.Count) % points.Count];
                 Point current = (Point)points[i % points.Count];
                 Point next = (Point)points[(i + 1) % points.Count];
-                double previousLength = GeometryHelper.smethod_0(previous, current);
-                double nextLength = GeometryHelper.smethod_0(current, next);
-                double chordLength = GeometryHelper.smethod_0(previous, next);
+                double previousLength = GeometryHelper.Distance(previous, current);
+                double nextLength = GeometryHelper.Distance(current, next);
+                double chordLength = GeometryHelper.Distance(previous, next);
                 double halfAngle = Math.Acos((previousLength * previousLength + nextLength * nextLength - chordLength * chordLength) / (2.0 * previousLength * nextLength)) / 2.0;
                 double previousDirX = (previous.X - current.X) / previousLength;
                 double previousDirY = (previous.Y - current.Y) / previousLength;
@@ -226,7 +226,7 @@ namespace Collage
             for (int i = 0; i < this.Vertices.Count; i++)
             {
                 Point point = (Point)this.Vertices[i];
-                arrayList.Add(GeometryHelper.smethod_3(point));
+                arrayList.Add(GeometryHelper.PointToDictionary(point));
             }
             state.Add("pvs", arrayList);
             return state;
@@ -246,7 +246,7 @@ namespace Collage
                 JArray items = jArray;
                 foreach (JObject jObject in items)
                 {
-                    this.Vertices.Add(GeometryHelper.smethod_7(((JToken)jObject).ToObject<Dictionary<object, object>>()));
+                    this.Vertices.Add(GeometryHelper.DictionaryToPoint(((JToken)jObject).ToObject<Dictionary<object, object>>()));
                 }
             }
         }

@@ -162,6 +162,22 @@ namespace Collage
             catch (Exception) { }
         }
 
+        // Check an activation code: it must decrypt with the public key to an id between the
+        // delimiters, and the online check must not reject it. A valid code is stored.
+        public static bool ValidateAndStoreRegCode(string regCode)
+        {
+            if (regCode == null || getIdFromActCode(password(regCode.Trim())) == null)
+            {
+                return false;
+            }
+            if (CheckOnline(regCode).Equals("0"))
+            {
+                return false;
+            }
+            SaveStoredRegCode(regCode.Trim());
+            return true;
+        }
+
         // Decrypt the activation code with the public key
         private static string password(string str)
         {

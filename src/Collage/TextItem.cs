@@ -72,7 +72,7 @@ namespace Collage
         public TextItem()
         {
             this.Text = "<= Type your text in the box on the left";
-            this.Center = new Point(0.5 + GeometryHelper.smethod_28() * GeometryHelper.smethod_27() * 0.1, 0.5 + GeometryHelper.smethod_28() * GeometryHelper.smethod_27() * 0.1);
+            this.Center = new Point(0.5 + GeometryHelper.RandomDouble() * GeometryHelper.RandomSigned() * 0.1, 0.5 + GeometryHelper.RandomDouble() * GeometryHelper.RandomSigned() * 0.1);
             this.WidthFactor = 0.5;
             this.Rotation = 0.0;
             this.Opacity = 1.0;
@@ -225,7 +225,7 @@ namespace Collage
             {
                 dictionary.Add("tcon", this.Text);
             }
-            dictionary.Add("tcen", GeometryHelper.smethod_3(this.Center));
+            dictionary.Add("tcen", GeometryHelper.PointToDictionary(this.Center));
             dictionary.Add("twidth", this.WidthFactor);
             dictionary.Add("tr", this.Rotation);
             dictionary.Add("tfsa", this.FontSize);
@@ -238,7 +238,7 @@ namespace Collage
             FontStretchConverter fontStretchConverter = new FontStretchConverter();
             dictionary.Add("tfstr", fontStretchConverter.ConvertToInvariantString(this.Stretch));
             dictionary.Add("to", this.Opacity);
-            dictionary.Add("tco", GeometryHelper.smethod_2(this.TextColor));
+            dictionary.Add("tco", GeometryHelper.ColorToDictionary(this.TextColor));
             // Any other alignment is written as "left".
             string value = "left";
             if (this.Alignment == TextAlignment.Left)
@@ -263,7 +263,7 @@ namespace Collage
             dictionary.Add("tsy", this.ShadowOffsetY);
             dictionary.Add("tsb", this.ShadowBlur);
             dictionary.Add("tbaop", this.BackgroundOpacity);
-            dictionary.Add("tbaco", GeometryHelper.smethod_2(this.BackgroundColor));
+            dictionary.Add("tbaco", GeometryHelper.ColorToDictionary(this.BackgroundColor));
             return dictionary;
         }
 
@@ -284,7 +284,7 @@ namespace Collage
             }
             if (dictionary.ContainsKey("tcen"))
             {
-                this.Center = GeometryHelper.smethod_7(((Newtonsoft.Json.Linq.JObject)dictionary["tcen"]).ToObject<Dictionary<object, object>>());
+                this.Center = GeometryHelper.DictionaryToPoint(((Newtonsoft.Json.Linq.JObject)dictionary["tcen"]).ToObject<Dictionary<object, object>>());
             }
             // A stored width means a fixed wrap width; without it the width is measured later by
             // GetTextBounds.
@@ -347,7 +347,7 @@ namespace Collage
             }
             if (dictionary.ContainsKey("tco"))
             {
-                this.TextColor = GeometryHelper.smethod_6(((Newtonsoft.Json.Linq.JObject)dictionary["tco"]).ToObject<Dictionary<object, object>>());
+                this.TextColor = GeometryHelper.ColorFromDictionary(((Newtonsoft.Json.Linq.JObject)dictionary["tco"]).ToObject<Dictionary<object, object>>());
             }
             // Required key: a missing "tal" throws KeyNotFoundException, and an unknown word
             // leaves Alignment unchanged.
@@ -403,7 +403,7 @@ namespace Collage
             }
             if (dictionary.ContainsKey("tbaco"))
             {
-                this.BackgroundColor = GeometryHelper.smethod_6(((Newtonsoft.Json.Linq.JObject)dictionary["tbaco"]).ToObject<Dictionary<object, object>>());
+                this.BackgroundColor = GeometryHelper.ColorFromDictionary(((Newtonsoft.Json.Linq.JObject)dictionary["tbaco"]).ToObject<Dictionary<object, object>>());
             }
         }
 
@@ -491,7 +491,7 @@ namespace Collage
 
         public Rect GetInflatedBounds(Rect bounds)
         {
-            return GeometryHelper.smethod_36(bounds, -8.0, -8.0);
+            return GeometryHelper.InsetRect(bounds, -8.0, -8.0);
         }
 
         /// <summary>

@@ -75,7 +75,7 @@ namespace Collage
 			}
 			else if (this.Shape == BorderKind.Value2)
 			{
-				result = GeometryHelper.smethod_36(bounds, 0.25 * bounds.Width, 0.25 * bounds.Height);
+				result = GeometryHelper.InsetRect(bounds, 0.25 * bounds.Width, 0.25 * bounds.Height);
 			}
 			else if (this.Shape == BorderKind.Value3)
 			{
@@ -84,7 +84,7 @@ namespace Collage
 			else if (this.Shape == BorderKind.Value4)
 			{
 				double length = (bounds.Width < bounds.Height) ? bounds.Width : bounds.Height;
-				result = GeometryHelper.smethod_36(bounds, 0.3 * length, 0.3 * length);
+				result = GeometryHelper.InsetRect(bounds, 0.3 * length, 0.3 * length);
 			}
 			if (result.Width > this.ImagePickerPressed.Width + 10.0 && result.Height > this.ImagePickerPressed.Height + 10.0)
 			{
@@ -377,7 +377,7 @@ namespace Collage
 						HexTilePattern movedTile = (HexTilePattern)obj2;
 						PictureItem target = this.GetSelectedPhoto();
 						target.PicturePath = movedTile.PicturePath;
-						target.c46d79acd3d42a9a96fddef60577dadf3_0 = movedTile.c46d79acd3d42a9a96fddef60577dadf3_0;
+						target.Placement = movedTile.Placement;
 					}
 				}
 			}
@@ -585,7 +585,7 @@ namespace Collage
 					PictureItem item = this.GetSelectedPhoto();
 					item.PicturePath = path;
 					// New photos start without a placement.
-					item.c46d79acd3d42a9a96fddef60577dadf3_0 = null;
+					item.Placement = null;
 				}
 				foreach (object obj2 in paths)
 				{
@@ -622,7 +622,7 @@ namespace Collage
 						if (removed.Contains(tile.PicturePath))
 						{
 							tile.PicturePath = null;
-							tile.c46d79acd3d42a9a96fddef60577dadf3_0 = null;
+							tile.Placement = null;
 						}
 					}
 					foreach (object obj2 in removed)
@@ -680,7 +680,7 @@ namespace Collage
 				if (!selected.IsPathEmpty())
 				{
 					Rect selectedBounds = selected.GetPatternBounds(gap, margin, cellSize, width, height, this.RowCount, this.ColumnCount, this.Shape);
-					this.DrawFullImageToVisual(layer, this.GetImage(selected.PicturePath, isExport, -1), selectedBounds, selected.c46d79acd3d42a9a96fddef60577dadf3_0, 1.0);
+					this.DrawFullImageToVisual(layer, this.GetImage(selected.PicturePath, isExport, -1), selectedBounds, selected.Placement, 1.0);
 					opacity = 0.2;
 				}
 			}
@@ -720,7 +720,7 @@ namespace Collage
 							Geometry clip = tile.CreateGeometry(gap, margin, cellSize, padding, width, height, this.RowCount, this.ColumnCount, this.Shape);
 							DrawingVisual photoVisual = new DrawingVisual();
 							photoVisual.Clip = clip;
-							this.DrawPhotoToVisual(photoVisual, tile.PicturePath, isExport, false, bounds, tile.c46d79acd3d42a9a96fddef60577dadf3_0, opacity, padding - margin);
+							this.DrawPhotoToVisual(photoVisual, tile.PicturePath, isExport, false, bounds, tile.Placement, opacity, padding - margin);
 							layer.Children.Add(photoVisual);
 						}
 					}
@@ -794,7 +794,7 @@ namespace Collage
 					if (!selectedTile.IsPathEmpty())
 					{
 						Rect draggedRect = new Rect(selectedRect.X + (this.CurrentPoint.X - this.PressPoint.X), selectedRect.Y + (this.CurrentPoint.Y - this.PressPoint.Y), selectedRect.Width, selectedRect.Height);
-						this.DrawPhotoToVisualScaled(parent, selectedTile.PicturePath, isExport, false, draggedRect, selectedTile.c46d79acd3d42a9a96fddef60577dadf3_0, 0.7);
+						this.DrawPhotoToVisualScaled(parent, selectedTile.PicturePath, isExport, false, draggedRect, selectedTile.Placement, 0.7);
 					}
 				}
 				else
@@ -854,7 +854,7 @@ namespace Collage
 			// smethod_30 reorders the tiles, and they are then assigned to usable positions in
 			// row-major order. The indexing assumes PhotoItems holds at least one tile per usable
 			// position.
-			list = GeometryHelper.smethod_30<PictureItem>(list);
+			list = GeometryHelper.Shuffle<PictureItem>(list);
 			this.PhotoItems.Clear();
 			foreach (PictureItem value in list)
 			{
@@ -938,7 +938,7 @@ namespace Collage
 			// shape.
 			foreach (object obj in this.PhotoItems)
 			{
-				((HexTilePattern)obj).c46d79acd3d42a9a96fddef60577dadf3_0 = null;
+				((HexTilePattern)obj).Placement = null;
 			}
 			this.ResetLayout();
 		}
@@ -974,7 +974,7 @@ namespace Collage
 					if (!old.IsPathEmpty() && old.PicturePath.Equals(text))
 					{
 						// Tiles are matched by path; with duplicate paths the last old match wins.
-						item.c46d79acd3d42a9a96fddef60577dadf3_0 = old.c46d79acd3d42a9a96fddef60577dadf3_0;
+						item.Placement = old.Placement;
 					}
 				}
 			}
@@ -1034,11 +1034,11 @@ namespace Collage
 			if (this.SelectedImageIndex >= 0)
 			{
 				PictureItem selected = (PictureItem)this.PhotoItems[this.SelectedImageIndex];
-				if (selected.c46d79acd3d42a9a96fddef60577dadf3_0 != null)
+				if (selected.Placement != null)
 				{
 					// The scale at press time is the baseline that the zoom ratio in OnMouseMove
 					// multiplies.
-					this.PatternScaleY = selected.c46d79acd3d42a9a96fddef60577dadf3_0.Scale;
+					this.PatternScaleY = selected.Placement.Scale;
 				}
 			}
 			// The picker under the press is remembered so that the release can be checked against
@@ -1065,7 +1065,7 @@ namespace Collage
 					// is measured from PressPoint against the press-time scale.
 					double x = this.CurrentPoint.X - this.PreviousPoint.X;
 					double y = this.CurrentPoint.Y - this.PreviousPoint.Y;
-					ImagePlacement placement = tile.c46d79acd3d42a9a96fddef60577dadf3_0;
+					ImagePlacement placement = tile.Placement;
 					BitmapImage image = this.GetImage(tile.PicturePath, false, -1);
 					if (placement == null)
 					{
@@ -1086,8 +1086,8 @@ namespace Collage
 					{
 						Rect patternBounds = tile.GetPatternBounds(gap, margin, cellSize, width, height, this.RowCount, this.ColumnCount, this.Shape);
 						Point center = new Point(patternBounds.X + patternBounds.Width / 2.0, patternBounds.Y + patternBounds.Height / 2.0);
-						double pressDistance = GeometryHelper.smethod_0(center, this.PressPoint);
-						double currentDistance = GeometryHelper.smethod_0(center, this.CurrentPoint);
+						double pressDistance = GeometryHelper.Distance(center, this.PressPoint);
+						double currentDistance = GeometryHelper.Distance(center, this.CurrentPoint);
 						// The new scale is the press-time scale times pressDistance /
 						// currentDistance, capped at 1. Example: a baseline of 0.8, a press 100 px
 						// from the centre and a pointer now 200 px away give 0.4. A pointer
@@ -1103,7 +1103,7 @@ namespace Collage
 					{
 						this.PatternScaleY = placement.Scale;
 					}
-					((PictureItem)this.PhotoItems[this.SelectedImageIndex]).c46d79acd3d42a9a96fddef60577dadf3_0 = placement;
+					((PictureItem)this.PhotoItems[this.SelectedImageIndex]).Placement = placement;
 				}
 			}
 		}
@@ -1127,11 +1127,11 @@ namespace Collage
 						{
 							HexTilePattern target = (HexTilePattern)this.PhotoItems[index];
 							string path = source.PicturePath;
-							ImagePlacement placement = source.c46d79acd3d42a9a96fddef60577dadf3_0;
+							ImagePlacement placement = source.Placement;
 							source.PicturePath = target.PicturePath;
-							source.c46d79acd3d42a9a96fddef60577dadf3_0 = target.c46d79acd3d42a9a96fddef60577dadf3_0;
+							source.Placement = target.Placement;
 							target.PicturePath = path;
-							target.c46d79acd3d42a9a96fddef60577dadf3_0 = placement;
+							target.Placement = placement;
 							this.SelectedImageIndex = index;
 						}
 					}
@@ -1139,10 +1139,10 @@ namespace Collage
 				this.UpdateLabelPosition(width, height);
 			}
 			this.CurrentDragMode = OneBasedLevel.Level15;
-			// method_28 runs only when press and release land on the same empty tile's picker.
+			// PickPicture runs only when press and release land on the same empty tile's picker.
 			if (this.PickerSelectedIndex >= 0 && this.PickerSelectedIndex == this.HitTestLabel(point, width, height))
 			{
-				this.OwnerWindow.method_28(this.PickerSelectedIndex);
+				this.OwnerWindow.PickPicture(this.PickerSelectedIndex);
 			}
 			this.PickerSelectedIndex = -1;
 		}

@@ -1,11 +1,10 @@
-using BrineRex.Classes;
 using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-namespace BrineRex
+namespace Collage
 {
     /// <summary>
     /// Interaction logic for RegisterWindow.xaml
@@ -37,21 +36,19 @@ namespace BrineRex
             // this refresh.
             messageLabel.Visibility = Visibility.Hidden;
 
-            if(ValidateLicense.hasExistingValidLicense())
+            if(Registration.GetSettings() != FontSizeOption.Size25)
             {
-                headlineLabel.Content = "ZalvoLio 5 [Registered]";
+                headlineLabel.Content = "ZalvoLio [Registered]";
                 mainMessageTextBlock.Text = "You are using a registered copy of ZalvoLio.\n\nYou can purchase another copy of ZalvoLio from our secure online store.";
                 registeredContinueButton.Visibility = Visibility.Visible;
                 registerButton.Visibility = Visibility.Collapsed;
                 registerNewCodeButton.Visibility = Visibility.Visible;
                 continueTrialButton.Visibility = Visibility.Collapsed;
             }
-            else if(ValidateLicense.isTrialExpired())
+            else if(Registration.IsTrialExpired())
             {
-                headlineLabel.Content = "ZalvoLio 5 [Trial Expired]";
-                // The trial length of 7 days also appears in the message below; change both
-                // together.
-                mainMessageTextBlock.Text = String.Format("Your {0} day trial period is over.You can now purchase a copy of ZalvoLio from our secure online store.\n\nIf you continue to use ZalvoLio in trial mode, the exported photos will have watermarks pasted on them.", 7);
+                headlineLabel.Content = "ZalvoLio [Trial Expired]";
+                mainMessageTextBlock.Text = String.Format("Your {0} day trial period is over.You can now purchase a copy of ZalvoLio from our secure online store.\n\nIf you continue to use ZalvoLio in trial mode, the exported photos will have watermarks pasted on them.", 30);
                 registeredContinueButton.Visibility = Visibility.Collapsed;
                 registerButton.Visibility = Visibility.Visible;
                 registerNewCodeButton.Visibility = Visibility.Collapsed;
@@ -59,8 +56,8 @@ namespace BrineRex
             }
             else
             {
-                headlineLabel.Content = "ZalvoLio 5 [Trial]";
-                mainMessageTextBlock.Text = String.Format("You are using a trial version of ZalvoLio. After the {0} day trial period is over, the exported photos will have watermarks pasted on them.\n\nIf you'd like to remove the trial limit, just purchase a copy of ZalvoLio from our secure online store.", 7);
+                headlineLabel.Content = "ZalvoLio [Trial]";
+                mainMessageTextBlock.Text = String.Format("You are using a trial version of ZalvoLio. After the {0} day trial period is over, the exported photos will have watermarks pasted on them.\n\nIf you'd like to remove the trial limit, just purchase a copy of ZalvoLio from our secure online store.", 30);
                 registeredContinueButton.Visibility = Visibility.Collapsed;
                 registerButton.Visibility = Visibility.Visible;
                 registerNewCodeButton.Visibility = Visibility.Collapsed;
@@ -75,7 +72,7 @@ namespace BrineRex
         /// </summary>
         private void registerApp(object sender, RoutedEventArgs e)
         {
-            if (ValidateLicense.validateLicenseAndStore(activationCodeTextBox.Text))
+            if (Registration.ValidateAndStoreRegCode(activationCodeTextBox.Text))
             {
                 updateUIAsPerLicenseState();
                 activationCodeTextBox.Text = "";
@@ -104,7 +101,7 @@ namespace BrineRex
         private void goToWebStore(object sender, RoutedEventArgs e)
         {
 			// Opens the store page in the default browser.
-			System.Diagnostics.Process.Start("http://sites.fastspring.com/zalvolio/product/BuyBrineRex?source=tcwindowsapp&utm_source=winapp&utm_medium=tc5winapp&utm_campaign=tc5winapp_purchasenow");
+			System.Diagnostics.Process.Start("https://www.photo-store.example/buy-windows.html?utm_source=winapp");
         }
     }
 }

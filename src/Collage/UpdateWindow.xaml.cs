@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-namespace BrineRex
+namespace Collage
 {
     /// <summary>
     /// Interaction logic for UpdateWindow.xaml
@@ -32,7 +32,7 @@ namespace BrineRex
         private void installUpdate(object sender, RoutedEventArgs e)
         {
             this.Close();
-            ((MainWindow)Owner).downloadUpdate();
+            ((MainWindow)Owner).DownloadUpdate();
         }
 
         private void remindMeLater(object sender, RoutedEventArgs e)

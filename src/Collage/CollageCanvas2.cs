@@ -1,17 +1,18 @@
 using System.Windows;
 using System.Windows.Media;
 
-namespace App.Layout
+namespace Collage
 {
     /// <summary>
-    /// Hosts preview visuals that the owner rebuilds on each render pass.
+    /// The main window's drawing surface: it hosts the visuals that the owner rebuilds on each
+    /// render pass.
     /// </summary>
-    public class PreviewHost : FrameworkElement
+    public class CollageCanvas2 : FrameworkElement
     {
-        public MainWindow2 Owner;
+        public MainWindow Owner;
         private VisualCollection visuals;
 
-        public PreviewHost()
+        public CollageCanvas2()
         {
             visuals = new VisualCollection(this);
         }
@@ -21,7 +22,7 @@ namespace App.Layout
             // Draws nothing until Owner is assigned.
             if (Owner != null)
             {
-                Owner.RenderPreview(visuals, ActualWidth, ActualHeight);
+                Owner.BuildVisuals(visuals, ActualWidth, ActualHeight);
             }
         }
 

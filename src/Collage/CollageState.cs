@@ -1,15 +1,15 @@
 using System.Collections.Generic;
 using System.Windows.Media.Imaging;
 
-namespace App.Layout
+namespace Collage
 {
     /// <summary>
     /// Groups named page bitmaps and one thumbnail under a key.
     /// </summary>
-    internal class ImageSet
+    internal class CollageState
     {
         public string Key;
-        public Dictionary<string, BitmapImage> Pages;
+        public Dictionary<string, BitmapImage> ImageCache;
         public BitmapImage Thumbnail;
     }
 }
