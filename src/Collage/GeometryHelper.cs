@@ -149,12 +149,15 @@ namespace Collage
         /// </summary>
         public static Rect smethod_1(IEnumerable points)
         {
-            Rect bounds = Rect.Empty;
+            double left = double.MaxValue, top = double.MaxValue, right = double.MinValue, bottom = double.MinValue;
             foreach (Point point in points)
             {
-                bounds.Union(point);
+                left = Math.Min(left, point.X);
+                top = Math.Min(top, point.Y);
+                right = Math.Max(right, point.X);
+                bottom = Math.Max(bottom, point.Y);
             }
-            return bounds;
+            return new Rect(left, top, right - left, bottom - top);
         }
 
         /// <summary>
