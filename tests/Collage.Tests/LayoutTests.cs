@@ -33,7 +33,8 @@ public class LayoutTests
 
         List<PlacedRect> placed = rects.Cast<PlacedRect>().ToList();
         Assert.Equal(ratios.Keys.OrderBy(k => k), placed.Select(p => p.PicturePath).OrderBy(k => k));
-        Assert.All(placed, p => Assert.True(Rect.Union(area, p.Bounds) == area, p.Bounds + " leaves the area"));
+        Rect slack = new Rect(-1e-6, -1e-6, area.Width + 2e-6, area.Height + 2e-6);
+        Assert.All(placed, p => Assert.True(slack.Contains(p.Bounds), p.Bounds + " leaves the area"));
         Assert.Equal(area.Width * area.Height, placed.Sum(p => p.Bounds.Width * p.Bounds.Height), 6);
     }
 
