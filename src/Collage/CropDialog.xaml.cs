@@ -97,9 +97,12 @@ namespace Collage
             visuals.Add(visual);
         }
 
+        /// <summary>
+        /// Keeps the frame no larger than the picture allows at its ratio, and inside the picture.
+        /// </summary>
         private void Refresh()
         {
-            this.placement.FitToBounds(this.image, this.aspect, 1.0);
+            this.placement.Scale = Math.Min(this.placement.Scale, this.GetMaxScale());
             this.placement.Shift(this.image, this.aspect, 1.0, 0.0, 0.0);
             this.previewCanvas.InvalidateVisual();
         }
