@@ -208,6 +208,23 @@ namespace Collage {
 		}
 
 
+		/// <summary>
+		/// Turns the page like MosaicLayout, but a frame holding pictures is rebuilt with
+		/// ResetLayout, so that its tiles stay FrameTiles around a centre.
+		/// </summary>
+		public override void SetOrientation(int orientation) {
+			ClearSelection();
+			if ((orientation == 0 && Height > Width) || (orientation == 1 && Height < Width)) {
+				int swap = Height;
+				Height = Width;
+				Width = swap;
+				if (ImageKeys.Count > 0) {
+					ResetLayout();
+				}
+			}
+		}
+
+
 		public void SwapWithCenter() {
 			if (SelectedImageIndex >= 0) {
 				FrameTile selected = (FrameTile) PhotoItems[SelectedImageIndex];

@@ -4,7 +4,8 @@ using System.Windows.Media.Imaging;
 namespace Collage
 {
     /// <summary>
-    /// Groups named page bitmaps and one thumbnail under a key.
+    /// One undo or redo step: the document as JSON in Key, a copy of its image cache, and its
+    /// background image in Thumbnail.
     /// </summary>
     internal class CollageState
     {

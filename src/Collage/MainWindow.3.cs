@@ -514,6 +514,7 @@ namespace Collage
             FlipVerticalButton.IsEnabled = document.IsImageSelected();
             ShapeComboBox.IsEnabled = document.IsImageSelected();
             StrokeButton.IsEnabled = document.IsImageSelected();
+            SetAsCenterButton.IsEnabled = document.IsImageSelected();
             ArrowButton.IsEnabled = document.IsImageSelected();
             SnapButton.IsEnabled = document.IsImageSelected();
             GridButton.IsEnabled = document.IsImageSelected();

@@ -610,41 +610,45 @@ namespace Collage {
                     StrokeButton.Click += cropSelected;
                     return;
                 case 155:
+                    SetAsCenterButton = (Button)target;
+                    SetAsCenterButton.Click += setSelectedPictureAsCenter;
+                    return;
+                case 156:
                     FillButton = (Button)target;
                     FillButton.Click += moveSelectedPictureUp;
                     return;
-                case 156:
+                case 157:
                     DashButton = (Button)target;
                     DashButton.Click += moveSelectedPictureDown;
                     return;
-                case 157:
+                case 158:
                     ArrowButton = (Button)target;
                     ArrowButton.Click += increaseSelectedInSize;
                     return;
-                case 158:
+                case 159:
                     SnapButton = (Button)target;
                     SnapButton.Click += decreaseSelectedInSize;
                     return;
-                case 159:
+                case 160:
                     GridButton = (Button)target;
                     GridButton.Click += rotateSelectedToZero;
                     return;
-                case 160:
+                case 161:
                     PrintButton = (Button)target;
                     PrintButton.Click += rotateSelectedAntiClockwise;
                     return;
-                case 161:
+                case 162:
                     ExportButton = (Button)target;
                     ExportButton.Click += rotateSelectedClockwise;
                     return;
-                case 162:
+                case 163:
                     FontComboBox = (ComboBox)target;
                     FontComboBox.SelectionChanged += shapeChangeSelected_SelectionChanged;
                     return;
-                case 163:
+                case 164:
                     canvasBorder = (Border)target;
                     return;
-                case 164:
+                case 165:
                     collageView = (CollageCanvas2)target;
                     collageView.MouseLeftButtonDown += onScreenDrawingView_MouseLeftButtonDown;
                     collageView.MouseMove += onScreenDrawingView_MouseMove;
@@ -652,34 +656,34 @@ namespace Collage {
                     collageView.MouseLeave += onScreenDrawingView_MouseLeave;
                     collageView.SizeChanged += myDrawingView_SizeChanged;
                     return;
-                case 165:
+                case 166:
                     toolBorder = (Border)target;
                     return;
-                case 166:
+                case 167:
                     ((Button)target).Click += ExportAsCmdExecuted;
                     return;
-                case 167:
+                case 168:
                     SnapCheckBox = (CheckBox)target;
                     SnapCheckBox.Checked += changeLockPictures;
                     SnapCheckBox.Unchecked += changeLockPictures;
                     return;
-                case 168:
+                case 169:
                     LockedCheckBox = (CheckBox)target;
                     LockedCheckBox.Checked += changeLockText;
                     LockedCheckBox.Unchecked += changeLockText;
                     return;
-                case 169:
+                case 170:
                     helpButton = (Button)target;
                     // This button shares PurchaseZalvoLio_Click with the menu item at id 19.
                     helpButton.Click += PurchaseZalvoLio_Click;
                     return;
-                case 170:
+                case 171:
                     statusBar = (StatusBar)target;
                     return;
-                case 171:
+                case 172:
                     progressBar = (ProgressBar)target;
                     return;
-                case 172:
+                case 173:
                     statusLabel = (Label)target;
                     return;
             }

@@ -163,6 +163,7 @@ namespace Collage
 		internal ComboBoxItem blendScreenItem;
 		internal ComboBoxItem blendOverlayItem;
 		internal Button StrokeButton;
+		internal Button SetAsCenterButton;
 		internal Button FillButton;
 		internal Button DashButton;
 		internal Button ArrowButton;

@@ -49,6 +49,7 @@ namespace Collage
 				FlipVerticalButton.Visibility = Visibility.Collapsed;
 				ShapeComboBox.Visibility = Visibility.Collapsed;
 				StrokeButton.Visibility = Visibility.Collapsed;
+				SetAsCenterButton.Visibility = Visibility.Collapsed;
 				ArrowButton.Visibility = Visibility.Collapsed;
 				SnapButton.Visibility = Visibility.Collapsed;
 				GridButton.Visibility = Visibility.Collapsed;
@@ -104,6 +105,7 @@ namespace Collage
 				FlipVerticalButton.Visibility = Visibility.Collapsed;
 				ShapeComboBox.Visibility = Visibility.Collapsed;
 				StrokeButton.Visibility = Visibility.Visible;
+				SetAsCenterButton.Visibility = Visibility.Collapsed;
 				ArrowButton.Visibility = Visibility.Visible;
 				SnapButton.Visibility = Visibility.Visible;
 				GridButton.Visibility = Visibility.Visible;
@@ -145,6 +147,7 @@ namespace Collage
 				FlipVerticalButton.Visibility = Visibility.Visible;
 				ShapeComboBox.Visibility = Visibility.Visible;
 				StrokeButton.Visibility = Visibility.Collapsed;
+				SetAsCenterButton.Visibility = Visibility.Collapsed;
 				ArrowButton.Visibility = Visibility.Collapsed;
 				SnapButton.Visibility = Visibility.Collapsed;
 				GridButton.Visibility = Visibility.Collapsed;
@@ -186,6 +189,7 @@ namespace Collage
 				FlipVerticalButton.Visibility = Visibility.Collapsed;
 				ShapeComboBox.Visibility = Visibility.Collapsed;
 				StrokeButton.Visibility = Visibility.Collapsed;
+				SetAsCenterButton.Visibility = Visibility.Collapsed;
 				ArrowButton.Visibility = Visibility.Collapsed;
 				SnapButton.Visibility = Visibility.Collapsed;
 				GridButton.Visibility = Visibility.Collapsed;
@@ -227,6 +231,7 @@ namespace Collage
 				FlipVerticalButton.Visibility = Visibility.Collapsed;
 				ShapeComboBox.Visibility = Visibility.Collapsed;
 				StrokeButton.Visibility = Visibility.Collapsed;
+				SetAsCenterButton.Visibility = Visibility.Collapsed;
 				ArrowButton.Visibility = Visibility.Collapsed;
 				SnapButton.Visibility = Visibility.Collapsed;
 				GridButton.Visibility = Visibility.Collapsed;
@@ -268,6 +273,7 @@ namespace Collage
 				FlipVerticalButton.Visibility = Visibility.Visible;
 				ShapeComboBox.Visibility = Visibility.Collapsed;
 				StrokeButton.Visibility = Visibility.Collapsed;
+				SetAsCenterButton.Visibility = Visibility.Visible;
 				ArrowButton.Visibility = Visibility.Collapsed;
 				SnapButton.Visibility = Visibility.Collapsed;
 				GridButton.Visibility = Visibility.Collapsed;
@@ -309,6 +315,7 @@ namespace Collage
 				FlipVerticalButton.Visibility = Visibility.Collapsed;
 				ShapeComboBox.Visibility = Visibility.Collapsed;
                 StrokeButton.Visibility = Visibility.Visible;
+                SetAsCenterButton.Visibility = Visibility.Collapsed;
 				ArrowButton.Visibility = Visibility.Collapsed;
 				SnapButton.Visibility = Visibility.Collapsed;
 				GridButton.Visibility = Visibility.Collapsed;

@@ -116,7 +116,7 @@ namespace Collage
         }
 
         /// <summary>
-        /// This is the inverse of valueToPixels. For the physical units res is a divisor; pixels
+        /// This is the inverse of ToPixels. For the physical units res is a divisor; pixels
         /// ignore it. An unknown unit gives -1.
         /// </summary>
         public static double FromPixels(int input, ScaleMode un, int res)

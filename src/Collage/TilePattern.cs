@@ -851,7 +851,7 @@ namespace Collage
 			{
 				list.Add((PictureItem)obj);
 			}
-			// smethod_30 reorders the tiles, and they are then assigned to usable positions in
+			// Shuffle reorders the tiles, and they are then assigned to usable positions in
 			// row-major order. The indexing assumes PhotoItems holds at least one tile per usable
 			// position.
 			list = GeometryHelper.Shuffle<PictureItem>(list);
