@@ -90,6 +90,7 @@ namespace App.Layout
 			{
 				SharedHolder17.cb7165ea8d6e2d44b82f0e32b5e976cf5(drawingContext, StaticHolder91.c1e2335350c6377d02a94d53c8e8c9c13(bounds, radius, radius));
 				SharedHolder27.cb7165ea8d6e2d44b82f0e32b5e976cf5(drawingContext, image, destRect);
+				ServiceHolder82.cb7165ea8d6e2d44b82f0e32b5e976cf5(drawingContext);
 			}
 		}
 
