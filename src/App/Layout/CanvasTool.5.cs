@@ -13,7 +13,7 @@ namespace App.Layout
     /// Base for canvas tools whose saved settings are read from a key/value record and whose image
     /// is drawn into a visual; subclasses supply the element type through CreateElement.
     /// </summary>
-    abstract class CanvasTool
+    abstract partial class CanvasTool
     {
         public ArrayList Items;
         public long CreatedTicks;
