@@ -24,12 +24,16 @@ namespace App.Layout
                 // the page order is otherwise kept.
                 layerSources = layerSources.Distinct().ToList();
 
-                // Sources are handed out by position over all elements, background layers
-                // included. Elements past the end of the distinct list get a null source.
+                // Sources are handed out by position over the non-background elements; background
+                // layers keep their own source. Elements past the end of the distinct list get a null source.
+                int next = 0;
                 for (int i = ConstantTable.GetInt32(13380); i < this.Elements.Count; i += ConstantTable.GetInt32(13384))
                 {
                     LayoutItem layer = (LayoutItem)this.Elements[i];
-                    layer.Source = i < layerSources.Count ? layerSources[i] : null;
+                    if (layer.IsBackgroundimage())
+                        continue;
+                    layer.Source = next < layerSources.Count ? layerSources[next] : null;
+                    next++;
                     // Clearing the image makes each layer reload from its reassigned source.
                     layer.Image = null;
                 }
