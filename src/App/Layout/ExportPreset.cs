@@ -258,7 +258,7 @@ namespace App.Layout
 
 					Stage savedUnit = (Stage)ConstantTable.GetInt(16944);
 					if (entry.ContainsKey(StringTable.Get(30172)))
-						savedUnit = (Stage)(long)entry[StringTable.Get(30172)];
+						savedUnit = (Stage)Convert.ToInt64(entry[StringTable.Get(30172)]);
 
 					bool isFixed = ConstantTable.GetInt(16948) != 0;
 					if (entry.ContainsKey(StringTable.Get(30181)))
