@@ -48,7 +48,7 @@ namespace App.Layout
             // them up through the same StringTable entries.
             var message = (string)SharedInstanceHolder18.Invoke(result, StringTable.Get(19644));
             var success = (bool)SharedInstanceHolder18.Invoke(result, StringTable.Get(19661));
-            var openAfterwards = (bool)SharedInstanceHolder18.Invoke(result, StringTable.Get(19684));
+            var openAfterwards = result.TryGetValue(StringTable.Get(19684), out var openValue) && openValue is bool open && open;
             var path = (string)SharedInstanceHolder18.Invoke(result, StringTable.Get(19699));
             if (success)
             {
@@ -344,8 +344,8 @@ namespace App.Layout
                     }
                 }
 
-                // The dictionary carries no open-afterwards flag from here, although
-                // OnFileCheckCompleted reads that key.
+                // The dictionary carries no open-afterwards flag from here, so OnFileCheckCompleted
+                // reads it as false.
                 SharedHolder05.Invoke(result, StringTable.Get(19661), success); //Whether the file could be written is the success flag
                 SharedHolder05.Invoke(result, StringTable.Get(19699), OutputPath);
 
