@@ -37,7 +37,9 @@ namespace App.Layout {
 							appcast.XmlResolver = null;
 							appcast.LoadXml(appcastDataUnsplit);
 							XmlNode appcastTop = appcast.SelectSingleNode("item");
-							XmlNode appcastItem = appcastTop.SelectSingleNode("sparkle:version");
+							XmlNamespaceManager appcastNamespaces = new XmlNamespaceManager(appcast.NameTable);
+							appcastNamespaces.AddNamespace("sparkle", appcastTop.GetNamespaceOfPrefix("sparkle"));
+							XmlNode appcastItem = appcastTop.SelectSingleNode("sparkle:version", appcastNamespaces);
 							string setupVersion = appcastItem.Attributes["sparkle:shortVersionString"].Value;
 							Logger.DebugOut("We are looking for : " + setupVersion);
 							installerPath = appcastItem.Attributes[StringTable.Get(9062)].Value;
