@@ -71,9 +71,8 @@ namespace App.Layout
 
             // now wire everything up
             int subscript1 = SingletonHolder18.Invoke(ServiceHolder16.Invoke(rootContainer), clipContainer);
-            // Added after clipContainer, so this drawing comes later among rootContainer's
-            // children.
-            int subscript2 = SingletonHolder18.Invoke(ServiceHolder16.Invoke(rootContainer), foregroundVisual2);
+            // Added inside clipContainer, so this drawing is cut to the fitted canvas.
+            int subscript2 = SingletonHolder18.Invoke(ServiceHolder16.Invoke(clipContainer), foregroundVisual2);
             int subscript3 = SingletonHolder18.Invoke(ServiceHolder16.Invoke(foregroundVisual), rootContainer);
             // Only foregroundVisual goes into the collection. The containers and the drawing reach
             // it through foregroundVisual.
