@@ -557,7 +557,7 @@ namespace App.Layout {
             GroupSizes.Clear();
             // The sizes are read as given and not checked against Elements here. RestoreState then
             // drops empty groups and rebalances.
-            if (sourceObject[StringTable.GetString(24916)] != null) {
+            if (((IDictionary)sourceObject).Contains(StringTable.GetString(24916)) && sourceObject[StringTable.GetString(24916)] != null) {
                 foreach (JValue item in (JArray)sourceObject[StringTable.GetString(24916)]) {
                     this.GroupSizes.Add(item.ToObject<int>());
                 }
@@ -791,13 +791,13 @@ namespace App.Layout {
                 if (margin > ConstantTable.GetDouble(10116)) {
                     DrawingVisual background = new DrawingVisual();
                     using (DrawingContext context = background.RenderOpen()) {
-                        context.DrawRoundedRectangle(new SolidColorBrush(Color.FromArgb((byte)(ConstantTable.GetDouble(10124) * opacity), BorderColor.R, BorderColor.G, BorderColor.B)), null, innerRect, radius, radius);
+                        context.DrawRoundedRectangle(new SolidColorBrush(Color.FromArgb((byte)(ConstantTable.GetDouble(10124) * opacity), BorderColor.R, BorderColor.G, BorderColor.B)), null, itemRect, radius, radius);
                     }
                     layer.Children.Add(background);
                 }
-                // The picture fills itemRect with corner radius minus margin. The background above
-                // is drawn on the smaller innerRect.
-                DrawImage(layer, setting.FileName, exporting, ConstantTable.GetInt(10132) != 0, itemRect, setting.Callback, opacity, radius - margin);
+                // The picture fills innerRect with corner radius minus margin. The background above
+                // is drawn on the larger itemRect.
+                DrawImage(layer, setting.FileName, exporting, ConstantTable.GetInt(10132) != 0, innerRect, setting.Callback, opacity, radius - margin);
                 if (!exporting && ActiveElement == i) {
                     activeRect = itemRect;
                     DrawingVisual highlight = new DrawingVisual();
