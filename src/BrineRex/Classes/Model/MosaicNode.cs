@@ -132,9 +132,9 @@ namespace BrineRex.Classes.Model
                 //now regenerating the random collage
                 MosaicNode bestVersion = MosaicNode.prepareFromNsImages(imageWidthToHeightDict);
                 bestVersion.improveTowards(targetRatio);
-                // currentVersion only changes to a tree closer to the target, so the same tree may
-                // be scored in several rounds.
-                if (Math.Abs(bestVersion.ratio - targetRatio) < Math.Abs(currentVersion.ratio - targetRatio))
+                // currentVersion only changes to a tree closer to the target or within 0.01 of it,
+                // so the same tree may be scored in several rounds.
+                if (Math.Abs(bestVersion.ratio - targetRatio) < 0.01 || Math.Abs(bestVersion.ratio - targetRatio) < Math.Abs(currentVersion.ratio - targetRatio))
                 {
                     currentVersion = bestVersion;
                 }
