@@ -511,6 +511,7 @@ namespace BrineRex.Classes.Model
             for (int index = 0; index < picturePositions.Count; index++)
             {
                 PilePosition pilePosition = (PilePosition)(picturePositions[index]);
+                opacity = 1;
 
                 // During a drag or scale on screen, only the photo directly above the selected one
                 // is dimmed to 0.65 opacity.
