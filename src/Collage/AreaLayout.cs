@@ -109,7 +109,7 @@ namespace Collage {
           }
           AreaLayout candidate = AreaLayout.CreateRandom(ratios);
           candidate.Optimize(target);
-          if (Math.Abs(candidate.Ratio - target) < Math.Abs(current.Ratio - target)) {
+          if (Math.Abs(candidate.Ratio - target) < 0.01 || Math.Abs(candidate.Ratio - target) < Math.Abs(current.Ratio - target)) {
             current = candidate;
           }
         }
