@@ -440,6 +440,7 @@ namespace Collage
             {
                 context.PushClip(new RectangleGeometry(target,radius,radius));
                 context.DrawImage(image, destination);
+                context.Pop();
             }
         }
 
