@@ -38,6 +38,7 @@ namespace Collage
         private ArrayList snapEdges;
         private bool isSnapped;
         private double snapValue;
+        private double dragEdge;
 
         public MosaicLayout()
         {
@@ -350,6 +351,7 @@ namespace Collage
         public void SnapLeftRightEdges(PlacedRect handleTile)
         {
             double x = handleTile.Bounds.X;
+            dragEdge = x;
             double bottom = handleTile.Bounds.Y + handleTile.Bounds.Height;
             double top = handleTile.Bounds.Y;
             ArrayList leftTiles = new ArrayList();
@@ -449,6 +451,7 @@ namespace Collage
         public void SnapTopBottomEdges(PlacedRect handleTile)
         {
             double y = handleTile.Bounds.Y;
+            dragEdge = y;
             double right = handleTile.Bounds.X + handleTile.Bounds.Width;
             double left = handleTile.Bounds.X;
             ArrayList aboveTiles = new ArrayList();
@@ -1438,9 +1441,10 @@ namespace Collage
             if (CurrentDragMode == OneBasedLevel.Level13)
             {
                 GeometryHelper.Log("Dragged TCResizeLeftRightHandle");
-                // Pointer movement since the last event, as a fraction of page width, because tile
-                // bounds are fractions too.
-                double deltaX = (CurrentPoint.X - PreviousPoint.X) / width;
+                // The unsnapped edge position follows the pointer as a fraction of page width,
+                // because tile bounds are fractions too; deltaX is its distance from the edge.
+                dragEdge += (CurrentPoint.X - PreviousPoint.X) / width;
+                double deltaX = dragEdge - ((PlacedRect)tilesRightOfHandle[0]).Bounds.X;
                 // Smallest tile width after the move; it starts at 1.0, the full page width.
                 double smallest = 1.0;
                 foreach (PlacedRect tile in tilesRightOfHandle)
@@ -1487,7 +1491,8 @@ namespace Collage
             {
                 // Vertical counterpart of the drag above, in fractions of page height; tile
                 // heights must stay above 0.06.
-                double deltaY = (CurrentPoint.Y - PreviousPoint.Y) / height;
+                dragEdge += (CurrentPoint.Y - PreviousPoint.Y) / height;
+                double deltaY = dragEdge - ((PlacedRect)tilesBelowHandle[0]).Bounds.Y;
                 double smallest = 1.0;
                 foreach (PlacedRect tile in tilesBelowHandle)
                 {
