@@ -458,9 +458,9 @@ namespace Collage
                     worker.ReportProgress((int)(progressStart + progressRange * ((double)i / (double)PhotoItems.Count)));
                 }
                 PipeSection section = (PipeSection)PhotoItems[i];
-                // While rotating, scaling or dragging, the item just above the selection is faded
-                // to 0.65 so the selection stays visible. Opacity is not reset inside the loop, so
-                // later items keep that value.
+                // While rotating, scaling or dragging, only the item just above the selection is
+                // faded to 0.65 so the selection stays visible.
+                opacity = 1.0;
                 if (SelectedImageIndex >= 0 && i != SelectedImageIndex && i == SelectedImageIndex + 1 && ((CurrentDragMode == OneBasedLevel.Level11 || CurrentDragMode == OneBasedLevel.Level12) || IsMouseDown) && !isFinalRender)
                 {
                     opacity = 0.65;
