@@ -799,7 +799,7 @@ namespace Collage
             // Counts are cleared even when the saved list is null, which leaves no strips.
             this.ItemCounts.Clear();
             JArray counts;
-            counts = (JArray)data["galimgcinli"];
+            counts = data.ContainsKey("galimgcinli") ? (JArray)data["galimgcinli"] : null;
             if (counts != null)
             {
                 foreach (JValue item in counts)
