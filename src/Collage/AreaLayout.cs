@@ -228,7 +228,7 @@ namespace Collage {
           if (Orientation == ToggleState.Off) {
             // Both branches give each child the same share. They differ only in which child comes
             // first.
-            if (GeometryHelper.smethod_26()) {
+            if (GeometryHelper.RandomBool()) {
               // Width splits in proportion to ratio, so ratios 1 and 3 give the left child 25%.
               leftRect = new Rect(bounds.X, bounds.Y, bounds.Width * (leftRatio / (leftRatio + rightRatio)), bounds.Height);
               rightRect = new Rect(bounds.X + leftRect.Width, bounds.Y, bounds.Width - leftRect.Width, bounds.Height);
@@ -239,7 +239,7 @@ namespace Collage {
             }
           }
           else {
-            if (GeometryHelper.smethod_26()) {
+            if (GeometryHelper.RandomBool()) {
               // Height splits in proportion to inverse ratio, because at equal width a narrower
               // child is taller.
               leftRect = new Rect(bounds.X, bounds.Y, bounds.Width, bounds.Height * (1.0 / leftRatio / (1.0 / leftRatio + 1.0 / rightRatio)));

@@ -74,7 +74,7 @@ namespace Collage
         /// Draws the picture dimmed, the part inside the frame's shape at full strength, and the
         /// frame's outline.
         /// </summary>
-        public void method_3(VisualCollection visuals, double width, double height)
+        public void BuildVisuals(VisualCollection visuals, double width, double height)
         {
             visuals.Clear();
             if (this.image == null || width <= 0 || height <= 0)

@@ -56,7 +56,7 @@ namespace Collage
                             width = Double.Parse(this.widthTextBox.Text.Trim());
                             int widthInPixels = PrintSize.ToPixels(width, this.unit, (int)resolution);
                             width = PrintSize.FromPixels(widthInPixels, newUnit, (int)resolution);
-                            this.widthTextBox.Text = GeometryHelper.smethod_41(width);
+                            this.widthTextBox.Text = PrintSize.formatToTwoDecimalPlaces(width);
                         }
                         catch (Exception) { }
 
@@ -65,7 +65,7 @@ namespace Collage
                             height = Double.Parse(this.heightTextBox.Text.Trim());
                             int heightInPixels = PrintSize.ToPixels(height, this.unit, (int)resolution);
                             height = PrintSize.FromPixels(heightInPixels, newUnit, (int)resolution);
-                            this.heightTextBox.Text = GeometryHelper.smethod_41(height);
+                            this.heightTextBox.Text = PrintSize.formatToTwoDecimalPlaces(height);
                         }
                         catch (Exception) { }
                     }
@@ -152,7 +152,7 @@ namespace Collage
                         else
                         {
                             if (this.unit != ScaleMode.Value3)
-                                this.errorText.Text = "Height should lie between " + GeometryHelper.smethod_41(minDimensionInCurrUnit) + " " + PrintSize.UnitName(this.unit) + " and " + GeometryHelper.smethod_41(maxDimensionInCurrUnit) + " " + PrintSize.UnitName(this.unit) + resolutionStr + editionNameStr;
+                                this.errorText.Text = "Height should lie between " + PrintSize.formatToTwoDecimalPlaces(minDimensionInCurrUnit) + " " + PrintSize.UnitName(this.unit) + " and " + PrintSize.formatToTwoDecimalPlaces(maxDimensionInCurrUnit) + " " + PrintSize.UnitName(this.unit) + resolutionStr + editionNameStr;
                             else
                                 this.errorText.Text = "Height should lie between " + 64 + "px and " + maxDimension + "px" + editionNameStr;
                             this.errorPanel.Visibility = Visibility.Visible;
@@ -162,7 +162,7 @@ namespace Collage
                     else
                     {
                         if (this.unit != ScaleMode.Value3)
-                            this.errorText.Text = "Width should lie between " + GeometryHelper.smethod_41(minDimensionInCurrentUnit) + " " + PrintSize.UnitName(this.unit) + " and " + GeometryHelper.smethod_41(maxDimensionInCurrentUnit) + " " + PrintSize.UnitName(this.unit) + resolutionStr + editionNameStr;
+                            this.errorText.Text = "Width should lie between " + PrintSize.formatToTwoDecimalPlaces(minDimensionInCurrentUnit) + " " + PrintSize.UnitName(this.unit) + " and " + PrintSize.formatToTwoDecimalPlaces(maxDimensionInCurrentUnit) + " " + PrintSize.UnitName(this.unit) + resolutionStr + editionNameStr;
                         else
                             this.errorText.Text = "Width should lie between " + 64 + "px and " + maxDimension + "px" + editionNameStr;
                         this.errorPanel.Visibility = Visibility.Visible;

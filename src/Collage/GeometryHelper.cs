@@ -108,10 +108,10 @@ namespace Collage
         /// </summary>
         public static int RandomSigned()
         {
-            return smethod_26() ? 1 : -1;
+            return RandomBool() ? 1 : -1;
         }
 
-        public static bool smethod_26()
+        public static bool RandomBool()
         {
             return random.Next(2) == 0;
         }
@@ -147,7 +147,7 @@ namespace Collage
         /// <summary>
         /// The smallest rect that holds all the points.
         /// </summary>
-        public static Rect smethod_1(IEnumerable points)
+        public static Rect GetBoundingRect(IEnumerable points)
         {
             double left = double.MaxValue, top = double.MaxValue, right = double.MinValue, bottom = double.MinValue;
             foreach (Point point in points)
@@ -203,7 +203,7 @@ namespace Collage
             {
                 points.Add(new Point(r.X + fractions[i] * r.Width, r.Y + fractions[i + 1] * r.Height));
             }
-            return smethod_37(points, 0.0);
+            return CreateRoundedPolygon(points, 0.0);
         }
 
         /// <summary>
@@ -243,7 +243,7 @@ namespace Collage
         /// A closed polygon through the points whose corners are rounded with the given radius,
         /// cut down where an edge is too short for it; a radius of zero or less keeps them sharp.
         /// </summary>
-        public static Geometry smethod_37(ArrayList points, double radius)
+        public static Geometry CreateRoundedPolygon(ArrayList points, double radius)
         {
             PathFigure figure = new PathFigure { IsClosed = true, IsFilled = true };
             int count = points.Count;
@@ -285,7 +285,7 @@ namespace Collage
         /// <summary>
         /// A postage-stamp outline: the rect with half-round notches cut along every side.
         /// </summary>
-        public static Geometry smethod_38(Rect r)
+        public static Geometry CreateStampOutline(Rect r)
         {
             double notch = Math.Max(1.0, Math.Min(r.Width, r.Height) / 40.0);
             Point[] corners = { r.TopLeft, r.TopRight, r.BottomRight, r.BottomLeft };
@@ -324,14 +324,6 @@ namespace Collage
                 default:
                     return Cursors.SizeWE;
             }
-        }
-
-        /// <summary>
-        /// Two decimals, truncated, as PrintSize shows sizes.
-        /// </summary>
-        public static string smethod_41(double number)
-        {
-            return PrintSize.formatToTwoDecimalPlaces(number);
         }
 
         public static Dictionary<object, object> ColorToDictionary(Color color)

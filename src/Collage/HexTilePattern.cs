@@ -24,7 +24,7 @@ namespace Collage
         public Rect GetTileBounds(double size, double width, double height, int columnCount, int rowCount, BorderKind shape)
         {
             ArrayList points=  GetTilePoints(size, width, height, columnCount, rowCount, shape);
-            Rect bounds = GeometryHelper.smethod_1(points);
+            Rect bounds = GeometryHelper.GetBoundingRect(points);
             return bounds;
         }
         public ArrayList GetTilePoints(double size, double width, double height, int columnCount, int rowCount, BorderKind shape)
@@ -192,13 +192,13 @@ namespace Collage
             if (shape == BorderKind.Value2)
             {
                 // Circles ignore cornerRadius and take the ellipse from the inset square's points.
-                result = new EllipseGeometry(GeometryHelper.smethod_1(points));
+                result = new EllipseGeometry(GeometryHelper.GetBoundingRect(points));
             }
             else
             {
                 // Only secondInset is taken off the radius. A negative result is passed on
                 // unchanged.
-                result = GeometryHelper.smethod_37(points, cornerRadius - secondInset);
+                result = GeometryHelper.CreateRoundedPolygon(points, cornerRadius - secondInset);
             }
             return result;
         }
@@ -209,11 +209,11 @@ namespace Collage
             Geometry result;
             if (shape == BorderKind.Value2)
             {
-                result = new EllipseGeometry(GeometryHelper.smethod_1(points));
+                result = new EllipseGeometry(GeometryHelper.GetBoundingRect(points));
             }
             else
             {
-                result = GeometryHelper.smethod_37(points, cornerRadius);
+                result = GeometryHelper.CreateRoundedPolygon(points, cornerRadius);
             }
             return result;
         }
@@ -221,7 +221,7 @@ namespace Collage
         public Rect GetPatternBounds(double firstInset, double secondInset, double size, double width, double height, int columnCount, int rowCount, BorderKind shape)
         {
             ArrayList points = this.GetDoubleInsetPoints(firstInset, secondInset, size, width, height, columnCount, rowCount, shape);
-            return GeometryHelper.smethod_1(points);
+            return GeometryHelper.GetBoundingRect(points);
         }
         public override Dictionary<object, object> WriteState(Dictionary<object, object> state)
         {

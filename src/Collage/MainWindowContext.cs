@@ -258,7 +258,7 @@ namespace Collage {
 				r.Height = r.Height + extra;
 			}
 			if (IsShaped()) {
-				g = GeometryHelper.smethod_38(r);
+				g = GeometryHelper.CreateStampOutline(r);
 			}
 			else
 				g = new RectangleGeometry(r);

@@ -27,7 +27,7 @@ namespace Collage
 
         public Rect GetBounds()
         {
-            return GeometryHelper.smethod_1(this.Vertices);
+            return GeometryHelper.GetBoundingRect(this.Vertices);
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace Collage
         public Geometry GetOutlineGeometry(double width, double height, double inset, double radius)
         {
             ArrayList arrayList = this.GetInsetVertices(width, height, inset);
-            return GeometryHelper.smethod_37(arrayList, radius);
+            return GeometryHelper.CreateRoundedPolygon(arrayList, radius);
         }
 
         /// <summary>
@@ -111,7 +111,7 @@ namespace Collage
             }
             Point center = new Point(sumX / (double)arrayList.Count, sumY / (double)arrayList.Count);
             Rect rect = new Rect(center.X - size.Width * 0.5, center.Y - size.Height * 0.5, size.Width, size.Height);
-            Geometry geometry = GeometryHelper.smethod_37(arrayList, 0.0);
+            Geometry geometry = GeometryHelper.CreateRoundedPolygon(arrayList, 0.0);
             if (geometry.FillContains(new Point(rect.X, rect.Y)) && geometry.FillContains(new Point(rect.X, rect.Y + rect.Height)) && geometry.FillContains(new Point(rect.X + rect.Width, rect.Y)) && geometry.FillContains(new Point(rect.X + rect.Width, rect.Y + rect.Height)))
             {
                 return rect;
@@ -126,7 +126,7 @@ namespace Collage
         public Geometry GetRoundedGeometry(double inset, double rounding, double radius, double width, double height)
         {
             ArrayList arrayList = this.GetRoundedVertices(width, height, inset, rounding);
-            return GeometryHelper.smethod_37(arrayList, radius - rounding);
+            return GeometryHelper.CreateRoundedPolygon(arrayList, radius - rounding);
         }
 
         /// <summary>
@@ -204,7 +204,7 @@ namespace Collage
         public Rect GetInsetBounds(double inset, double rounding, double width, double height)
         {
             ArrayList arrayList = this.GetRoundedVertices(width, height, inset, rounding);
-            return GeometryHelper.smethod_1(arrayList);
+            return GeometryHelper.GetBoundingRect(arrayList);
         }
 
         /// <summary>

@@ -14,18 +14,18 @@ namespace Collage
     public class PreviewCanvas : FrameworkElement
     {
         public CropDialog Renderer;
-        private VisualCollection visualCollection_0;
+        private VisualCollection visuals;
 
         public PreviewCanvas()
         {
-            this.visualCollection_0 = new VisualCollection(this);
+            this.visuals = new VisualCollection(this);
         }
 
         protected override void OnRender(System.Windows.Media.DrawingContext drawingContext)
         {
             if (Renderer != null)
             {
-                Renderer.method_3(this.visualCollection_0, this.ActualWidth, this.ActualHeight);
+                Renderer.BuildVisuals(this.visuals, this.ActualWidth, this.ActualHeight);
             }
         }
 
@@ -33,13 +33,13 @@ namespace Collage
         {
             get
             {
-                return this.visualCollection_0.Count;
+                return this.visuals.Count;
             }
         }
 
         protected override System.Windows.Media.Visual GetVisualChild(int index)
         {
-            return this.visualCollection_0[index];
+            return this.visuals[index];
         }
     }
 }
