@@ -118,8 +118,8 @@ namespace Collage {
 
 		public void PlaceImages(ArrayList keys, Dictionary<string, BitmapImage> images) {
 			foreach (string key in keys) {
-				// With a selection, the key replaces that tile's photo instead of adding a tile.
-				PictureItem selected = GetSelectedPhoto();
+				// While an empty tile is left, the key fills it instead of adding a tile.
+				PictureItem selected = GetSlotToFill();
 				if (selected != null) {
 					selected.PicturePath = key;
 					selected.Placement = null;

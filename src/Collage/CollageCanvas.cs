@@ -137,9 +137,9 @@ namespace Collage
             this.ScaleIconPosition = new Point(100.0, 10.0);
         }
 
-        public PictureItem GetSelectedPhoto()
+        public PictureItem GetSlotToFill()
         {
-            ArrayList list = this.GetLoadedPhotos();
+            ArrayList list = this.GetEmptySlots();
             foreach (PictureItem photo in list)
             {
                 if (photo.ToFill)
@@ -154,7 +154,7 @@ namespace Collage
             return null;
         }
 
-        public ArrayList GetLoadedPhotos()
+        public ArrayList GetEmptySlots()
         {
             ArrayList list = new ArrayList();
             foreach (PictureItem photo in this.PhotoItems)
@@ -1430,7 +1430,7 @@ namespace Collage
             }
         }
 
-        public void SetTextShadowY(double value)
+        public void SetTextOpacity(double value)
         {
             TextItem item = this.GetSelectedText();
             if (item != null)
@@ -1439,7 +1439,7 @@ namespace Collage
             }
         }
 
-        public void SetTextOutlineColor(Color color)
+        public void SetTextBackgroundColor(Color color)
         {
             TextItem item = this.GetSelectedText();
             if (item != null)
@@ -1448,7 +1448,7 @@ namespace Collage
             }
         }
 
-        public void SetTextOpacity(double value)
+        public void SetTextBackgroundOpacity(double value)
         {
             TextItem item = this.GetSelectedText();
             if (item != null)

@@ -281,7 +281,7 @@ namespace Collage
                 return;
             }
             MakeDocumentDirty(true, true, "textOpacityChanged");
-            document.SetTextShadowY(OpacitySlider.Value);
+            document.SetTextOpacity(OpacitySlider.Value);
             // The slider can raise ValueChanged while the XAML is still loading, before this field
             // is set.
             if (collageView != null)
@@ -297,7 +297,7 @@ namespace Collage
                 return;
             }
             MakeDocumentDirty(true, true, "textBackgroundOpacityChanged");
-            document.SetTextOpacity(BackgroundOpacitySlider.Value);
+            document.SetTextBackgroundOpacity(BackgroundOpacitySlider.Value);
             if (collageView != null)
             {
                 collageView.InvalidateVisual();

@@ -546,7 +546,7 @@ namespace Collage
             }
             foreach (string path in paths)
             {
-                PictureItem selected = GetSelectedPhoto();
+                PictureItem selected = GetSlotToFill();
                 if (selected != null)
                 {
                     selected.PicturePath = path;

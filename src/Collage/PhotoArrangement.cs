@@ -336,9 +336,9 @@ namespace Collage
             int gridSize = CeilingSquareRoot(total);
             foreach (string text in paths)
             {
-                // While a picture is selected, each path is written onto it in turn, so the last
-                // path stays on it; every path is still added to ImageKeys and the cache below.
-                PictureItem selected = GetSelectedPhoto();
+                // While an empty slot is left, the path goes into it; every path is still added
+                // to ImageKeys and the cache below.
+                PictureItem selected = GetSlotToFill();
                 if (selected != null)
                 {
                     selected.PicturePath = text;

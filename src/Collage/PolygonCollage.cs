@@ -342,9 +342,9 @@ internal class PolygonCollage : CollageCanvas
         // for each new name, add it to empty polygon list or add to the end
         foreach (string path in paths)
         {
-            // When a cell is selected, the path goes into that cell. Otherwise the largest cell is
+            // While an empty cell is left, the path goes into it. Otherwise the largest cell is
             // split and the new part takes the path, so each path adds one cell.
-            PolygonPicture polygon = (PolygonPicture)this.GetSelectedPhoto();
+            PolygonPicture polygon = (PolygonPicture)this.GetSlotToFill();
             if (polygon != null) // replace image in existing polygon
             {
                 polygon.PicturePath = path;

@@ -375,7 +375,7 @@ namespace Collage
 					foreach (object obj2 in moved)
 					{
 						HexTilePattern movedTile = (HexTilePattern)obj2;
-						PictureItem target = this.GetSelectedPhoto();
+						PictureItem target = this.GetSlotToFill();
 						target.PicturePath = movedTile.PicturePath;
 						target.Placement = movedTile.Placement;
 					}
@@ -582,7 +582,7 @@ namespace Collage
 				foreach (object obj in paths)
 				{
 					string path = (string)obj;
-					PictureItem item = this.GetSelectedPhoto();
+					PictureItem item = this.GetSlotToFill();
 					item.PicturePath = path;
 					// New photos start without a placement.
 					item.Placement = null;
@@ -966,7 +966,7 @@ namespace Collage
 			foreach (object obj2 in keys)
 			{
 				string text = (string)obj2;
-				PictureItem item = this.GetSelectedPhoto();
+				PictureItem item = this.GetSlotToFill();
 				item.PicturePath = text;
 				foreach (object obj3 in previous)
 				{
