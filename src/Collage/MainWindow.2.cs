@@ -30,46 +30,46 @@ namespace Collage
         {
             // Memory is released both before and after rendering at full size.
             GeometryHelper.ReleaseMemory();
-            string text = this.GetFileTypeName(this.cachedPath);
+            string fileType = this.GetFileTypeName(this.cachedPath);
             // A collage design file cannot be printed directly, so it is rendered as JPEG instead.
-            if (text.Equals("Collage Design (.zalvolio)"))
+            if (fileType.Equals("Collage Design (.zalvolio)"))
             {
-                text = "JPEG (.jpg)";
+                fileType = "JPEG (.jpg)";
             }
             string tempPath = Path.GetTempPath();
-            string text2 = "zalvolio-print-this-file";
+            string filePrefix = "zalvolio-print-this-file";
             Guid guid = Guid.NewGuid();
             // A new GUID gives each print job its own temp file name, so repeated or overlapping
             // prints do not overwrite each other.
-            string text3 = tempPath + text2 + guid.ToString();
-            string text4 = null;
-            if (text.Equals("JPEG (.jpg)"))
+            string tempFile = tempPath + filePrefix + guid.ToString();
+            string extension = null;
+            if (fileType.Equals("JPEG (.jpg)"))
             {
-                text4 = ".jpg";
+                extension = ".jpg";
             }
-            else if (text.Equals("PNG (.png)"))
+            else if (fileType.Equals("PNG (.png)"))
             {
-                text4 = ".png";
+                extension = ".png";
             }
-            else if (text.Equals("TIFF (.tiff)"))
+            else if (fileType.Equals("TIFF (.tiff)"))
             {
-                text4 = ".tiff";
+                extension = ".tiff";
             }
-            // If the type is none of the three listed, text4 is still null and the file gets no
+            // If the type is none of the three listed, extension is still null and the file gets no
             // extension.
-            text3 += text4;
+            tempFile += extension;
             FileStream fileStream = null;
-            bool flag = false;
+            bool written = false;
             try
             {
-                BitmapEncoder bitmapEncoder = this.EncodeCollage(text, 1.0, width, height, false);
-                fileStream = new FileStream(text3, FileMode.Create);
+                BitmapEncoder bitmapEncoder = this.EncodeCollage(fileType, 1.0, width, height, false);
+                fileStream = new FileStream(tempFile, FileMode.Create);
                 bitmapEncoder.Save(fileStream);
-                flag = true;
+                written = true;
             }
             catch (Exception)
             {
-                flag = false;
+                written = false;
             }
             finally
             {
@@ -81,9 +81,9 @@ namespace Collage
                 }
             }
             GeometryHelper.ReleaseMemory();
-            if (flag)
+            if (written)
             {
-                return text3;
+                return tempFile;
             }
             return null;
         }
@@ -130,11 +130,8 @@ namespace Collage
             openFileDialog.DereferenceLinks = true;
             openFileDialog.Multiselect = true;
             openFileDialog.ValidateNames = true;
-            bool? flag = openFileDialog.ShowDialog();
-            bool? flag2 = flag;
-            bool flag3 = true;
             // True only when the dialog returned true; false and null are both treated as cancel.
-            if (((flag2.GetValueOrDefault() == flag3) & flag2 != null) && openFileDialog.FileNames.Length > 0)
+            if (openFileDialog.ShowDialog() == true && openFileDialog.FileNames.Length > 0)
             {
                 this.AddImagesFromPaths(openFileDialog.FileNames);
             }
@@ -421,10 +418,9 @@ namespace Collage
 			ColorPickerDialog colorPickerDialog = new ColorPickerDialog();
 			colorPickerDialog.StartingColor = document.BackgroundColor;
 			colorPickerDialog.Owner = this;
-			bool? flag = colorPickerDialog.ShowDialog();
 			// ShowDialog returns null or false on cancel; only true applies the color. The refresh
 			// below runs in both cases.
-			if (flag.HasValue && flag.Value)
+			if (colorPickerDialog.ShowDialog() == true)
 			{
 				this.document.BackgroundColor = colorPickerDialog.SelectedColor;
 				// A chosen color replaces any background image.
@@ -449,8 +445,7 @@ namespace Collage
 			ColorPickerDialog colorPickerDialog = new ColorPickerDialog();
 			colorPickerDialog.StartingColor = document.BorderColor;
 			colorPickerDialog.Owner = this;
-			bool? flag = colorPickerDialog.ShowDialog();
-			if (flag.HasValue && flag.Value)
+			if (colorPickerDialog.ShowDialog() == true)
 			{
 				this.document.BorderColor = colorPickerDialog.SelectedColor;
 				this.collageView.InvalidateVisual();
@@ -480,10 +475,7 @@ namespace Collage
 			openFileDialog.DereferenceLinks = true;
 			openFileDialog.Multiselect = false;
 			openFileDialog.ValidateNames = true;
-			bool? flag = openFileDialog.ShowDialog();
-			bool? flag2 = flag;
-			bool flag3 = true;
-			if (((flag2.GetValueOrDefault() == flag3) & flag2 != null) && openFileDialog.FileNames.Length > 0)
+			if (openFileDialog.ShowDialog() == true && openFileDialog.FileNames.Length > 0)
 			{
 				string str = openFileDialog.FileName;
 
@@ -523,10 +515,7 @@ namespace Collage
 			openFileDialog.DereferenceLinks = true;
 			openFileDialog.Multiselect = false;
 			openFileDialog.ValidateNames = true;
-			bool? flag = openFileDialog.ShowDialog();
-			bool? flag2 = flag;
-			bool flag3 = true;
-			if (((flag2.GetValueOrDefault() == flag3) & flag2 != null) && openFileDialog.FileNames.Length > 0)
+			if (openFileDialog.ShowDialog() == true && openFileDialog.FileNames.Length > 0)
 			{
 				string fileName = openFileDialog.FileName;
 				this.ApplyPicture(fileName, index);
@@ -730,11 +719,9 @@ namespace Collage
 		{
 			CustomSizeWindow dialog = new CustomSizeWindow(this.document.Width, this.document.Height, this.document.Resolution);
 			dialog.Owner = this;
-			bool? flag = dialog.ShowDialog();
-			bool flag2 = true;
 			// Refresh only when the dialog was cancelled or closed (false or null), so the
 			// controls show the unchanged document again. An accepted dialog does no refresh here.
-			if (!(flag.GetValueOrDefault() == flag2 & flag.HasValue))
+			if (dialog.ShowDialog() != true)
 			{
 				this.RefreshProperties();
                 this.RefreshControls();
@@ -747,7 +734,7 @@ namespace Collage
 			this.MakeDocumentDirty(true, false, "changeCollageSizeTo");
 			// The old height must be read before ApplyDimensions replaces it, because the row
 			// scaling below divides the new height by it.
-			double num = this.document.Height;
+			double oldHeight = this.document.Height;
 			this.document.ApplyDimensions(size);
 			// Only a tiled background with a set row count is rescaled; a count of -1 means unset
 			// and stays as it is.
@@ -756,7 +743,7 @@ namespace Collage
                 // Scale the tiled row count by the height ratio, truncating toward zero. For
                 // example, 4 rows at height 1200 resized to 1800 gives 4 * 1.5 = 6 rows; 1 row at
                 // 1200 resized to 500 gives 0.41, which truncates to 0 and is reset to -1 below.
-                this.document.BackgroundImageRows = (int)((double)this.document.BackgroundImageRows * ((double)this.document.Height * 1.0 / num));
+                this.document.BackgroundImageRows = (int)((double)this.document.BackgroundImageRows * ((double)this.document.Height * 1.0 / oldHeight));
 				if (this.document.BackgroundImageRows <= 0)
 				{
 					this.document.BackgroundImageRows = -1;

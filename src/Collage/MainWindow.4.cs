@@ -145,11 +145,11 @@ namespace Collage
 
 		private MessageBoxResult ConfirmSaveChanges()
 		{
-			string text = "Save changes to " + this.GetDisplayFileName() + "?";
+			string message = "Save changes to " + this.GetDisplayFileName() + "?";
 			string caption = "ZalvoLio";
 			MessageBoxButton button = MessageBoxButton.YesNoCancel;
 			MessageBoxImage icon = MessageBoxImage.Exclamation;
-			return MessageBox.Show(this, text, caption, button, icon);
+			return MessageBox.Show(this, message, caption, button, icon);
 		}
 
 		private void NewCmdExecuted(object sender, ExecutedRoutedEventArgs e)
@@ -173,11 +173,8 @@ namespace Collage
 			openFileDialog.DereferenceLinks = true;
 			openFileDialog.Multiselect = false;
 			openFileDialog.ValidateNames = true;
-			bool? valueOrDefault = openFileDialog.ShowDialog();
-			bool? flag = valueOrDefault;
-			bool flag2 = true;
 			// ShowDialog returns a nullable bool. Only true proceeds; false and null both abandon.
-			if ((flag.GetValueOrDefault() == flag2 & flag != null) && openFileDialog.FileNames.Length != 0)
+			if (openFileDialog.ShowDialog() == true && openFileDialog.FileNames.Length != 0)
 			{
 				string location = Assembly.GetExecutingAssembly().Location;
 				GeometryHelper.Log("exepath:" + location);
@@ -218,32 +215,32 @@ namespace Collage
 			{
 				return "JPEG (.jpg)";
 			}
-			string text = Path.GetExtension(filePath).ToLower();
-			string text2 = null;
-			if (!".jpg".Equals(text) && !".jpeg".Equals(text))
+			string extension = Path.GetExtension(filePath).ToLower();
+			string typeName = null;
+			if (!".jpg".Equals(extension) && !".jpeg".Equals(extension))
 			{
-				if (".png".Equals(text))
+				if (".png".Equals(extension))
 				{
-					text2 = "PNG (.png)";
+					typeName = "PNG (.png)";
 				}
-				else if (".tiff".Equals(text) || ".tif".Equals(text))
+				else if (".tiff".Equals(extension) || ".tif".Equals(extension))
 				{
-					text2 = "TIFF (.tiff)";
+					typeName = "TIFF (.tiff)";
 				}
-				else if (".zalvolio".Equals(text))
+				else if (".zalvolio".Equals(extension))
 				{
-					text2 = "Collage Design (.zalvolio)";
+					typeName = "Collage Design (.zalvolio)";
 				}
 				else
 				{
-					text2 = "JPEG (.jpg)";
+					typeName = "JPEG (.jpg)";
 				}
 			}
 			else
 			{
-				text2 = "JPEG (.jpg)";
+				typeName = "JPEG (.jpg)";
 			}
-			return text2;
+			return typeName;
 		}
 
 		private void SaveToFile(string filePath)
@@ -268,22 +265,19 @@ namespace Collage
 			exportJob.Owner = this;
 			exportJob.FilePath = filePath;
 			exportJob.ToPrint = forPrinting;
-			string text = this.GetFileTypeName(exportJob.FilePath);
+			string fileType = this.GetFileTypeName(exportJob.FilePath);
 			// The 12000-pixel limit applies only to PNG and TIFF. JPEG, and any path that maps to
 			// JPEG, goes on to the strip writer.
-			if (!text.Equals("PNG (.png)") && !text.Equals("TIFF (.tiff)") || (this.document.Width <= 12000 && this.document.Height <= 12000))
+			if (!fileType.Equals("PNG (.png)") && !fileType.Equals("TIFF (.tiff)") || (this.document.Width <= 12000 && this.document.Height <= 12000))
 			{
 				exportJob.Dpi = 1.0;
-				if (text.Equals("JPEG (.jpg)"))
+				if (fileType.Equals("JPEG (.jpg)"))
 				{
 					JpegQualityDialog qualityDialog = new JpegQualityDialog();
 					qualityDialog.Owner = this;
-					bool? valueOrDefault = qualityDialog.ShowDialog();
-					bool? flag = valueOrDefault;
-					bool flag2 = true;
 					// Cancelling or closing the quality dialog abandons the export before any
 					// progress is shown.
-					if (flag.GetValueOrDefault() == flag2 & flag != null)
+					if (qualityDialog.ShowDialog() == true)
 					{
 						exportJob.Dpi = (double)qualityDialog.Quality;
 					}
@@ -303,17 +297,17 @@ namespace Collage
 					// The result is expected to be a dictionary with the keys saveSuccess, toPrint
 					// and filename.
 					Dictionary<string, object> dictionary = (Dictionary<string, object>)e.Result;
-					bool flag3 = (bool)dictionary["saveSuccess"];
+					bool saveSuccess = (bool)dictionary["saveSuccess"];
 					bool toPrint = (bool)dictionary["toPrint"];
-					string text3 = (string)dictionary["filename"];
-					if (flag3)
+					string fileName = (string)dictionary["filename"];
+					if (saveSuccess)
 					{
 						this.HideProgress("Exported Successfully");
 						if (toPrint)
 						{
 							// When printing, the exported file is opened with its associated
 							// application, which does the actual printing.
-							Process.Start(text3);
+							Process.Start(fileName);
 						}
 					}
 					else
@@ -561,10 +555,7 @@ namespace Collage
 			saveFileDialog.DereferenceLinks = true;
 			saveFileDialog.ValidateNames = true;
 			saveFileDialog.AddExtension = true;
-			bool? valueOrDefault = saveFileDialog.ShowDialog();
-			bool? flag = valueOrDefault;
-			bool flag2 = true;
-			if (flag.GetValueOrDefault() == flag2 & flag != null)
+			if (saveFileDialog.ShowDialog() == true)
 			{
 				this.ExportToFile(saveFileDialog.FileName, false);
 			}
@@ -590,10 +581,7 @@ namespace Collage
 			saveFileDialog.DereferenceLinks = true;
 			saveFileDialog.ValidateNames = true;
 			saveFileDialog.AddExtension = true;
-			bool? valueOrDefault = saveFileDialog.ShowDialog();
-			bool? flag = valueOrDefault;
-			bool flag2 = true;
-			if (flag.GetValueOrDefault() == flag2 & flag != null)
+			if (saveFileDialog.ShowDialog() == true)
 			{
 				this.SaveToFile(saveFileDialog.FileName);
 			}
@@ -614,8 +602,8 @@ namespace Collage
 			}
 			// Each print gets a unique temporary file name. The name always ends in .jpg, so
 			// printing also asks for JPEG quality.
-			string text = Path.GetTempPath() + "ZalvoLio-print-this-file-" + Guid.NewGuid().ToString() + ".jpg";
-			this.ExportToFile(text, true);
+			string tempFile = Path.GetTempPath() + "ZalvoLio-print-this-file-" + Guid.NewGuid().ToString() + ".jpg";
+			this.ExportToFile(tempFile, true);
 		}
 
 		private void CloseCmdExecuted(object sender, ExecutedRoutedEventArgs e)
