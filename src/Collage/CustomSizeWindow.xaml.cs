@@ -12,7 +12,7 @@ namespace Collage
         public CustomSizeWindow(int width, int height, int resolution)
         {
             this.InitializeComponent();
-            this.unit = ScaleMode.Value3;
+            this.unit = ScaleMode.Pixels;
             this.unitComboBox.SelectedIndex = 3;
             this.widthTextBox.Text = "" + width;
             this.heightTextBox.Text = "" + height;
@@ -22,22 +22,22 @@ namespace Collage
 
         private void changeUnit(object sender, SelectionChangedEventArgs e)
         {
-            ScaleMode newUnit = ScaleMode.Value3;
+            ScaleMode newUnit = ScaleMode.Pixels;
             if (this.unitComboBox.SelectedIndex == 0)
             {
-                newUnit = ScaleMode.Value0;
+                newUnit = ScaleMode.Inches;
             }
             else if (this.unitComboBox.SelectedIndex == 1)
             {
-                newUnit = ScaleMode.Value1;
+                newUnit = ScaleMode.Centimeters;
             }
             else if (this.unitComboBox.SelectedIndex == 2)
             {
-                newUnit = ScaleMode.Value2;
+                newUnit = ScaleMode.Millimeters;
             }
             else if (this.unitComboBox.SelectedIndex == 3)
             {
-                newUnit = ScaleMode.Value3;
+                newUnit = ScaleMode.Pixels;
             }
 
             if (newUnit != this.unit)
@@ -151,7 +151,7 @@ namespace Collage
                         }
                         else
                         {
-                            if (this.unit != ScaleMode.Value3)
+                            if (this.unit != ScaleMode.Pixels)
                                 this.errorText.Text = "Height should lie between " + PrintSize.formatToTwoDecimalPlaces(minDimensionInCurrUnit) + " " + PrintSize.UnitName(this.unit) + " and " + PrintSize.formatToTwoDecimalPlaces(maxDimensionInCurrUnit) + " " + PrintSize.UnitName(this.unit) + resolutionStr + editionNameStr;
                             else
                                 this.errorText.Text = "Height should lie between " + 64 + "px and " + maxDimension + "px" + editionNameStr;
@@ -161,7 +161,7 @@ namespace Collage
                     }
                     else
                     {
-                        if (this.unit != ScaleMode.Value3)
+                        if (this.unit != ScaleMode.Pixels)
                             this.errorText.Text = "Width should lie between " + PrintSize.formatToTwoDecimalPlaces(minDimensionInCurrentUnit) + " " + PrintSize.UnitName(this.unit) + " and " + PrintSize.formatToTwoDecimalPlaces(maxDimensionInCurrentUnit) + " " + PrintSize.UnitName(this.unit) + resolutionStr + editionNameStr;
                         else
                             this.errorText.Text = "Width should lie between " + 64 + "px and " + maxDimension + "px" + editionNameStr;

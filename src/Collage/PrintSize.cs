@@ -55,7 +55,7 @@ namespace Collage
                 else
                 {
                     string mainPart = null;
-                    if (unit == ScaleMode.Value3)
+                    if (unit == ScaleMode.Pixels)
                     {
                         mainPart = string.Format("{0} X {1} {2}", PixelWidth, PixelHeight, UnitName(unit));
                     }
@@ -100,15 +100,15 @@ namespace Collage
         {
             switch (un)
             {
-                case ScaleMode.Value0:
+                case ScaleMode.Inches:
                     // 4 inches at 96 gives 384.
                     return (int) (input*res);
-                case ScaleMode.Value1:
+                case ScaleMode.Centimeters:
                     // 0.393700787 inches per centimetre.
                     return (int) (input*0.393700787*res);
-                case ScaleMode.Value2:
+                case ScaleMode.Millimeters:
                     return (int) (input*0.0393700787*res);
-                case ScaleMode.Value3:
+                case ScaleMode.Pixels:
                     return (int) (input);
                 default:
                     return -1;
@@ -123,13 +123,13 @@ namespace Collage
         {
             switch (un)
             {
-                case ScaleMode.Value0:
+                case ScaleMode.Inches:
                     return ((double) input/(double) res);
-                case ScaleMode.Value1:
+                case ScaleMode.Centimeters:
                     return input/(0.393700787*res);
-                case ScaleMode.Value2:
+                case ScaleMode.Millimeters:
                     return input/(0.0393700787*res);
-                case ScaleMode.Value3:
+                case ScaleMode.Pixels:
                     return input;
                 default:
                     return -1;
@@ -140,13 +140,13 @@ namespace Collage
         {
             switch (un)
             {
-                case ScaleMode.Value0:
+                case ScaleMode.Inches:
                     return "inches";
-                case ScaleMode.Value1:
+                case ScaleMode.Centimeters:
                     return "cm";
-                case ScaleMode.Value2:
+                case ScaleMode.Millimeters:
                     return "mm";
-                case ScaleMode.Value3:
+                case ScaleMode.Pixels:
                     return "pixels";
                 default:
                     return "";
@@ -169,35 +169,35 @@ namespace Collage
             // 1122 pixels.
             return new ArrayList(new[]
                 {
-                    new PrintSize(2, 3, ScaleMode.Value0, 96, false, "2 X 3 Wallet (Small)"),
-                    new PrintSize(2.5, 3.5, ScaleMode.Value0, 96, false, "2.5 X 3.5 Wallet"),
-                    new PrintSize(3, 5, ScaleMode.Value0, 96, false, "3 X 5"),
-                    new PrintSize(4, 6, ScaleMode.Value0, 96, false, "4 X 6 Postcard"),
-                    new PrintSize(6, 6, ScaleMode.Value0, 96, false, "6 X 6 Square"),
-                    new PrintSize(5, 7, ScaleMode.Value0, 96, false, "5 X 7"),
-                    new PrintSize(6, 8, ScaleMode.Value0, 96, false, "6 X 8"),
-                    new PrintSize(8, 10, ScaleMode.Value0, 96, false, "8 X 10"),
-                    new PrintSize(8, 12, ScaleMode.Value0, 96, false, "8 X 12"),
-                    new PrintSize(12, 12, ScaleMode.Value0, 96, false, "12 X 12 Square"),
-                    new PrintSize(11, 14, ScaleMode.Value0, 96, false, "11 X 14"),
-                    new PrintSize(12, 16, ScaleMode.Value0, 96, false, "12 X 16"),
-                    new PrintSize(16, 20, ScaleMode.Value0, 96, false, "16 X 20"),
-                    new PrintSize(18, 24, ScaleMode.Value0, 96, false, "18 X 24"),
-                    new PrintSize(20, 30, ScaleMode.Value0, 96, false, "20 X 30 Poster"),
-                    new PrintSize(2553, 945, ScaleMode.Value3, 96, true, "Facebook Cover Photo"),
-                    new PrintSize(3000, 1000, ScaleMode.Value3, 96, true, "Twitter Header Photo"),
-                    new PrintSize(2048, 2048, ScaleMode.Value3, 96, false, "Instagram"),
-                    new PrintSize(8.5, 11, ScaleMode.Value0, 96, false, "US Letter (8.5 X 11 inches)"),
-                    new PrintSize(8.5, 14, ScaleMode.Value0, 96, false, "US Legal (8.5 X 14 inches)"),
-                    new PrintSize(105, 148, ScaleMode.Value2, 96, false, "A6"),
-                    new PrintSize(148, 210, ScaleMode.Value2, 96, false, "A5"),
-                    new PrintSize(210, 297, ScaleMode.Value2, 96, false, "A4"),
-                    new PrintSize(297, 420, ScaleMode.Value2, 96, false, "A3"),
-                    new PrintSize(11, 17, ScaleMode.Value0, 96, false, "Tabloid (11 X 17 inches)"),
-                    new PrintSize(12, 18, ScaleMode.Value0, 96, false, "Tabloid Oversize (12 X 18 inches)"),
-                    new PrintSize(6, 12, ScaleMode.Value0, 96, false, "6 X 12 (Panorama 2:1)"),
-                    new PrintSize(6, 18, ScaleMode.Value0, 96, false, "6 X 18 (Panorama 3:1)"),
-                    new PrintSize(6, 24, ScaleMode.Value0, 96, false, "6 X 24 (Panorama 4:1)"),
+                    new PrintSize(2, 3, ScaleMode.Inches, 96, false, "2 X 3 Wallet (Small)"),
+                    new PrintSize(2.5, 3.5, ScaleMode.Inches, 96, false, "2.5 X 3.5 Wallet"),
+                    new PrintSize(3, 5, ScaleMode.Inches, 96, false, "3 X 5"),
+                    new PrintSize(4, 6, ScaleMode.Inches, 96, false, "4 X 6 Postcard"),
+                    new PrintSize(6, 6, ScaleMode.Inches, 96, false, "6 X 6 Square"),
+                    new PrintSize(5, 7, ScaleMode.Inches, 96, false, "5 X 7"),
+                    new PrintSize(6, 8, ScaleMode.Inches, 96, false, "6 X 8"),
+                    new PrintSize(8, 10, ScaleMode.Inches, 96, false, "8 X 10"),
+                    new PrintSize(8, 12, ScaleMode.Inches, 96, false, "8 X 12"),
+                    new PrintSize(12, 12, ScaleMode.Inches, 96, false, "12 X 12 Square"),
+                    new PrintSize(11, 14, ScaleMode.Inches, 96, false, "11 X 14"),
+                    new PrintSize(12, 16, ScaleMode.Inches, 96, false, "12 X 16"),
+                    new PrintSize(16, 20, ScaleMode.Inches, 96, false, "16 X 20"),
+                    new PrintSize(18, 24, ScaleMode.Inches, 96, false, "18 X 24"),
+                    new PrintSize(20, 30, ScaleMode.Inches, 96, false, "20 X 30 Poster"),
+                    new PrintSize(2553, 945, ScaleMode.Pixels, 96, true, "Facebook Cover Photo"),
+                    new PrintSize(3000, 1000, ScaleMode.Pixels, 96, true, "Twitter Header Photo"),
+                    new PrintSize(2048, 2048, ScaleMode.Pixels, 96, false, "Instagram"),
+                    new PrintSize(8.5, 11, ScaleMode.Inches, 96, false, "US Letter (8.5 X 11 inches)"),
+                    new PrintSize(8.5, 14, ScaleMode.Inches, 96, false, "US Legal (8.5 X 14 inches)"),
+                    new PrintSize(105, 148, ScaleMode.Millimeters, 96, false, "A6"),
+                    new PrintSize(148, 210, ScaleMode.Millimeters, 96, false, "A5"),
+                    new PrintSize(210, 297, ScaleMode.Millimeters, 96, false, "A4"),
+                    new PrintSize(297, 420, ScaleMode.Millimeters, 96, false, "A3"),
+                    new PrintSize(11, 17, ScaleMode.Inches, 96, false, "Tabloid (11 X 17 inches)"),
+                    new PrintSize(12, 18, ScaleMode.Inches, 96, false, "Tabloid Oversize (12 X 18 inches)"),
+                    new PrintSize(6, 12, ScaleMode.Inches, 96, false, "6 X 12 (Panorama 2:1)"),
+                    new PrintSize(6, 18, ScaleMode.Inches, 96, false, "6 X 18 (Panorama 3:1)"),
+                    new PrintSize(6, 24, ScaleMode.Inches, 96, false, "6 X 24 (Panorama 4:1)"),
                 });
         }
 
@@ -233,7 +233,7 @@ namespace Collage
             ArrayList sizes = standardSizes();
             sizes.AddRange(deviceDependantSizes());
             sizes.AddRange(userDefinedSizes());
-            PrintSize customSizeCommand = new PrintSize(0, 0, ScaleMode.Value3, 96, false, null);
+            PrintSize customSizeCommand = new PrintSize(0, 0, ScaleMode.Pixels, 96, false, null);
             customSizeCommand.IsCustomSize = true;
             sizes.Add(customSizeCommand);
             return sizes;

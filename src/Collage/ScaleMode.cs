@@ -3,11 +3,11 @@ namespace Collage
     public enum ScaleMode
     {
         /// <summary>
-        /// Zero, so default(ScaleMode) and unset fields read as Value0 (inches; then cm, mm, pixels).
+        /// Zero, so default(ScaleMode) and unset fields read as Inches.
         /// </summary>
-        Value0 = 0,
-        Value1 = 1,
-        Value2 = 2,
-        Value3 = 3,
+        Inches = 0,
+        Centimeters = 1,
+        Millimeters = 2,
+        Pixels = 3,
     }
 }

@@ -29,23 +29,23 @@ public class SettingsTests : IDisposable
     [Fact]
     public void SizesConvertBetweenUnitsAndPixelsAtTheirResolution()
     {
-        Assert.Equal(816, PrintSize.ToPixels(8.5, ScaleMode.Value0, 96));
-        Assert.Equal(1181, PrintSize.ToPixels(10, ScaleMode.Value1, 300));
-        Assert.Equal(793, PrintSize.ToPixels(210, ScaleMode.Value2, 96));
-        Assert.Equal(2048, PrintSize.ToPixels(2048, ScaleMode.Value3, 300));
-        Assert.Equal(8.5, PrintSize.FromPixels(816, ScaleMode.Value0, 96), 6);
-        Assert.Equal(10, PrintSize.FromPixels(1181, ScaleMode.Value1, 300), 2);
-        Assert.Equal(2048, PrintSize.FromPixels(2048, ScaleMode.Value3, 300));
-        Assert.Equal(new[] { "inches", "cm", "mm", "pixels" }, new[] { ScaleMode.Value0, ScaleMode.Value1, ScaleMode.Value2, ScaleMode.Value3 }.Select(PrintSize.UnitName));
+        Assert.Equal(816, PrintSize.ToPixels(8.5, ScaleMode.Inches, 96));
+        Assert.Equal(1181, PrintSize.ToPixels(10, ScaleMode.Centimeters, 300));
+        Assert.Equal(793, PrintSize.ToPixels(210, ScaleMode.Millimeters, 96));
+        Assert.Equal(2048, PrintSize.ToPixels(2048, ScaleMode.Pixels, 300));
+        Assert.Equal(8.5, PrintSize.FromPixels(816, ScaleMode.Inches, 96), 6);
+        Assert.Equal(10, PrintSize.FromPixels(1181, ScaleMode.Centimeters, 300), 2);
+        Assert.Equal(2048, PrintSize.FromPixels(2048, ScaleMode.Pixels, 300));
+        Assert.Equal(new[] { "inches", "cm", "mm", "pixels" }, new[] { ScaleMode.Inches, ScaleMode.Centimeters, ScaleMode.Millimeters, ScaleMode.Pixels }.Select(PrintSize.UnitName));
     }
 
     [Fact]
     public void SavedCustomSizesAreListedBeforeTheCustomSizeEntryUntilDeleted()
     {
         int standard = PrintSize.GetAllSizes().Count;
-        PrintSize.SaveCustomSize(new PrintSize(12.5, 20, ScaleMode.Value1, 150, true, "Poster"), true);
-        PrintSize.SaveCustomSize(new PrintSize(12.5, 20, ScaleMode.Value1, 150, true, "Poster"), true);
-        PrintSize.SaveCustomSize(new PrintSize(640, 480, ScaleMode.Value3, 96, true, ""), false);
+        PrintSize.SaveCustomSize(new PrintSize(12.5, 20, ScaleMode.Centimeters, 150, true, "Poster"), true);
+        PrintSize.SaveCustomSize(new PrintSize(12.5, 20, ScaleMode.Centimeters, 150, true, "Poster"), true);
+        PrintSize.SaveCustomSize(new PrintSize(640, 480, ScaleMode.Pixels, 96, true, ""), false);
 
         PrintSize[] sizes = PrintSize.GetAllSizes().Cast<PrintSize>().ToArray();
         Assert.Equal(standard + 2, sizes.Length);
