@@ -107,7 +107,7 @@ namespace Collage
             this.ShadowOffsetX = 0.2;
             this.ShadowOffsetY = -0.2;
             this.ShadowBlur = 0.5;
-            this.ImageScale = VisibilityState.Visible;
+            this.ImageScale = VisibilityState.FillCells;
             this.TextItems = new ArrayList();
             this.PhotoItems = new ArrayList();
             this.IsDraftCopy = false;
@@ -760,7 +760,7 @@ namespace Collage
             }
             else
             {
-                this.ImageScale = VisibilityState.Visible;
+                this.ImageScale = VisibilityState.FillCells;
             }
             // Items are read after "w" and "h" because TextItem.FromDictionary takes the page size
             // that was just loaded.

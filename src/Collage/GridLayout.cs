@@ -524,7 +524,7 @@ namespace Collage
                         Rect imageRect = default(Rect);
                         if (!item.IsPathEmpty())
                         {
-                            if (this.ImageScale == VisibilityState.Visible)
+                            if (this.ImageScale == VisibilityState.FillCells)
                             {
                                 // During a pan or zoom drag the selected cell is skipped here
                                 // because it was already drawn above. A final render always draws
@@ -541,7 +541,7 @@ namespace Collage
                                     this.DrawPhotoToVisual(layer, item.PicturePath, isFinalRender, false, imageRect, item.Placement, opacity, cornerRadius - inset);
                                 }
                             }
-                            else if (this.ImageScale == VisibilityState.Hidden)
+                            else if (this.ImageScale == VisibilityState.FitPictures)
                             {
                                 BitmapImage bitmapImage = this.GetImage(item.PicturePath, false, -1);
                                 Rect frameRect;
@@ -621,11 +621,11 @@ namespace Collage
                     if (!selectedItem.IsPathEmpty())
                     {
                         Rect dragRect = new Rect(selectedImageRect.X + (this.CurrentPoint.X - this.PressPoint.X), selectedImageRect.Y + (this.CurrentPoint.Y - this.PressPoint.Y), selectedImageRect.Width, selectedImageRect.Height);
-                        if (this.ImageScale == VisibilityState.Visible)
+                        if (this.ImageScale == VisibilityState.FillCells)
                         {
                             this.DrawPhotoToVisualScaled(container, selectedItem.PicturePath, isFinalRender, false, dragRect, selectedItem.Placement, 0.7);
                         }
-                        else if (this.ImageScale == VisibilityState.Hidden)
+                        else if (this.ImageScale == VisibilityState.FitPictures)
                         {
                             this.DrawPhotoToVisualScaled(container, selectedItem.PicturePath, isFinalRender, false, dragRect, null, 0.7);
                         }
@@ -651,7 +651,7 @@ namespace Collage
                 // The pan and zoom icons are shown only for a filled cell in fill mode. While one
                 // of them is being dragged, only that icon is drawn, and it moves with the
                 // pointer.
-                if (!selectedItem.IsPathEmpty() && this.ImageScale == VisibilityState.Visible && (!this.IsMouseDown || this.CurrentDragMode == OneBasedLevel.Level9))
+                if (!selectedItem.IsPathEmpty() && this.ImageScale == VisibilityState.FillCells && (!this.IsMouseDown || this.CurrentDragMode == OneBasedLevel.Level9))
                 {
                     Point point = this.TranslateIconPosition;
                     if (this.IsMouseDown && this.CurrentDragMode == OneBasedLevel.Level9)
@@ -666,7 +666,7 @@ namespace Collage
                     }
                     container.Children.Add(drawingVisual6);
                 }
-                if (!selectedItem.IsPathEmpty() && this.ImageScale == VisibilityState.Visible && (!this.IsMouseDown || this.CurrentDragMode == OneBasedLevel.Level10))
+                if (!selectedItem.IsPathEmpty() && this.ImageScale == VisibilityState.FillCells && (!this.IsMouseDown || this.CurrentDragMode == OneBasedLevel.Level10))
                 {
                     Point point2 = this.ZoomIconPosition;
                     if (this.IsMouseDown && this.CurrentDragMode == OneBasedLevel.Level10)
@@ -1047,7 +1047,7 @@ namespace Collage
             if (this.SelectedImageIndex >= 0)
             {
                 DictionaryProcessor item = (DictionaryProcessor)this.PhotoItems[this.SelectedImageIndex];
-                if (!item.IsPathEmpty() && this.ImageScale == VisibilityState.Visible)
+                if (!item.IsPathEmpty() && this.ImageScale == VisibilityState.FillCells)
                 {
                     Rect rect = new Rect(this.TranslateIconPosition.X, this.TranslateIconPosition.Y, this.MoveIcon.Width, this.MoveIcon.Height);
                     if (rect.Contains(this.PressPoint))

@@ -217,12 +217,12 @@ namespace Collage {
                     alignPanel = (StackPanel)target;
                     return;
                 case 50:
-                    alignLeftRadio = (RadioButton)target;
-                    alignLeftRadio.Checked += changeFitPictures;
+                    fitPicturesRadio = (RadioButton)target;
+                    fitPicturesRadio.Checked += changeFitPictures;
                     return;
                 case 51:
-                    alignRightRadio = (RadioButton)target;
-                    alignRightRadio.Checked += changeFitPictures;
+                    fillCellsRadio = (RadioButton)target;
+                    fillCellsRadio.Checked += changeFitPictures;
                     return;
                 case 52:
                     opacityPanel = (StackPanel)target;

@@ -96,8 +96,8 @@ namespace Collage
 				this.colorPickButton.IsEnabled = grid.Columns != 0;
 				this.colorResetButton.IsEnabled = grid.Columns != 0;
 				this.duplicatesCheckBox.IsChecked = grid.AllowDuplicates;
-				this.alignLeftRadio.IsChecked = canvas.ImageScale == VisibilityState.Hidden;
-				this.alignRightRadio.IsChecked = canvas.ImageScale == VisibilityState.Visible;
+				this.fitPicturesRadio.IsChecked = canvas.ImageScale == VisibilityState.FitPictures;
+				this.fillCellsRadio.IsChecked = canvas.ImageScale == VisibilityState.FillCells;
 				this.ZoomComboBox.SelectedIndex = 0;
 			}
 			if (canvas.Caption.Equals("centerframe"))

@@ -565,12 +565,12 @@ namespace Collage
             MakeDocumentDirty(true, false, "changeFitPictures");
 
             // If neither radio is checked, ImageScale keeps its value.
-            if (alignLeftRadio.IsChecked == true)
-                document.ImageScale = VisibilityState.Hidden;
+            if (fitPicturesRadio.IsChecked == true)
+                document.ImageScale = VisibilityState.FitPictures;
 
             else
-            if (alignRightRadio.IsChecked == true)
-                document.ImageScale = VisibilityState.Visible;
+            if (fillCellsRadio.IsChecked == true)
+                document.ImageScale = VisibilityState.FillCells;
 
             collageView.InvalidateVisual();
 

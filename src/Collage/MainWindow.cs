@@ -62,8 +62,8 @@ namespace Collage
 		internal Button colorPickButton;
 		internal Button colorResetButton;
 		internal StackPanel alignPanel;
-		internal RadioButton alignLeftRadio;
-		internal RadioButton alignRightRadio;
+		internal RadioButton fitPicturesRadio;
+		internal RadioButton fillCellsRadio;
 		internal StackPanel opacityPanel;
 		internal Slider opacitySlider;
 		internal StackPanel rotationPanel;

@@ -706,7 +706,7 @@ namespace Collage
                     Rect imageRect = default(Rect);
                     if (!tile.IsPathEmpty())
                     {
-                        if (ImageScale == VisibilityState.Visible)
+                        if (ImageScale == VisibilityState.FillCells)
                         {
                             // The non-short-circuit | still yields true in the final render, so
                             // the selected tile is always drawn there.
@@ -726,9 +726,9 @@ namespace Collage
                                 DrawPhotoToVisual(layer, tile.PicturePath, finalRender, false, imageRect, tile.Placement, opacity, cornerRadius - inset);
                             }
                         }
-                        else if (ImageScale == VisibilityState.Hidden)
+                        else if (ImageScale == VisibilityState.FitPictures)
                         {
-                            // Hidden mode shows the whole photo, ignoring Placement. The frame
+                            // FitPictures mode shows the whole photo, ignoring Placement. The frame
                             // shrinks to the photo's aspect ratio and is centred in the tile.
                             BitmapImage bitmapImage = GetImage(tile.PicturePath, false, -1);
                             Rect frameRect;
@@ -806,11 +806,11 @@ namespace Collage
                     if (!selected.IsPathEmpty())
                     {
                         Rect dragRect = new Rect(selectedImageRect.X + (CurrentPoint.X - PressPoint.X), selectedImageRect.Y + (CurrentPoint.Y - PressPoint.Y), selectedImageRect.Width, selectedImageRect.Height);
-                        if (ImageScale == VisibilityState.Visible)
+                        if (ImageScale == VisibilityState.FillCells)
                         {
                             DrawPhotoToVisualScaled(target, selected.PicturePath, finalRender, false, dragRect, selected.Placement, 0.7);
                         }
-                        else if (ImageScale == VisibilityState.Hidden)
+                        else if (ImageScale == VisibilityState.FitPictures)
                         {
                             DrawPhotoToVisualScaled(target, selected.PicturePath, finalRender, false, dragRect, null, 0.7);
                         }
@@ -833,7 +833,7 @@ namespace Collage
                 else
                 {
                     PlacedRect current = (PlacedRect)PhotoItems[SelectedImageIndex];
-                    if (!current.IsPathEmpty() && ImageScale == VisibilityState.Visible)
+                    if (!current.IsPathEmpty() && ImageScale == VisibilityState.FillCells)
                     {
                         // Each icon is hidden while the other one is dragged, and it follows the
                         // pointer while it is dragged itself.
@@ -1310,7 +1310,7 @@ namespace Collage
             if (SelectedImageIndex >= 0)
             {
                 PlacedRect selected = (PlacedRect)PhotoItems[SelectedImageIndex];
-                if (!selected.IsPathEmpty() && ImageScale == VisibilityState.Visible)
+                if (!selected.IsPathEmpty() && ImageScale == VisibilityState.FillCells)
                 {
                     Rect rect = new Rect(TranslateIconPosition.X, TranslateIconPosition.Y, MoveIcon.Width, MoveIcon.Height);
                     if (rect.Contains(PressPoint))

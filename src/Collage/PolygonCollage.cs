@@ -620,7 +620,7 @@ internal class PolygonCollage : CollageCanvas
             else
             {
                 PolygonPicture cell = (PolygonPicture)this.PhotoItems[this.SelectedImageIndex];
-                if (!cell.IsPathEmpty() && this.ImageScale == VisibilityState.Visible)
+                if (!cell.IsPathEmpty() && this.ImageScale == VisibilityState.FillCells)
                 {
                     // While one icon is being dragged, the other is hidden and the dragged one
                     // follows the pointer.

@@ -800,7 +800,7 @@ namespace Collage
 				else
 				{
 					HexTilePattern iconTile = (HexTilePattern)this.PhotoItems[this.SelectedImageIndex];
-					if (!iconTile.IsPathEmpty() && this.ImageScale == VisibilityState.Visible)
+					if (!iconTile.IsPathEmpty() && this.ImageScale == VisibilityState.FillCells)
 					{
 						// Each icon is hidden while the other one is being dragged; the icon being
 						// dragged moves with the pointer.
