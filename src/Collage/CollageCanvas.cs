@@ -115,8 +115,8 @@ namespace Collage
             this.SelectedTextIndex = -1;
             this.IsMouseDown = false;
             this.IsDragging = false;
-            // Level15 is the "no handle" drag mode, and -1 indices mean nothing is selected.
-            this.CurrentDragMode = OneBasedLevel.Level15;
+            // None is the "no handle" drag mode, and -1 indices mean nothing is selected.
+            this.CurrentDragMode = OneBasedLevel.None;
             this.IsEditingEnabled = false;
             this.LockPickedImages = false;
             this.LockTextItems = false;
@@ -1497,21 +1497,21 @@ namespace Collage
         public void BeginTextInteraction(CollageCanvas2 canvas, Point point, double viewWidth, double viewHeight, MouseButtonEventArgs args)
         {
             this.IsDragging = false;
-            this.CurrentDragMode = OneBasedLevel.Level15;
+            this.CurrentDragMode = OneBasedLevel.None;
             if (this.SelectedTextIndex >= 0)
             {
                 TextItem item = (TextItem) this.TextItems[this.SelectedTextIndex];
                 this.CurrentDragMode = item.HitTestHandle(point, viewWidth, viewHeight, this.Width, this.Height);
-                // OneBasedLevel.Level15 marks "no handle grabbed" here and in DragSelectedItem,
+                // OneBasedLevel.None marks "no handle grabbed" here and in DragSelectedItem,
                 // DrawTextItems and EndInteraction. Any other value means HitTestHandle found a
                 // handle on the selected item, and the drag resizes it instead of moving it.
-                if (this.CurrentDragMode != OneBasedLevel.Level15)
+                if (this.CurrentDragMode != OneBasedLevel.None)
                 {
                     Cursor cursor = GeometryHelper.GetRotatedCursor(item.GetRotationZone());
                     canvas.Cursor = cursor;
                 }
             }
-            if (this.CurrentDragMode == OneBasedLevel.Level15)
+            if (this.CurrentDragMode == OneBasedLevel.None)
             {
                 int index = this.HitTestTextItem(point, viewWidth, viewHeight);
                 if (index < 0)
@@ -1546,7 +1546,7 @@ namespace Collage
             if (this.SelectedTextIndex >= 0)
             {
                 TextItem item = (TextItem) this.TextItems[this.SelectedTextIndex];
-                if (this.CurrentDragMode != OneBasedLevel.Level15)
+                if (this.CurrentDragMode != OneBasedLevel.None)
                 {
                     TransformGroup transform = item.CreateTransform(viewWidth, viewHeight);
                     // Both points are mapped back into the item's own unrotated frame before
@@ -1556,10 +1556,10 @@ namespace Collage
                     Point previous = transform.Inverse.Transform(this.PreviousPoint);
                     double delta = current.X - previous.X;
                     // The delta is a fraction of viewWidth, so WidthFactor stays
-                    // resolution-independent. Level4 reverses the sign of the delta. The floor of
+                    // resolution-independent. TextLeftHandle reverses the sign of the delta. The floor of
                     // 0.001 keeps the width positive when a handle is dragged past the opposite
                     // edge.
-                    item.WidthFactor += (((this.CurrentDragMode == OneBasedLevel.Level4) ? -1 : 1) * delta) / viewWidth;
+                    item.WidthFactor += (((this.CurrentDragMode == OneBasedLevel.TextLeftHandle) ? -1 : 1) * delta) / viewWidth;
                     if (item.WidthFactor < 0.001)
                     {
                         item.WidthFactor = 0.001;
@@ -1681,7 +1681,7 @@ namespace Collage
             {
                 canvas.Cursor = Cursors.Arrow;
             }
-            this.CurrentDragMode = OneBasedLevel.Level15;
+            this.CurrentDragMode = OneBasedLevel.None;
         }
 
         public void DrawHandle(Point point, DrawingContext context)
@@ -1722,7 +1722,7 @@ namespace Collage
                         if (!isFinalRender && (this.SelectedTextIndex == index))
                         {
                             textContext.DrawRectangle(null, new Pen(Brushes.DarkGray, 2.5), frame);
-                            if (((this.SelectedTextIndex >= 0) && !isFinalRender) && (!this.IsDragging || (this.CurrentDragMode != OneBasedLevel.Level15)))
+                            if (((this.SelectedTextIndex >= 0) && !isFinalRender) && (!this.IsDragging || (this.CurrentDragMode != OneBasedLevel.None)))
                             {
                                 // Min and max are taken so the handles land on the outer sides
                                 // even if the frame width comes out negative.

@@ -1171,7 +1171,7 @@ namespace Collage
                 selectedItem = (GalleryItem)this.PhotoItems[this.SelectedImageIndex];
                 // The ghost follows the pointer by its offset from the press point, at 0.7
                 // opacity. The full-length dividers show where HitTestGap splits the strips.
-                if (this.IsMouseDown && this.CurrentDragMode != OneBasedLevel.Level9 && this.CurrentDragMode != OneBasedLevel.Level10)
+                if (this.IsMouseDown && this.CurrentDragMode != OneBasedLevel.Pan && this.CurrentDragMode != OneBasedLevel.Zoom)
                 {
                     Rect dragRect;
                     dragRect = new Rect(selectedRect.X + (this.CurrentPoint.X - this.PressPoint.X), selectedRect.Y + (this.CurrentPoint.Y - this.PressPoint.Y), selectedRect.Width, selectedRect.Height);
@@ -1295,7 +1295,7 @@ namespace Collage
         /// </summary>
         public override void OnMouseDown(CollageCanvas2 canvas, Point point, double width, double height, MouseButtonEventArgs e)
         {
-            this.CurrentDragMode = OneBasedLevel.Level15;
+            this.CurrentDragMode = OneBasedLevel.None;
             int index;
             index = this.HitTestItem(point, width, height);
             if (index < 0)
@@ -1413,7 +1413,7 @@ namespace Collage
                     this.ItemCounts[targetGap] = this.GetStripItemCount(targetGap) + 1;
                 }
             }
-            this.CurrentDragMode = OneBasedLevel.Level15;
+            this.CurrentDragMode = OneBasedLevel.None;
         }
     }
 }

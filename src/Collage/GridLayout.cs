@@ -493,7 +493,7 @@ namespace Collage
             // While the selected photo is being panned or zoomed in preview, it is drawn first at
             // full opacity through DrawFullImageToVisual. Every other cell then draws at 0.2
             // opacity so the edited photo stands out.
-            if (this.SelectedImageIndex >= 0 && (this.CurrentDragMode == OneBasedLevel.Level9 || this.CurrentDragMode == OneBasedLevel.Level10) && !isFinalRender && !((DictionaryProcessor)this.PhotoItems[this.SelectedImageIndex]).IsPathEmpty())
+            if (this.SelectedImageIndex >= 0 && (this.CurrentDragMode == OneBasedLevel.Pan || this.CurrentDragMode == OneBasedLevel.Zoom) && !isFinalRender && !((DictionaryProcessor)this.PhotoItems[this.SelectedImageIndex]).IsPathEmpty())
             {
                 int selectedColumn = this.SelectedImageIndex % this.Columns;
                 int selectedRow = this.SelectedImageIndex / this.Columns;
@@ -529,7 +529,7 @@ namespace Collage
                                 // During a pan or zoom drag the selected cell is skipped here
                                 // because it was already drawn above. A final render always draws
                                 // it.
-                                if ((this.SelectedImageIndex != i * this.Columns + j || (this.CurrentDragMode != OneBasedLevel.Level9 && this.CurrentDragMode != OneBasedLevel.Level10)) | isFinalRender)
+                                if ((this.SelectedImageIndex != i * this.Columns + j || (this.CurrentDragMode != OneBasedLevel.Pan && this.CurrentDragMode != OneBasedLevel.Zoom)) | isFinalRender)
                                 {
                                     imageRect = GeometryHelper.InsetRect(cellRect, inset, inset);
                                     DrawingVisual drawingVisual = new DrawingVisual();
@@ -616,7 +616,7 @@ namespace Collage
                 // During a cell drag, the photo follows the pointer at 0.7 opacity, offset by the
                 // distance moved since the press. All cell outlines are shown as drop targets. The
                 // early return keeps the pan and zoom icons hidden while this happens.
-                if (this.IsMouseDown && this.CurrentDragMode != OneBasedLevel.Level9 && this.CurrentDragMode != OneBasedLevel.Level10)
+                if (this.IsMouseDown && this.CurrentDragMode != OneBasedLevel.Pan && this.CurrentDragMode != OneBasedLevel.Zoom)
                 {
                     if (!selectedItem.IsPathEmpty())
                     {
@@ -651,10 +651,10 @@ namespace Collage
                 // The pan and zoom icons are shown only for a filled cell in fill mode. While one
                 // of them is being dragged, only that icon is drawn, and it moves with the
                 // pointer.
-                if (!selectedItem.IsPathEmpty() && this.ImageScale == VisibilityState.FillCells && (!this.IsMouseDown || this.CurrentDragMode == OneBasedLevel.Level9))
+                if (!selectedItem.IsPathEmpty() && this.ImageScale == VisibilityState.FillCells && (!this.IsMouseDown || this.CurrentDragMode == OneBasedLevel.Pan))
                 {
                     Point point = this.TranslateIconPosition;
-                    if (this.IsMouseDown && this.CurrentDragMode == OneBasedLevel.Level9)
+                    if (this.IsMouseDown && this.CurrentDragMode == OneBasedLevel.Pan)
                     {
                         point.X += this.CurrentPoint.X - this.PressPoint.X;
                         point.Y += this.CurrentPoint.Y - this.PressPoint.Y;
@@ -666,10 +666,10 @@ namespace Collage
                     }
                     container.Children.Add(drawingVisual6);
                 }
-                if (!selectedItem.IsPathEmpty() && this.ImageScale == VisibilityState.FillCells && (!this.IsMouseDown || this.CurrentDragMode == OneBasedLevel.Level10))
+                if (!selectedItem.IsPathEmpty() && this.ImageScale == VisibilityState.FillCells && (!this.IsMouseDown || this.CurrentDragMode == OneBasedLevel.Zoom))
                 {
                     Point point2 = this.ZoomIconPosition;
-                    if (this.IsMouseDown && this.CurrentDragMode == OneBasedLevel.Level10)
+                    if (this.IsMouseDown && this.CurrentDragMode == OneBasedLevel.Zoom)
                     {
                         point2.X += this.CurrentPoint.X - this.PressPoint.X;
                         point2.Y += this.CurrentPoint.Y - this.PressPoint.Y;
@@ -1040,10 +1040,10 @@ namespace Collage
 
         public override void OnMouseDown(CollageCanvas2 canvas, Point point, double width, double height, MouseButtonEventArgs e)
         {
-            // Level15 is the resting mode. A press on the move icon switches to Level9 (pan) and a
-            // press on the zoom icon to Level10 (zoom). Only filled cells in fill mode offer these
+            // None is the resting mode. A press on the move icon switches to Pan and a
+            // press on the zoom icon to Zoom. Only filled cells in fill mode offer these
             // icons.
-            this.CurrentDragMode = OneBasedLevel.Level15;
+            this.CurrentDragMode = OneBasedLevel.None;
             if (this.SelectedImageIndex >= 0)
             {
                 DictionaryProcessor item = (DictionaryProcessor)this.PhotoItems[this.SelectedImageIndex];
@@ -1052,7 +1052,7 @@ namespace Collage
                     Rect rect = new Rect(this.TranslateIconPosition.X, this.TranslateIconPosition.Y, this.MoveIcon.Width, this.MoveIcon.Height);
                     if (rect.Contains(this.PressPoint))
                     {
-                        this.CurrentDragMode = OneBasedLevel.Level9;
+                        this.CurrentDragMode = OneBasedLevel.Pan;
                         canvas.Cursor = Cursors.Hand;
                     }
                     else
@@ -1060,13 +1060,13 @@ namespace Collage
                         rect = new Rect(this.ZoomIconPosition.X, this.ZoomIconPosition.Y, this.ScaleIcon.Width, this.ScaleIcon.Height);
                         if (rect.Contains(this.PressPoint))
                         {
-                            this.CurrentDragMode = OneBasedLevel.Level10;
+                            this.CurrentDragMode = OneBasedLevel.Zoom;
                             canvas.Cursor = Cursors.Hand;
                         }
                     }
                 }
             }
-            if (this.CurrentDragMode != OneBasedLevel.Level9 && this.CurrentDragMode != OneBasedLevel.Level10)
+            if (this.CurrentDragMode != OneBasedLevel.Pan && this.CurrentDragMode != OneBasedLevel.Zoom)
             {
                 int index = this.HitTestIndex(point, width, height);
                 if (index < 0)
@@ -1120,7 +1120,7 @@ namespace Collage
                 double inset = this.ComputeShadowInset(width, height);
                 Rect rect = this.GetCellRect(row, column, gap, width, height);
                 Rect item = GeometryHelper.InsetRect(rect, inset, inset);
-                if (this.CurrentDragMode == OneBasedLevel.Level9 || this.CurrentDragMode == OneBasedLevel.Level10)
+                if (this.CurrentDragMode == OneBasedLevel.Pan || this.CurrentDragMode == OneBasedLevel.Zoom)
                 {
                     // Panning uses the step since the previous point, so each move call adds only
                     // the new movement.
@@ -1141,11 +1141,11 @@ namespace Collage
                     {
                         this.PatternScaleY = placement.Scale;
                     }
-                    if (this.CurrentDragMode == OneBasedLevel.Level9)
+                    if (this.CurrentDragMode == OneBasedLevel.Pan)
                     {
                         placement.Shift(bitmapImage, item.Width, item.Height, deltaX, deltaY);
                     }
-                    else if (this.CurrentDragMode == OneBasedLevel.Level10)
+                    else if (this.CurrentDragMode == OneBasedLevel.Zoom)
                     {
                         Point center = new Point(item.X + item.Width / 2.0, item.Y + item.Height / 2.0);
                         double pressDistance = GeometryHelper.Distance(center, this.PressPoint);
@@ -1176,7 +1176,7 @@ namespace Collage
             if (this.SelectedImageIndex >= 0)
             {
                 canvas.Cursor = Cursors.Arrow;
-                if (this.CurrentDragMode != OneBasedLevel.Level9 && this.CurrentDragMode != OneBasedLevel.Level10)
+                if (this.CurrentDragMode != OneBasedLevel.Pan && this.CurrentDragMode != OneBasedLevel.Zoom)
                 {
                     int index = this.HitTestIndex(point, width, height);
                     // Releasing over a different cell swaps the two cells. This happens only when
@@ -1197,7 +1197,7 @@ namespace Collage
                 // Icons are repositioned because the selected cell may have changed.
                 this.PositionDragImages(width, height);
             }
-            this.CurrentDragMode = OneBasedLevel.Level15;
+            this.CurrentDragMode = OneBasedLevel.None;
             if (this.PickerSelectedIndex >= 0 && this.PickerSelectedIndex == this.HitTestFilledCell(point, width, height))
             {
                 this.OwnerWindow.PickPicture(this.PickerSelectedIndex);

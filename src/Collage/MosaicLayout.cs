@@ -672,10 +672,10 @@ namespace Collage
             double margin = ComputeMargin(width, height);
             double inset = ComputeFrameInset(width, height);
             double opacity = 1.0;
-            // While the selected photo is moved or zoomed (Level9 and Level10, set from the move
+            // While the selected photo is moved or zoomed (Pan and Zoom, set from the move
             // and zoom icons in OnMouseDown), the whole image is drawn first. Every other tile is
             // then drawn at 0.2 opacity, so the cropped-away parts show through.
-            if (SelectedImageIndex >= 0 && (CurrentDragMode == OneBasedLevel.Level9 || CurrentDragMode == OneBasedLevel.Level10) && !finalRender)
+            if (SelectedImageIndex >= 0 && (CurrentDragMode == OneBasedLevel.Pan || CurrentDragMode == OneBasedLevel.Zoom) && !finalRender)
             {
                 PlacedRect selected = (PlacedRect)PhotoItems[SelectedImageIndex];
                 if (!selected.IsPathEmpty())
@@ -710,7 +710,7 @@ namespace Collage
                         {
                             // The non-short-circuit | still yields true in the final render, so
                             // the selected tile is always drawn there.
-                            if ((SelectedImageIndex != i || (CurrentDragMode != OneBasedLevel.Level9 && CurrentDragMode != OneBasedLevel.Level10)) | finalRender)
+                            if ((SelectedImageIndex != i || (CurrentDragMode != OneBasedLevel.Pan && CurrentDragMode != OneBasedLevel.Zoom)) | finalRender)
                             {
                                 // Visible mode fills the tile: the frame colour fills the content
                                 // rect, and the photo sits inset inside it. The photo's corner
@@ -801,7 +801,7 @@ namespace Collage
                 // Button held outside move and zoom: a faded copy of the photo follows the
                 // pointer's offset from the press point. Every tile is outlined as a drop target
                 // for the swap in OnMouseUp.
-                if (IsMouseDown && CurrentDragMode != OneBasedLevel.Level9 && CurrentDragMode != OneBasedLevel.Level10)
+                if (IsMouseDown && CurrentDragMode != OneBasedLevel.Pan && CurrentDragMode != OneBasedLevel.Zoom)
                 {
                     if (!selected.IsPathEmpty())
                     {
@@ -837,10 +837,10 @@ namespace Collage
                     {
                         // Each icon is hidden while the other one is dragged, and it follows the
                         // pointer while it is dragged itself.
-                        if (!IsMouseDown || CurrentDragMode == OneBasedLevel.Level9)
+                        if (!IsMouseDown || CurrentDragMode == OneBasedLevel.Pan)
                         {
                             Point moveIconPosition = TranslateIconPosition;
-                            if (IsMouseDown && CurrentDragMode == OneBasedLevel.Level9)
+                            if (IsMouseDown && CurrentDragMode == OneBasedLevel.Pan)
                             {
                                 moveIconPosition.X += CurrentPoint.X - PressPoint.X;
                                 moveIconPosition.Y += CurrentPoint.Y - PressPoint.Y;
@@ -852,10 +852,10 @@ namespace Collage
                             }
                             target.Children.Add(moveVisual);
                         }
-                        if (!IsMouseDown || CurrentDragMode == OneBasedLevel.Level10)
+                        if (!IsMouseDown || CurrentDragMode == OneBasedLevel.Zoom)
                         {
                             Point scaleIconPosition = ZoomIconPosition;
-                            if (IsMouseDown && CurrentDragMode == OneBasedLevel.Level10)
+                            if (IsMouseDown && CurrentDragMode == OneBasedLevel.Zoom)
                             {
                                 scaleIconPosition.X += CurrentPoint.X - PressPoint.X;
                                 scaleIconPosition.Y += CurrentPoint.Y - PressPoint.Y;
@@ -870,26 +870,26 @@ namespace Collage
                     }
                 }
             }
-            // Guide along the snapped edge, extended 5 px past the page at both ends. Level13 and
-            // Level14 are set for vertical and horizontal edge drags in OnMouseDown.
+            // Guide along the snapped edge, extended 5 px past the page at both ends. ResizeWidth and
+            // ResizeHeight are set for vertical and horizontal edge drags in OnMouseDown.
             if (IsMouseDown && isSnapped && !finalRender)
             {
                 DrawingVisual snapVisual = new DrawingVisual();
                 using (DrawingContext drawingContext = snapVisual.RenderOpen())
                 {
                     Pen snapPen = new Pen(Brushes.Yellow, 2.0);
-                    if (CurrentDragMode == OneBasedLevel.Level13)
+                    if (CurrentDragMode == OneBasedLevel.ResizeWidth)
                     {
                         drawingContext.DrawLine(snapPen, new Point(width * snapValue, -5.0), new Point(width * snapValue, height + 5.0));
                     }
-                    else if (CurrentDragMode == OneBasedLevel.Level14)
+                    else if (CurrentDragMode == OneBasedLevel.ResizeHeight)
                     {
                         drawingContext.DrawLine(snapPen, new Point(-5.0, height * snapValue), new Point(width + 5.0, height * snapValue));
                     }
                 }
                 target.Children.Add(snapVisual);
             }
-            if (!finalRender && IsMouseDown && (CurrentDragMode == OneBasedLevel.Level13 || CurrentDragMode == OneBasedLevel.Level14))
+            if (!finalRender && IsMouseDown && (CurrentDragMode == OneBasedLevel.ResizeWidth || CurrentDragMode == OneBasedLevel.ResizeHeight))
             {
                 // Shows the edge position as a percentage in the current culture's format, 15 px
                 // below and right of the pointer.
@@ -1301,12 +1301,12 @@ namespace Collage
 
         /// <summary>
         /// Precedence is the selected photo's move or zoom icon, then a draggable edge, then tile
-        /// selection. Level15 means no earlier step has claimed the press.
+        /// selection. None means no earlier step has claimed the press.
         /// </summary>
         public override void OnMouseDown(CollageCanvas2 canvas,
                                        Point point, double width, double height, MouseButtonEventArgs e)
         {
-            CurrentDragMode = OneBasedLevel.Level15;
+            CurrentDragMode = OneBasedLevel.None;
             if (SelectedImageIndex >= 0)
             {
                 PlacedRect selected = (PlacedRect)PhotoItems[SelectedImageIndex];
@@ -1315,7 +1315,7 @@ namespace Collage
                     Rect rect = new Rect(TranslateIconPosition.X, TranslateIconPosition.Y, MoveIcon.Width, MoveIcon.Height);
                     if (rect.Contains(PressPoint))
                     {
-                        CurrentDragMode = OneBasedLevel.Level9;
+                        CurrentDragMode = OneBasedLevel.Pan;
                         canvas.Cursor = Cursors.Hand;
                     }
                     else
@@ -1323,13 +1323,13 @@ namespace Collage
                         rect = new Rect(ZoomIconPosition.X, ZoomIconPosition.Y, ScaleIcon.Width, ScaleIcon.Height);
                         if (rect.Contains(PressPoint))
                         {
-                            CurrentDragMode = OneBasedLevel.Level10;
+                            CurrentDragMode = OneBasedLevel.Zoom;
                             canvas.Cursor = Cursors.Hand;
                         }
                     }
                 }
             }
-            if (CurrentDragMode == OneBasedLevel.Level15)
+            if (CurrentDragMode == OneBasedLevel.None)
             {
                 foreach (PlacedRect tile in PhotoItems)
                 {
@@ -1338,21 +1338,21 @@ namespace Collage
                     // matching tile wins.
                     if (Math.Abs(tile.Bounds.X * width - point.X) < 3.0 && tile.Bounds.Y * height < point.Y && (tile.Bounds.Y + tile.Bounds.Height) * height > point.Y && tile.Bounds.X > 0.0001)
                     {
-                        CurrentDragMode = OneBasedLevel.Level13;
+                        CurrentDragMode = OneBasedLevel.ResizeWidth;
                         canvas.Cursor = Cursors.SizeWE;
                         SnapLeftRightEdges(tile);
                         ClearImageSelection();
                     }
                     else if (Math.Abs(tile.Bounds.Y * height - point.Y) < 3.0 && tile.Bounds.X * width < point.X && (tile.Bounds.X + tile.Bounds.Width) * width > point.X && tile.Bounds.Y > 0.0001)
                     {
-                        CurrentDragMode = OneBasedLevel.Level14;
+                        CurrentDragMode = OneBasedLevel.ResizeHeight;
                         canvas.Cursor = Cursors.SizeNS;
                         SnapTopBottomEdges(tile);
                         ClearImageSelection();
                     }
                 }
             }
-            if (CurrentDragMode == OneBasedLevel.Level15)
+            if (CurrentDragMode == OneBasedLevel.None)
             {
                 int index = HitTestTile(point, width, height);
                 if (index >= 0)
@@ -1438,7 +1438,7 @@ namespace Collage
             // IsMouseDown is set on the first move, not on press, so a click without movement
             // shows no drag previews.
             IsMouseDown = true;
-            if (CurrentDragMode == OneBasedLevel.Level13)
+            if (CurrentDragMode == OneBasedLevel.ResizeWidth)
             {
                 GeometryHelper.Log("Dragged TCResizeLeftRightHandle");
                 // The unsnapped edge position follows the pointer as a fraction of page width,
@@ -1487,7 +1487,7 @@ namespace Collage
                     }
                 }
             }
-            else if (CurrentDragMode == OneBasedLevel.Level14)
+            else if (CurrentDragMode == OneBasedLevel.ResizeHeight)
             {
                 // Vertical counterpart of the drag above, in fractions of page height; tile
                 // heights must stay above 0.06.
@@ -1534,7 +1534,7 @@ namespace Collage
                     // side.
                     double areaWidth = selected.Bounds.Width * width - 2.0 * margin - 2.0 * inset;
                     double areaHeight = selected.Bounds.Height * height - 2.0 * margin - 2.0 * inset;
-                    if (CurrentDragMode == OneBasedLevel.Level9 || CurrentDragMode == OneBasedLevel.Level10)
+                    if (CurrentDragMode == OneBasedLevel.Pan || CurrentDragMode == OneBasedLevel.Zoom)
                     {
                         double shiftX = CurrentPoint.X - PreviousPoint.X;
                         double shiftY = CurrentPoint.Y - PreviousPoint.Y;
@@ -1553,11 +1553,11 @@ namespace Collage
                         {
                             PatternScaleY = placement.Scale;
                         }
-                        if (CurrentDragMode == OneBasedLevel.Level9)
+                        if (CurrentDragMode == OneBasedLevel.Pan)
                         {
                             placement.Shift(image, areaWidth, areaHeight, shiftX, shiftY);
                         }
-                        else if (CurrentDragMode == OneBasedLevel.Level10)
+                        else if (CurrentDragMode == OneBasedLevel.Zoom)
                         {
                             Rect contentRect = GetTileContentRect(selected, margin, width, height);
                             Point center = new Point(contentRect.X + contentRect.Width / 2.0, contentRect.Y + contentRect.Height / 2.0);
@@ -1595,7 +1595,7 @@ namespace Collage
                 {
                     canvas.Cursor = Cursors.Arrow;
                 }
-                if (CurrentDragMode != OneBasedLevel.Level9 && CurrentDragMode != OneBasedLevel.Level10)
+                if (CurrentDragMode != OneBasedLevel.Pan && CurrentDragMode != OneBasedLevel.Zoom)
                 {
                     // Releasing a plain drag over another tile swaps the photos, including into an
                     // empty tile. Placements reset because they were fitted to the other tile, and
@@ -1618,12 +1618,12 @@ namespace Collage
                 }
                 PositionDragImages(width, height);
             }
-            // End of any drag: the edge groups are released and the mode returns to Level15.
+            // End of any drag: the edge groups are released and the mode returns to None.
             tilesLeftOfHandle = null;
             tilesRightOfHandle = null;
             tilesBelowHandle = null;
             tilesAboveHandle = null;
-            CurrentDragMode = OneBasedLevel.Level15;
+            CurrentDragMode = OneBasedLevel.None;
             // The picker opens only when the release lands on the same empty tile's picker as the
             // press.
             if (PickerSelectedIndex >= 0 && PickerSelectedIndex == HitTestTileContent(point, width, height))

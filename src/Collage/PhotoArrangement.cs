@@ -28,13 +28,13 @@ namespace Collage
         public int SnapAngleDegrees;
 
         /// <summary>
-        /// Gates the crop-shift drag (Level9) in OnMouseMove; when false, that drag moves the
+        /// Gates the crop-shift drag (Pan) in OnMouseMove; when false, that drag moves the
         /// picture instead.
         /// </summary>
         public abstract bool CanResizeWidth();
 
         /// <summary>
-        /// Gates the crop-zoom drag (Level10) in the same way.
+        /// Gates the crop-zoom drag (Zoom) in the same way.
         /// </summary>
         public abstract bool CanResizeHeight();
 
@@ -461,7 +461,7 @@ namespace Collage
                 // While rotating, scaling or dragging, only the item just above the selection is
                 // faded to 0.65 so the selection stays visible.
                 opacity = 1.0;
-                if (SelectedImageIndex >= 0 && i != SelectedImageIndex && i == SelectedImageIndex + 1 && ((CurrentDragMode == OneBasedLevel.Level11 || CurrentDragMode == OneBasedLevel.Level12) || IsMouseDown) && !isFinalRender)
+                if (SelectedImageIndex >= 0 && i != SelectedImageIndex && i == SelectedImageIndex + 1 && ((CurrentDragMode == OneBasedLevel.Rotate || CurrentDragMode == OneBasedLevel.Scale) || IsMouseDown) && !isFinalRender)
                 {
                     opacity = 0.65;
                 }
@@ -481,13 +481,13 @@ namespace Collage
                         // During a crop-shift or crop-zoom drag on the selected item, the preview
                         // skips the clip and border, so the whole image shows while it is being
                         // positioned.
-                        if (SelectedImageIndex != i || ((CurrentDragMode != OneBasedLevel.Level9 && CurrentDragMode != OneBasedLevel.Level10) || isFinalRender))
+                        if (SelectedImageIndex != i || ((CurrentDragMode != OneBasedLevel.Pan && CurrentDragMode != OneBasedLevel.Zoom) || isFinalRender))
                         {
                             drawingContext.PushClip(geometry);
                         }
                         drawingContext.DrawGeometry(new SolidColorBrush(BorderColor), null, geometry);
                     }
-                    if (SelectedImageIndex != i || ((CurrentDragMode != OneBasedLevel.Level9 && CurrentDragMode != OneBasedLevel.Level10) || isFinalRender))
+                    if (SelectedImageIndex != i || ((CurrentDragMode != OneBasedLevel.Pan && CurrentDragMode != OneBasedLevel.Zoom) || isFinalRender))
                     {
                         if (strokeWidth > 0.0)
                         {
@@ -569,15 +569,15 @@ namespace Collage
                 // With the mouse up, both handles show. While rotating or scaling, only the
                 // dragged handle shows, shifted by the drag distance. During a move or crop drag,
                 // no handles show.
-                if (!IsMouseDown || CurrentDragMode == OneBasedLevel.Level11 || CurrentDragMode == OneBasedLevel.Level12)
+                if (!IsMouseDown || CurrentDragMode == OneBasedLevel.Rotate || CurrentDragMode == OneBasedLevel.Scale)
                 {
                     Point rotatePosition = RotateIconPosition;
-                    if (IsMouseDown && CurrentDragMode == OneBasedLevel.Level11)
+                    if (IsMouseDown && CurrentDragMode == OneBasedLevel.Rotate)
                     {
                         rotatePosition.X += CurrentPoint.X - PressPoint.X;
                         rotatePosition.Y += CurrentPoint.Y - PressPoint.Y;
                     }
-                    if (!IsMouseDown || CurrentDragMode == OneBasedLevel.Level11)
+                    if (!IsMouseDown || CurrentDragMode == OneBasedLevel.Rotate)
                     {
                         DrawingVisual rotateVisual = new DrawingVisual();
                         using (DrawingContext rotateContext = rotateVisual.RenderOpen())
@@ -587,12 +587,12 @@ namespace Collage
                         container.Children.Add(rotateVisual);
                     }
                     Point scalePosition = ScaleIconPosition;
-                    if (IsMouseDown && CurrentDragMode == OneBasedLevel.Level12)
+                    if (IsMouseDown && CurrentDragMode == OneBasedLevel.Scale)
                     {
                         scalePosition.X += CurrentPoint.X - PressPoint.X;
                         scalePosition.Y += CurrentPoint.Y - PressPoint.Y;
                     }
-                    if (!IsMouseDown || CurrentDragMode == OneBasedLevel.Level12)
+                    if (!IsMouseDown || CurrentDragMode == OneBasedLevel.Scale)
                     {
                         DrawingVisual scaleVisual = new DrawingVisual();
                         using (DrawingContext scaleContext = scaleVisual.RenderOpen())
@@ -613,7 +613,7 @@ namespace Collage
                     container.Children.Add(plusVisual);
                 }
             }
-            if (!isFinalRender && IsMouseDown && CurrentDragMode == OneBasedLevel.Level11)
+            if (!isFinalRender && IsMouseDown && CurrentDragMode == OneBasedLevel.Rotate)
             {
                 // Shows 360 minus the snapped angle, so 90 is shown as 270, and 0 stays 0.
                 string text = (360 - SnapAngleDegrees) % 360 + "°";
@@ -974,20 +974,20 @@ namespace Collage
         }
         
         /// <summary>
-        /// Starts in move mode (Level15). A press on the scale handle (Level12) or rotate handle
-        /// (Level11) overrides it; the scale handle is checked first. The handle tests use
+        /// Starts in move mode (None). A press on the scale handle (Scale) or rotate handle
+        /// (Rotate) overrides it; the scale handle is checked first. The handle tests use
         /// PressPoint, while picture hit tests use position.
         /// </summary>
         public override void OnMouseDown(CollageCanvas2 canvas, Point position, double canvasWidth, double canvasHeight, MouseButtonEventArgs e)
         {
             IsMouseDown = true;
-            CurrentDragMode = OneBasedLevel.Level15;
+            CurrentDragMode = OneBasedLevel.None;
             if (SelectedImageIndex >= 0)
             {
                 Rect rect = new Rect(ScaleIconPosition.X, ScaleIconPosition.Y, ScaleIcon.Width, ScaleIcon.Height);
                 if (rect.Contains(PressPoint))
                 {
-                    CurrentDragMode = OneBasedLevel.Level12;
+                    CurrentDragMode = OneBasedLevel.Scale;
                     canvas.Cursor = Cursors.Hand;
                 }
                 else
@@ -995,7 +995,7 @@ namespace Collage
                     rect = new Rect(RotateIconPosition.X, RotateIconPosition.Y, RotateIcon.Width, RotateIcon.Height);
                     if (rect.Contains(PressPoint))
                     {
-                        CurrentDragMode = OneBasedLevel.Level11;
+                        CurrentDragMode = OneBasedLevel.Rotate;
                         // Stores the start angle so OnMouseMove computes rotation from the press
                         // rather than adding up per-move deltas.
                         PatternScaleX = ((PipeSection)PhotoItems[SelectedImageIndex]).Radius;
@@ -1003,7 +1003,7 @@ namespace Collage
                     }
                 }
             }
-            if (CurrentDragMode != OneBasedLevel.Level11 && CurrentDragMode != OneBasedLevel.Level12 && CurrentDragMode != OneBasedLevel.Level9 && CurrentDragMode != OneBasedLevel.Level10)
+            if (CurrentDragMode != OneBasedLevel.Rotate && CurrentDragMode != OneBasedLevel.Scale && CurrentDragMode != OneBasedLevel.Pan && CurrentDragMode != OneBasedLevel.Zoom)
             {
                 int i = HitTestPicture(position, canvasWidth, canvasHeight);
                 if (i < 0)
@@ -1071,7 +1071,7 @@ namespace Collage
             if (SelectedImageIndex >= 0)
             {
                 PipeSection section = (PipeSection)PhotoItems[SelectedImageIndex];
-                if (CurrentDragMode == OneBasedLevel.Level11)
+                if (CurrentDragMode == OneBasedLevel.Rotate)
                 {
                     Point point = new Point(section.Center.X * canvasWidth, section.Center.Y * canvasHeight);
                     double startAngle = GetAngle(point, PressPoint);
@@ -1083,7 +1083,7 @@ namespace Collage
                     section.Radius = (double)degrees * 3.141592653589793 / 180.0;
                     return;
                 }
-                if (CurrentDragMode == OneBasedLevel.Level12)
+                if (CurrentDragMode == OneBasedLevel.Scale)
                 {
                     Point center = new Point(section.Center.X * canvasWidth, section.Center.Y * canvasHeight);
                     double previousDistance = GeometryHelper.Distance(center, PreviousPoint);
@@ -1093,7 +1093,7 @@ namespace Collage
                     section.Spacing = section.Spacing * (currentDistance / previousDistance);
                     return;
                 }
-                if ((CurrentDragMode == OneBasedLevel.Level9 && CanResizeWidth()) || (CurrentDragMode == OneBasedLevel.Level10 && CanResizeHeight()))
+                if ((CurrentDragMode == OneBasedLevel.Pan && CanResizeWidth()) || (CurrentDragMode == OneBasedLevel.Zoom && CanResizeHeight()))
                 {
                     if (!section.IsPathEmpty())
                     {
@@ -1114,11 +1114,11 @@ namespace Collage
                         }
                         double width = canvasWidth * section.Spacing;
                         double height = width * (1.0 / GetAspectRatio(section));
-                        if (CurrentDragMode == OneBasedLevel.Level9)
+                        if (CurrentDragMode == OneBasedLevel.Pan)
                         {
                             placement.Shift(bitmapImage, width, height, value, value2);
                         }
-                        else if (CurrentDragMode == OneBasedLevel.Level10)
+                        else if (CurrentDragMode == OneBasedLevel.Zoom)
                         {
                             Point center = new Point(section.Center.X * canvasWidth, section.Center.Y * canvasHeight);
                             double pressDistance = GeometryHelper.Distance(center, PressPoint);
@@ -1159,7 +1159,7 @@ namespace Collage
                 // The handles follow the picture's new position.
                 PositionControlHandles(canvasWidth, canvasHeight);
             }
-            CurrentDragMode = OneBasedLevel.Level15;
+            CurrentDragMode = OneBasedLevel.None;
             if (PickerSelectedIndex >= 0 && PickerSelectedIndex == HitTestPictureFrame(position, canvasWidth, canvasHeight))
             {
                 OwnerWindow.PickPicture(PickerSelectedIndex);

@@ -487,8 +487,8 @@ internal class PolygonCollage : CollageCanvas
         if (this.SelectedImageIndex >= 0)
         {
             PolygonPicture selected = (PolygonPicture)this.PhotoItems[this.SelectedImageIndex];
-            if ((this.CurrentDragMode == OneBasedLevel.Level9
-                        || this.CurrentDragMode == OneBasedLevel.Level10)
+            if ((this.CurrentDragMode == OneBasedLevel.Pan
+                        || this.CurrentDragMode == OneBasedLevel.Zoom)
                     && (!highQuality)
                     && (!selected.IsPathEmpty()))
             {
@@ -528,7 +528,7 @@ internal class PolygonCollage : CollageCanvas
                     layer.Children.Add(cellVisual);
 
                     // draw images if appropriate
-                    if ((((this.SelectedImageIndex != i) || (this.CurrentDragMode != OneBasedLevel.Level9 && this.CurrentDragMode != OneBasedLevel.Level10)) || (highQuality)))
+                    if ((((this.SelectedImageIndex != i) || (this.CurrentDragMode != OneBasedLevel.Pan && this.CurrentDragMode != OneBasedLevel.Zoom)) || (highQuality)))
                     {
                         Geometry clip = cell.GetRoundedGeometry(borderWidth_Modified, offset, borderWidth, width, height);
                         DrawingVisual imageVisual = new DrawingVisual();
@@ -590,7 +590,7 @@ internal class PolygonCollage : CollageCanvas
             // During a press that is not a move or zoom, the selected image follows the pointer at
             // 0.7 opacity and every cell is outlined to show the drop targets. These are added
             // after the layer, so they carry no shadow.
-            if ((this.IsMouseDown) && (this.CurrentDragMode != OneBasedLevel.Level9 && this.CurrentDragMode != OneBasedLevel.Level10))
+            if ((this.IsMouseDown) && (this.CurrentDragMode != OneBasedLevel.Pan && this.CurrentDragMode != OneBasedLevel.Zoom))
             {
                 if (selected.IsPathEmpty() == false)
                 {
@@ -624,10 +624,10 @@ internal class PolygonCollage : CollageCanvas
                 {
                     // While one icon is being dragged, the other is hidden and the dragged one
                     // follows the pointer.
-                    if (!this.IsMouseDown || this.CurrentDragMode == OneBasedLevel.Level9)
+                    if (!this.IsMouseDown || this.CurrentDragMode == OneBasedLevel.Pan)
                     {
                         Point iconPosition = this.TranslateIconPosition;
-                        if ((this.IsMouseDown && (this.CurrentDragMode == OneBasedLevel.Level9)))
+                        if ((this.IsMouseDown && (this.CurrentDragMode == OneBasedLevel.Pan)))
                         {
                             iconPosition.X += this.CurrentPoint.X - this.PressPoint.X;
                             iconPosition.Y += this.CurrentPoint.Y - this.PressPoint.Y;
@@ -643,10 +643,10 @@ internal class PolygonCollage : CollageCanvas
                         container.Children.Add(moveVisual);
                     }
 
-                    if (!this.IsMouseDown || this.CurrentDragMode == OneBasedLevel.Level10)
+                    if (!this.IsMouseDown || this.CurrentDragMode == OneBasedLevel.Zoom)
                     {
                         Point iconPosition = this.ZoomIconPosition;
-                        if ((this.IsMouseDown && (this.CurrentDragMode == OneBasedLevel.Level10)))
+                        if ((this.IsMouseDown && (this.CurrentDragMode == OneBasedLevel.Zoom)))
                         {
                             iconPosition.X += this.CurrentPoint.X - this.PressPoint.X;
                             iconPosition.Y += this.CurrentPoint.Y - this.PressPoint.Y;
@@ -766,7 +766,7 @@ internal class PolygonCollage : CollageCanvas
     {
         // The icon tests below use PressPoint, not point, so PressPoint must already hold this
         // press.
-        this.CurrentDragMode = OneBasedLevel.Level15; // reset which button was clicked
+        this.CurrentDragMode = OneBasedLevel.None; // reset which button was clicked
 
         if (this.SelectedImageIndex >= 0)
         {
@@ -776,7 +776,7 @@ internal class PolygonCollage : CollageCanvas
                 Rect iconRect = new Rect(this.TranslateIconPosition.X, this.TranslateIconPosition.Y, this.MoveIcon.Width, this.MoveIcon.Height);
                 if (iconRect.Contains(this.PressPoint))
                 {
-                    this.CurrentDragMode = OneBasedLevel.Level9;
+                    this.CurrentDragMode = OneBasedLevel.Pan;
                     imageCanvas.Cursor = System.Windows.Input.Cursors.Hand;
                 }
                 else
@@ -784,14 +784,14 @@ internal class PolygonCollage : CollageCanvas
                     iconRect = new Rect(this.ZoomIconPosition.X, this.ZoomIconPosition.Y, this.ScaleIcon.Width, this.ScaleIcon.Height);
                     if (iconRect.Contains(this.PressPoint))
                     {
-                        this.CurrentDragMode = OneBasedLevel.Level10;
+                        this.CurrentDragMode = OneBasedLevel.Zoom;
                         imageCanvas.Cursor = System.Windows.Input.Cursors.Hand;
                     }
                 }
             }
         }
 
-        if (this.CurrentDragMode != OneBasedLevel.Level9 && this.CurrentDragMode != OneBasedLevel.Level10)
+        if (this.CurrentDragMode != OneBasedLevel.Pan && this.CurrentDragMode != OneBasedLevel.Zoom)
         {
             // get selected polygon
             int idx = HitTestCell(point, width, height);
@@ -855,8 +855,8 @@ internal class PolygonCollage : CollageCanvas
             double rectHeight = polygon.GetBounds().Width * width - (2 * borderWidth);
             double rectLength = polygon.GetBounds().Height * height - (2 * borderWidth);
 
-            if (this.CurrentDragMode == OneBasedLevel.Level9
-                    || this.CurrentDragMode == OneBasedLevel.Level10)
+            if (this.CurrentDragMode == OneBasedLevel.Pan
+                    || this.CurrentDragMode == OneBasedLevel.Zoom)
             {
                 // The move uses the step since the previous mouse event, so each call shifts the
                 // placement only by the new motion. The drag previews in RenderLayers use the
@@ -884,11 +884,11 @@ internal class PolygonCollage : CollageCanvas
                     this.PatternScaleY = adjustment.Scale;
                 }
 
-                if (this.CurrentDragMode == OneBasedLevel.Level9)
+                if (this.CurrentDragMode == OneBasedLevel.Pan)
                 {
                     adjustment.Shift(image, rectHeight, rectLength, dx, dy);
                 }
-                else if (this.CurrentDragMode == OneBasedLevel.Level10)
+                else if (this.CurrentDragMode == OneBasedLevel.Zoom)
                 { // scaling
                     Rect cellRect = polygon.GetInsetBounds(borderWidth, offset, width, height);
                     Point center = new Point(cellRect.X + cellRect.Width / 2, cellRect.Y + cellRect.Height / 2);
@@ -929,7 +929,7 @@ internal class PolygonCollage : CollageCanvas
         {
             imageCanvas.Cursor = System.Windows.Input.Cursors.Arrow;
 
-            if (this.CurrentDragMode != OneBasedLevel.Level9 && this.CurrentDragMode != OneBasedLevel.Level10)
+            if (this.CurrentDragMode != OneBasedLevel.Pan && this.CurrentDragMode != OneBasedLevel.Zoom)
             {
                 int idx = HitTestCell(point, width, height);
 
@@ -959,7 +959,7 @@ internal class PolygonCollage : CollageCanvas
             UpdateButtonPositions(width, height);
         }
 
-        this.CurrentDragMode = OneBasedLevel.Level15;
+        this.CurrentDragMode = OneBasedLevel.None;
 
         // The picker opens only when press and release hit the same empty cell's button.
         if ((this.PickerSelectedIndex >= 0) && (this.PickerSelectedIndex == HitTestCellImage(point, width, height)))

@@ -497,7 +497,7 @@ namespace Collage
         /// <summary>
         /// Tests two 12×12 zones centred on the middle of the right and left edges of the hit
         /// bounds, in the unrotated frame. Right is checked first, so where the zones overlap on a
-        /// narrow box the right handle wins. Level15 means neither.
+        /// narrow box the right handle wins. None means neither.
         /// </summary>
         public OneBasedLevel HitTestHandle(Point point, double width, double height, int baseWidth, int baseHeight)
         {
@@ -512,15 +512,15 @@ namespace Collage
             Rect rightZone = new Rect(rightHandle.X - 6.0, rightHandle.Y - 6.0, 12.0, 12.0);
             if (rightZone.Contains(localPoint))
             {
-                return OneBasedLevel.Level5;
+                return OneBasedLevel.TextRightHandle;
             }
             Point leftHandle = new Point(left, middleY);
             Rect leftZone = new Rect(leftHandle.X - 6.0, leftHandle.Y - 6.0, 12.0, 12.0);
             if (leftZone.Contains(localPoint))
             {
-                return OneBasedLevel.Level4;
+                return OneBasedLevel.TextLeftHandle;
             }
-            return OneBasedLevel.Level15;
+            return OneBasedLevel.None;
         }
 
         /// <summary>

@@ -674,7 +674,7 @@ namespace Collage
 			// While the selected photo is panned or zoomed on screen, its whole image is drawn
 			// first, unclipped. Every tile after it is faded to 0.2 opacity so the full picture
 			// shows through, and the loop skips that tile's clipped copy.
-			if (this.SelectedImageIndex >= 0 && (this.CurrentDragMode == OneBasedLevel.Level9 || this.CurrentDragMode == OneBasedLevel.Level10) && !isExport)
+			if (this.SelectedImageIndex >= 0 && (this.CurrentDragMode == OneBasedLevel.Pan || this.CurrentDragMode == OneBasedLevel.Zoom) && !isExport)
 			{
 				HexTilePattern selected = (HexTilePattern)this.PhotoItems[this.SelectedImageIndex];
 				if (!selected.IsPathEmpty())
@@ -715,7 +715,7 @@ namespace Collage
 							}
 							layer.Children.Add(borderVisual);
 						}
-						if (this.SelectedImageIndex != i || (this.CurrentDragMode != OneBasedLevel.Level9 && this.CurrentDragMode != OneBasedLevel.Level10) || isExport)
+						if (this.SelectedImageIndex != i || (this.CurrentDragMode != OneBasedLevel.Pan && this.CurrentDragMode != OneBasedLevel.Zoom) || isExport)
 						{
 							Geometry clip = tile.CreateGeometry(gap, margin, cellSize, padding, width, height, this.RowCount, this.ColumnCount, this.Shape);
 							DrawingVisual photoVisual = new DrawingVisual();
@@ -767,7 +767,7 @@ namespace Collage
 				HexTilePattern selectedTile = (HexTilePattern)this.PhotoItems[this.SelectedImageIndex];
 				// During a swap drag the whole cell grid is outlined, and the photo follows the
 				// pointer at 0.7 opacity by its total offset from PressPoint.
-				if (this.IsMouseDown && this.CurrentDragMode != OneBasedLevel.Level9 && this.CurrentDragMode != OneBasedLevel.Level10)
+				if (this.IsMouseDown && this.CurrentDragMode != OneBasedLevel.Pan && this.CurrentDragMode != OneBasedLevel.Zoom)
 				{
 					ContainerVisual gridLayer = new ContainerVisual();
 					for (int j = 0; j < this.RowCount; j++)
@@ -804,10 +804,10 @@ namespace Collage
 					{
 						// Each icon is hidden while the other one is being dragged; the icon being
 						// dragged moves with the pointer.
-						if (!this.IsMouseDown || this.CurrentDragMode == OneBasedLevel.Level9)
+						if (!this.IsMouseDown || this.CurrentDragMode == OneBasedLevel.Pan)
 						{
 							Point point = this.TranslateIconPosition;
-							if (this.IsMouseDown && this.CurrentDragMode == OneBasedLevel.Level9)
+							if (this.IsMouseDown && this.CurrentDragMode == OneBasedLevel.Pan)
 							{
 								point.X += this.CurrentPoint.X - this.PressPoint.X;
 								point.Y += this.CurrentPoint.Y - this.PressPoint.Y;
@@ -819,10 +819,10 @@ namespace Collage
 							}
 							parent.Children.Add(moveVisual);
 						}
-						if (!this.IsMouseDown || this.CurrentDragMode == OneBasedLevel.Level10)
+						if (!this.IsMouseDown || this.CurrentDragMode == OneBasedLevel.Zoom)
 						{
 							Point point2 = this.ZoomIconPosition;
-							if (this.IsMouseDown && this.CurrentDragMode == OneBasedLevel.Level10)
+							if (this.IsMouseDown && this.CurrentDragMode == OneBasedLevel.Zoom)
 							{
 								point2.X += this.CurrentPoint.X - this.PressPoint.X;
 								point2.Y += this.CurrentPoint.Y - this.PressPoint.Y;
@@ -982,9 +982,9 @@ namespace Collage
 
 		public override void OnMouseDown(CollageCanvas2 canvas, Point point, double width, double height, MouseButtonEventArgs e)
 		{
-			// Level15 is the idle mode. A press on the move icon selects Level9, which pans
-			// through Shift, and a press on the zoom icon selects Level10, which sets Scale.
-			this.CurrentDragMode = OneBasedLevel.Level15;
+			// None is the idle mode. A press on the move icon selects Pan, which pans
+			// through Shift, and a press on the zoom icon selects Zoom, which sets Scale.
+			this.CurrentDragMode = OneBasedLevel.None;
 			if (this.SelectedImageIndex >= 0)
 			{
 				HexTilePattern tile = (HexTilePattern)this.PhotoItems[this.SelectedImageIndex];
@@ -992,17 +992,17 @@ namespace Collage
 				{
 					if (new Rect(this.TranslateIconPosition.X, this.TranslateIconPosition.Y, this.MoveIcon.Width, this.MoveIcon.Height).Contains(this.PressPoint))
 					{
-						this.CurrentDragMode = OneBasedLevel.Level9;
+						this.CurrentDragMode = OneBasedLevel.Pan;
 						canvas.Cursor = Cursors.Hand;
 					}
 					else if (new Rect(this.ZoomIconPosition.X, this.ZoomIconPosition.Y, this.ScaleIcon.Width, this.ScaleIcon.Height).Contains(this.PressPoint))
 					{
-						this.CurrentDragMode = OneBasedLevel.Level10;
+						this.CurrentDragMode = OneBasedLevel.Zoom;
 						canvas.Cursor = Cursors.Hand;
 					}
 				}
 			}
-			if (this.CurrentDragMode != OneBasedLevel.Level9 && this.CurrentDragMode != OneBasedLevel.Level10)
+			if (this.CurrentDragMode != OneBasedLevel.Pan && this.CurrentDragMode != OneBasedLevel.Zoom)
 			{
 				int index = this.HitTestItem(point, width, height);
 				if (index < 0)
@@ -1059,7 +1059,7 @@ namespace Collage
 				// Placement works within the tile bounds minus the gap on each side.
 				double innerWidth = rect.Width - 2.0 * gap;
 				double innerHeight = rect.Height - 2.0 * gap;
-				if (this.CurrentDragMode == OneBasedLevel.Level9 || this.CurrentDragMode == OneBasedLevel.Level10)
+				if (this.CurrentDragMode == OneBasedLevel.Pan || this.CurrentDragMode == OneBasedLevel.Zoom)
 				{
 					// Pan moves by the delta since PreviousPoint, which makes it incremental. Zoom
 					// is measured from PressPoint against the press-time scale.
@@ -1078,11 +1078,11 @@ namespace Collage
 					{
 						this.PatternScaleY = placement.Scale;
 					}
-					if (this.CurrentDragMode == OneBasedLevel.Level9)
+					if (this.CurrentDragMode == OneBasedLevel.Pan)
 					{
 						placement.Shift(image, innerWidth, innerHeight, x, y);
 					}
-					else if (this.CurrentDragMode == OneBasedLevel.Level10)
+					else if (this.CurrentDragMode == OneBasedLevel.Zoom)
 					{
 						Rect patternBounds = tile.GetPatternBounds(gap, margin, cellSize, width, height, this.RowCount, this.ColumnCount, this.Shape);
 						Point center = new Point(patternBounds.X + patternBounds.Width / 2.0, patternBounds.Y + patternBounds.Height / 2.0);
@@ -1114,7 +1114,7 @@ namespace Collage
 			if (this.SelectedImageIndex >= 0)
 			{
 				canvas.Cursor = Cursors.Arrow;
-				if (this.CurrentDragMode != OneBasedLevel.Level9 && this.CurrentDragMode != OneBasedLevel.Level10)
+				if (this.CurrentDragMode != OneBasedLevel.Pan && this.CurrentDragMode != OneBasedLevel.Zoom)
 				{
 					int index = this.HitTestItem(point, width, height);
 					// Releasing a swap drag over another tile exchanges both path and placement.
@@ -1138,7 +1138,7 @@ namespace Collage
 				}
 				this.UpdateLabelPosition(width, height);
 			}
-			this.CurrentDragMode = OneBasedLevel.Level15;
+			this.CurrentDragMode = OneBasedLevel.None;
 			// PickPicture runs only when press and release land on the same empty tile's picker.
 			if (this.PickerSelectedIndex >= 0 && this.PickerSelectedIndex == this.HitTestLabel(point, width, height))
 			{
