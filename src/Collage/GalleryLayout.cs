@@ -25,7 +25,7 @@ namespace Collage
     {
         public bool UseColumns = true;
 
-        public ViewMode ItemAlignment = ViewMode.Value1;
+        public ViewMode ItemAlignment = ViewMode.Center;
 
         /// <summary>
         /// Holds one entry per strip, in strip order. A count of zero is an empty strip; AddRow
@@ -38,7 +38,7 @@ namespace Collage
             this.Caption = "gallery";
             this.ShowIds = true;
             this.UseColumns = true;
-            this.ItemAlignment = ViewMode.Value1;
+            this.ItemAlignment = ViewMode.Center;
             this.ItemCounts = new List<int>();
         }
 
@@ -291,30 +291,30 @@ namespace Collage
             offset += padding;
             double start;
             start = 0.0;
-            // Value1 centres the strip's content, Value2 pushes it to the end and Value0 to the
+            // Center centres the strip's content, End pushes it to the end and Start to the
             // start, the same way for rows and columns. When the content is longer than the strip,
             // centring gives a negative start and splits the overhang between both ends.
-            if (this.ItemAlignment == ViewMode.Value1 && this.UseColumns)
+            if (this.ItemAlignment == ViewMode.Center && this.UseColumns)
             {
                 start = (stripLength - totalLength) * 0.5 + offset;
             }
-            else if (this.ItemAlignment == ViewMode.Value1 && !this.UseColumns)
+            else if (this.ItemAlignment == ViewMode.Center && !this.UseColumns)
             {
                 start = (stripLength - totalLength) * 0.5 + offset;
             }
-            else if (this.UseColumns && this.ItemAlignment == ViewMode.Value2)
+            else if (this.UseColumns && this.ItemAlignment == ViewMode.End)
             {
                 start = stripLength - totalLength + offset;
             }
-            else if (this.UseColumns && this.ItemAlignment == ViewMode.Value0)
+            else if (this.UseColumns && this.ItemAlignment == ViewMode.Start)
             {
                 start = offset;
             }
-            else if (!this.UseColumns && this.ItemAlignment == ViewMode.Value2)
+            else if (!this.UseColumns && this.ItemAlignment == ViewMode.End)
             {
                 start = stripLength - totalLength + offset;
             }
-            else if (!this.UseColumns && this.ItemAlignment == ViewMode.Value0)
+            else if (!this.UseColumns && this.ItemAlignment == ViewMode.Start)
             {
                 start = offset;
             }

@@ -324,9 +324,9 @@ namespace Collage {
                     dashPanel = (StackPanel)target;
                     return;
                 case 79:
-                    dashCheck = (CheckBox)target;
-                    dashCheck.Checked += changeStampBorder;
-                    dashCheck.Unchecked += changeStampBorder;
+                    stampBorderCheckBox = (CheckBox)target;
+                    stampBorderCheckBox.Checked += changeStampBorder;
+                    stampBorderCheckBox.Unchecked += changeStampBorder;
                     return;
                 case 80:
                     dashLengthSlider = (Slider)target;

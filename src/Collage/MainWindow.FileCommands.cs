@@ -83,8 +83,8 @@ namespace Collage
 			if (canvas.Caption.Equals("pile"))
 			{
 				MainWindowContext pile = (MainWindowContext)canvas;
-				this.instantCameraBorderCheckBox.IsChecked = pile.IsStretched();
-				this.dashCheck.IsChecked = pile.IsShaped();
+				this.instantCameraBorderCheckBox.IsChecked = pile.HasInstantPhotoBorder();
+				this.stampBorderCheckBox.IsChecked = pile.HasStampBorder();
 			}
 			if (canvas.Caption.Equals("grid"))
 			{

@@ -429,7 +429,7 @@ namespace Collage
             // indeterminate alike. This handler redraws but does not refresh panels, controls or
             // buttons.
             if (document.Caption.Equals("pile"))
-                ((MainWindowContext)document).SetStretched(instantCameraBorderCheckBox.IsChecked == true);
+                ((MainWindowContext)document).SetInstantPhotoBorder(instantCameraBorderCheckBox.IsChecked == true);
 
             collageView.InvalidateVisual();
         }
@@ -442,7 +442,7 @@ namespace Collage
             // As with the instant camera border, only pile applies the change, and indeterminate
             // counts as unchecked.
             if (document.Caption.Equals("pile"))
-                ((MainWindowContext)document).SetShaped(dashCheck.IsChecked == true);
+                ((MainWindowContext)document).SetStampBorder(stampBorderCheckBox.IsChecked == true);
 
             collageView.InvalidateVisual();
         }

@@ -91,7 +91,7 @@ namespace Collage
 		internal StackPanel strokeWidthPanel;
 		internal CheckBox instantCameraBorderCheckBox;
 		internal StackPanel dashPanel;
-		internal CheckBox dashCheck;
+		internal CheckBox stampBorderCheckBox;
 		internal Slider dashLengthSlider;
 		internal Button dashResetButton;
 		internal Rectangle dashPreviewRect;

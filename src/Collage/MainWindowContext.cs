@@ -12,14 +12,14 @@ using Collage;
 namespace Collage {
 	class MainWindowContext : PhotoArrangement {
 		/// <summary>
-		/// Packs two flags: Value0 is none, Value1 stretched, Value2 shaped and Value3 both. Change
-		/// it only through SetStretched and SetShaped so the other flag is kept.
+		/// Packs two flags: the instant photo border and the postage stamp border. Change
+		/// it only through SetInstantPhotoBorder and SetStampBorder so the other flag is kept.
 		/// </summary>
 		public AlignmentKind FrameStyle;
 		public MainWindowContext() {
 			Caption = "pile";
 			BorderColor = Color.FromArgb(255, 255, 255, 255);
-			FrameStyle = AlignmentKind.Value0;
+			FrameStyle = AlignmentKind.Plain;
 			return;
 		}
 
@@ -35,7 +35,7 @@ namespace Collage {
 
 
 		public override bool HasCustomGeometry() {
-			if (!IsStretched() && !IsShaped()) {
+			if (!HasInstantPhotoBorder() && !HasStampBorder()) {
 				return (false);
 			}
 			else
@@ -53,53 +53,53 @@ namespace Collage {
 		}
 
 
-		public bool IsStretched() {
-			return (FrameStyle == AlignmentKind.Value1 || FrameStyle == AlignmentKind.Value3);
+		public bool HasInstantPhotoBorder() {
+			return (FrameStyle == AlignmentKind.InstantPhoto || FrameStyle == AlignmentKind.InstantPhotoAndStamp);
 		}
 
 
-		public void SetStretched(bool enabled) {
-			if (IsShaped() & enabled) {
-				FrameStyle = AlignmentKind.Value3;
+		public void SetInstantPhotoBorder(bool enabled) {
+			if (HasStampBorder() & enabled) {
+				FrameStyle = AlignmentKind.InstantPhotoAndStamp;
 				return;
 			}
 			else
-				if (IsShaped()) {
-					FrameStyle = AlignmentKind.Value2;
+				if (HasStampBorder()) {
+					FrameStyle = AlignmentKind.PostageStamp;
 					return;
 				}
 				else
 					if (enabled) {
-						FrameStyle = AlignmentKind.Value1;
+						FrameStyle = AlignmentKind.InstantPhoto;
 						return;
 					}
 					else
-						FrameStyle = AlignmentKind.Value0;
+						FrameStyle = AlignmentKind.Plain;
 		}
 
 
-		public bool IsShaped() {
-			return (FrameStyle == AlignmentKind.Value2 || FrameStyle == AlignmentKind.Value3);
+		public bool HasStampBorder() {
+			return (FrameStyle == AlignmentKind.PostageStamp || FrameStyle == AlignmentKind.InstantPhotoAndStamp);
 		}
 
 
-		public void SetShaped(bool enabled) {
-			if (IsStretched() & enabled) {
-				FrameStyle = AlignmentKind.Value3;
+		public void SetStampBorder(bool enabled) {
+			if (HasInstantPhotoBorder() & enabled) {
+				FrameStyle = AlignmentKind.InstantPhotoAndStamp;
 				return;
 			}
 			else
 				if (enabled) {
-					FrameStyle = AlignmentKind.Value2;
+					FrameStyle = AlignmentKind.PostageStamp;
 					return;
 				}
 				else
-					if (IsStretched()) {
-						FrameStyle = AlignmentKind.Value1;
+					if (HasInstantPhotoBorder()) {
+						FrameStyle = AlignmentKind.InstantPhoto;
 						return;
 					}
 					else
-						FrameStyle = AlignmentKind.Value0;
+						FrameStyle = AlignmentKind.Plain;
 		}
 
 
@@ -251,13 +251,13 @@ namespace Collage {
 		public override Geometry CreateCustomGeometry(Rect bounds, double padding) {
 			Rect r = new Rect(bounds.X - padding, bounds.Y - padding, bounds.Width + (2 * padding), bounds.Height + (2 * padding));
 			Geometry g = null;
-			if (IsStretched()) {
+			if (HasInstantPhotoBorder()) {
 				// Adds 22% of the diagonal to the height, only below, since Y is unchanged. A
 				// 100x100 rect gains about 31.
 				double extra = Math.Sqrt(((r.Height * r.Height) + (r.Width * r.Width))) * 0.22;
 				r.Height = r.Height + extra;
 			}
-			if (IsShaped()) {
+			if (HasStampBorder()) {
 				g = GeometryHelper.CreateStampOutline(r);
 			}
 			else
@@ -279,25 +279,25 @@ namespace Collage {
 				// The stored value must be boxed as a long; unboxing an int here would throw.
 				FrameStyle = (AlignmentKind) (int) ((long) data["bs"]);
 			}
-			// Reapplying through the setters gives the same style for Value0 to Value3.
-			if (FrameStyle == AlignmentKind.Value0) {
-				SetStretched(false);
-				SetShaped(false);
+			// Reapplying through the setters gives the same style for each of the four values.
+			if (FrameStyle == AlignmentKind.Plain) {
+				SetInstantPhotoBorder(false);
+				SetStampBorder(false);
 			}
 			else
-				if (FrameStyle == AlignmentKind.Value1) {
-					SetStretched(true);
-					SetShaped(false);
+				if (FrameStyle == AlignmentKind.InstantPhoto) {
+					SetInstantPhotoBorder(true);
+					SetStampBorder(false);
 				}
 				else
-					if (FrameStyle == AlignmentKind.Value2) {
-						SetStretched(false);
-						SetShaped(true);
+					if (FrameStyle == AlignmentKind.PostageStamp) {
+						SetInstantPhotoBorder(false);
+						SetStampBorder(true);
 					}
 					else
-						if (FrameStyle == AlignmentKind.Value3) {
-							SetStretched(true);
-							SetShaped(true);
+						if (FrameStyle == AlignmentKind.InstantPhotoAndStamp) {
+							SetInstantPhotoBorder(true);
+							SetStampBorder(true);
 						}
 		}
 	}
