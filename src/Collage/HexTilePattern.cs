@@ -32,7 +32,7 @@ namespace Collage
             double columnExtent = TilePattern.GetColumnExtent(columnCount, size, shape);
             double rowExtent = TilePattern.GetRowExtent(rowCount, size, shape);
             ArrayList arrayList = new ArrayList();
-            if (shape == BorderKind.Value0)
+            if (shape == BorderKind.FlatHexagon)
             {
                 // Flat-topped hexagon with side size, and point1 is its top-left vertex. Columns
                 // step 1.5 * size and rows step half the hexagon height. Example: size 10, column
@@ -52,7 +52,7 @@ namespace Collage
                 arrayList.Add(point5);
                 arrayList.Add(point6);
             }
-            else if (shape == BorderKind.Value1)
+            else if (shape == BorderKind.PointyHexagon)
             {
                 // Pointy-topped hexagon whose top vertex is point1. Its width is √3 * size, so
                 // columns step half of that and rows step 1.5 * size.
@@ -71,7 +71,7 @@ namespace Collage
                 arrayList.Add(point5);
                 arrayList.Add(point6);
             }
-            else if (shape == BorderKind.Value2)//Circle 圆形
+            else if (shape == BorderKind.Circle)//Circle 圆形
             {
                 double x3 = size * (0.5 + 1.5 * (double)ColumnIndex) + (width - rowExtent) / 2.0;
                 double y3 = Math.Sqrt(3.0) * (double)RowIndex * size * 0.5 + (height - columnExtent) / 2.0;
@@ -88,7 +88,7 @@ namespace Collage
                 arrayList.Add(point3);
                 arrayList.Add(point4);
             }
-            else if (shape == BorderKind.Value3)//45 45度旋转
+            else if (shape == BorderKind.Diamond)//45 45度旋转
             {
                 // Diamond with edge size and diagonal √2 * size. Both axes step half a diagonal.
                 double x4 = (0.5 * (double)ColumnIndex + 0.5) * Math.Sqrt(2.0) * size + (width - rowExtent) / 2.0;
@@ -102,7 +102,7 @@ namespace Collage
                 arrayList.Add(point3);
                 arrayList.Add(point4);
             }
-            else if (shape == BorderKind.Value4)
+            else if (shape == BorderKind.Triangle)
             {
                 // When row and column have the same parity, the triangle has its flat edge on top
                 // and its apex below. Otherwise the apex is on top. Neighbouring triangles
@@ -189,7 +189,7 @@ namespace Collage
         {
             ArrayList points = this.GetDoubleInsetPoints(firstInset, secondInset, size, width, height, columnCount, rowCount, shape);
             Geometry result;
-            if (shape == BorderKind.Value2)
+            if (shape == BorderKind.Circle)
             {
                 // Circles ignore cornerRadius and take the ellipse from the inset square's points.
                 result = new EllipseGeometry(GeometryHelper.GetBoundingRect(points));
@@ -207,7 +207,7 @@ namespace Collage
         {
             ArrayList points = this.GetInsetPoints(inset, size, width, height, columnCount, rowCount, shape);
             Geometry result;
-            if (shape == BorderKind.Value2)
+            if (shape == BorderKind.Circle)
             {
                 result = new EllipseGeometry(GeometryHelper.GetBoundingRect(points));
             }

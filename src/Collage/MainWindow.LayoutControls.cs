@@ -657,19 +657,19 @@ namespace Collage
 
             // Indexes above 4 still record an undo step but leave the shape unchanged.
             if (gridShapeComboBox.SelectedIndex == 0)
-                ((TilePattern)document).SetShape(BorderKind.Value0);
+                ((TilePattern)document).SetShape(BorderKind.FlatHexagon);
             else
             if (gridShapeComboBox.SelectedIndex == 1)
-                ((TilePattern)document).SetShape(BorderKind.Value1);
+                ((TilePattern)document).SetShape(BorderKind.PointyHexagon);
             else
             if (gridShapeComboBox.SelectedIndex == 2)
-                ((TilePattern)document).SetShape(BorderKind.Value2);
+                ((TilePattern)document).SetShape(BorderKind.Circle);
             else
             if (gridShapeComboBox.SelectedIndex == 3)
-                ((TilePattern)document).SetShape(BorderKind.Value3);
+                ((TilePattern)document).SetShape(BorderKind.Diamond);
             else
             if (gridShapeComboBox.SelectedIndex == 4)
-                ((TilePattern)document).SetShape(BorderKind.Value4);
+                ((TilePattern)document).SetShape(BorderKind.Triangle);
             collageView.InvalidateVisual();
 
             RefreshProperties();

@@ -22,7 +22,7 @@ namespace Collage
 			this.CornerRadius = 0.0;
 			this.RowCount = 0;
 			this.ColumnCount = 0;
-			this.Shape = BorderKind.Value0;
+			this.Shape = BorderKind.FlatHexagon;
 			// RowCount 0 makes FitGrid seed the starting grid.
 			this.FitGrid();
 		}
@@ -33,24 +33,24 @@ namespace Collage
 		}
 
 		/// <summary>
-		/// Example: for Value0 with cellSize 100, index 2 gives 100 * 0.5 * √3 * 3 ≈ 259.8. FitGrid
+		/// Example: for FlatHexagon with cellSize 100, index 2 gives 100 * 0.5 * √3 * 3 ≈ 259.8. FitGrid
 		/// and ReflowGrid compare this against Height.
 		/// </summary>
 		public static double GetColumnExtent(int index, double cellSize, BorderKind shape)
 		{
-			if (shape == BorderKind.Value0 || shape == BorderKind.Value2)
+			if (shape == BorderKind.FlatHexagon || shape == BorderKind.Circle)
 			{
 				return cellSize * 0.5 * Math.Sqrt(3.0) * (double)(1 + index);
 			}
-			if (shape == BorderKind.Value1)
+			if (shape == BorderKind.PointyHexagon)
 			{
 				return cellSize * 0.5 * (1.0 + 3.0 * (double)index);
 			}
-			if (shape == BorderKind.Value3)
+			if (shape == BorderKind.Diamond)
 			{
 				return cellSize * 0.5 * Math.Sqrt(2.0) * (double)(1 + index);
 			}
-			if (shape == BorderKind.Value4)
+			if (shape == BorderKind.Triangle)
 			{
 				return cellSize * 0.5 * Math.Sqrt(3.0) * (double)index;
 			}
@@ -65,23 +65,23 @@ namespace Collage
 		public Rect GetInnerRect(Rect bounds)
 		{
 			Rect result = new Rect(0.0, 0.0, 0.0, 0.0);
-			if (this.Shape == BorderKind.Value0)
+			if (this.Shape == BorderKind.FlatHexagon)
 			{
 				result = new Rect(bounds.X + bounds.Width * 0.25, bounds.Y, bounds.Width * 0.5, bounds.Height);
 			}
-			else if (this.Shape == BorderKind.Value1)
+			else if (this.Shape == BorderKind.PointyHexagon)
 			{
 				result = new Rect(bounds.X, bounds.Y + bounds.Height * 0.25, bounds.Width, bounds.Height * 0.5);
 			}
-			else if (this.Shape == BorderKind.Value2)
+			else if (this.Shape == BorderKind.Circle)
 			{
 				result = GeometryHelper.InsetRect(bounds, 0.25 * bounds.Width, 0.25 * bounds.Height);
 			}
-			else if (this.Shape == BorderKind.Value3)
+			else if (this.Shape == BorderKind.Diamond)
 			{
 				result = new Rect(bounds.X + 0.25 * bounds.Width, bounds.Y + 0.25 * bounds.Height, 0.5 * bounds.Width, 0.5 * bounds.Height);
 			}
-			else if (this.Shape == BorderKind.Value4)
+			else if (this.Shape == BorderKind.Triangle)
 			{
 				double length = (bounds.Width < bounds.Height) ? bounds.Width : bounds.Height;
 				result = GeometryHelper.InsetRect(bounds, 0.3 * length, 0.3 * length);
@@ -94,25 +94,25 @@ namespace Collage
 		}
 
 		/// <summary>
-		/// The thresholds are 7/(3√3) ≈ 1.347 for Value0 and Value2, 3√3/7 ≈ 0.742 for Value1, 1
-		/// for Value3 and 2/√3 ≈ 1.155 for Value4. Pages narrower than their ratio size cells from
+		/// The thresholds are 7/(3√3) ≈ 1.347 for FlatHexagon and Circle, 3√3/7 ≈ 0.742 for PointyHexagon, 1
+		/// for Diamond and 2/√3 ≈ 1.155 for Triangle. Pages narrower than their ratio size cells from
 		/// width and column count; others use height and row count. Any other shape reports false.
 		/// </summary>
 		public bool IsAspectCompact()
 		{
-			if (this.Shape == BorderKind.Value0 || this.Shape == BorderKind.Value2)
+			if (this.Shape == BorderKind.FlatHexagon || this.Shape == BorderKind.Circle)
 			{
 				return (double)this.Width * 1.0 / (double)this.Height < 7.0 / (3.0 * Math.Sqrt(3.0));
 			}
-			if (this.Shape == BorderKind.Value1)
+			if (this.Shape == BorderKind.PointyHexagon)
 			{
 				return (double)this.Width * 1.0 / (double)this.Height < 3.0 * Math.Sqrt(3.0) / 7.0;
 			}
-			if (this.Shape == BorderKind.Value3)
+			if (this.Shape == BorderKind.Diamond)
 			{
 				return (double)this.Width * 1.0 / (double)this.Height < 1.0;
 			}
-			return this.Shape == BorderKind.Value4 && (double)this.Width * 1.0 / (double)this.Height < 2.0 / Math.Sqrt(3.0);
+			return this.Shape == BorderKind.Triangle && (double)this.Width * 1.0 / (double)this.Height < 2.0 / Math.Sqrt(3.0);
 		}
 
 		/// <summary>
@@ -134,20 +134,20 @@ namespace Collage
 
 		public double GetCellWidth(double width, int count)
 		{
-			if (this.Shape == BorderKind.Value0 || this.Shape == BorderKind.Value2)
+			if (this.Shape == BorderKind.FlatHexagon || this.Shape == BorderKind.Circle)
 			{
-				// Example: width 1000 with 3 columns of Value0 gives 1000 / (1.5 * 3 + 0.5) = 200.
+				// Example: width 1000 with 3 columns of FlatHexagon gives 1000 / (1.5 * 3 + 0.5) = 200.
 				return width * 1.0 / (1.5 * (double)count + 0.5);
 			}
-			if (this.Shape == BorderKind.Value1)
+			if (this.Shape == BorderKind.PointyHexagon)
 			{
 				return width * 2.0 / (Math.Sqrt(3.0) * (double)(count + 1));
 			}
-			if (this.Shape == BorderKind.Value3)
+			if (this.Shape == BorderKind.Diamond)
 			{
 				return width * Math.Sqrt(2.0) / (double)(count + 1);
 			}
-			if (this.Shape == BorderKind.Value4)
+			if (this.Shape == BorderKind.Triangle)
 			{
 				return width * 2.0 / (double)(count + 1);
 			}
@@ -156,20 +156,20 @@ namespace Collage
 
 		public double GetCellHeight(double height, int count)
 		{
-			if (this.Shape == BorderKind.Value0 || this.Shape == BorderKind.Value2)
+			if (this.Shape == BorderKind.FlatHexagon || this.Shape == BorderKind.Circle)
 			{
-				// Example: height 800 with 3 rows of Value0 gives 1600 / (√3 * 4) ≈ 230.9.
+				// Example: height 800 with 3 rows of FlatHexagon gives 1600 / (√3 * 4) ≈ 230.9.
 				return 2.0 * height / (Math.Sqrt(3.0) * (double)(1 + count));
 			}
-			if (this.Shape == BorderKind.Value1)
+			if (this.Shape == BorderKind.PointyHexagon)
 			{
 				return height * 2.0 / (3.0 * (double)count + 1.0);
 			}
-			if (this.Shape == BorderKind.Value3)
+			if (this.Shape == BorderKind.Diamond)
 			{
 				return height * Math.Sqrt(2.0) / (double)(count + 1);
 			}
-			if (this.Shape == BorderKind.Value4)
+			if (this.Shape == BorderKind.Triangle)
 			{
 				return height * 2.0 / (Math.Sqrt(3.0) * (double)count);
 			}
@@ -193,9 +193,9 @@ namespace Collage
 		public double GetGap(double width, double height)
 		{
 			double gap = this.GetCellSize(width, height) * this.Spacing;
-			if (this.Shape == BorderKind.Value4)
+			if (this.Shape == BorderKind.Triangle)
 			{
-				// Value4 gaps are 70% of the spacing the other shapes use.
+				// Triangle gaps are 70% of the spacing the other shapes use.
 				gap *= 0.7;
 			}
 			return gap;
@@ -212,24 +212,24 @@ namespace Collage
 		}
 
 		/// <summary>
-		/// Example: for Value0 with cellSize 100, index 2 gives 100 * (0.5 + 3) = 350. FitGrid and
+		/// Example: for FlatHexagon with cellSize 100, index 2 gives 100 * (0.5 + 3) = 350. FitGrid and
 		/// ReflowGrid compare this against Width.
 		/// </summary>
 		public static double GetRowExtent(int index, double cellSize, BorderKind shape)
 		{
-			if (shape == BorderKind.Value0 || shape == BorderKind.Value2)
+			if (shape == BorderKind.FlatHexagon || shape == BorderKind.Circle)
 			{
 				return cellSize * (0.5 + 1.5 * (double)index);
 			}
-			if (shape == BorderKind.Value1)
+			if (shape == BorderKind.PointyHexagon)
 			{
 				return cellSize * Math.Sqrt(3.0) * 0.5 * (1.0 + (double)index);
 			}
-			if (shape == BorderKind.Value3)
+			if (shape == BorderKind.Diamond)
 			{
 				return cellSize * 0.5 * Math.Sqrt(2.0) * (double)(1 + index);
 			}
-			if (shape == BorderKind.Value4)
+			if (shape == BorderKind.Triangle)
 			{
 				return cellSize * 0.5 * (1.0 + (double)index);
 			}
@@ -237,7 +237,7 @@ namespace Collage
 		}
 
 		/// <summary>
-		/// Grows the grid by one step. From zero it seeds 2x2 for Value0 to Value2 and 1x1
+		/// Grows the grid by one step. From zero it seeds 2x2 for FlatHexagon to Circle and 1x1
 		/// otherwise. After that, each call adds one column on a compact page and one row on any
 		/// other. The other dimension then grows while one more line fits, because the new cell
 		/// size is smaller. Neither count ever decreases here.
@@ -249,7 +249,7 @@ namespace Collage
 			{
 				if (this.ColumnCount == 0)
 				{
-					if (this.Shape == BorderKind.Value0 || this.Shape == BorderKind.Value1 || this.Shape == BorderKind.Value2)
+					if (this.Shape == BorderKind.FlatHexagon || this.Shape == BorderKind.PointyHexagon || this.Shape == BorderKind.Circle)
 					{
 						this.ColumnCount = 2;
 						this.RowCount = 2;
@@ -274,7 +274,7 @@ namespace Collage
 			{
 				if (this.RowCount == 0)
 				{
-					if (this.Shape == BorderKind.Value0 || this.Shape == BorderKind.Value1 || this.Shape == BorderKind.Value2)
+					if (this.Shape == BorderKind.FlatHexagon || this.Shape == BorderKind.PointyHexagon || this.Shape == BorderKind.Circle)
 					{
 						this.ColumnCount = 2;
 						this.RowCount = 2;
@@ -301,15 +301,15 @@ namespace Collage
 		public void ReflowGrid()
 		{
 			this.ClearSelection();
-			bool isSquareLike = this.Shape == BorderKind.Value3 || this.Shape == BorderKind.Value4;
-			bool isHexLike = this.Shape == BorderKind.Value0 || this.Shape == BorderKind.Value1 || this.Shape == BorderKind.Value2;
-			// Only a grid larger than the seed that FitGrid starts from (2x2 for Value0 to Value2,
+			bool isSquareLike = this.Shape == BorderKind.Diamond || this.Shape == BorderKind.Triangle;
+			bool isHexLike = this.Shape == BorderKind.FlatHexagon || this.Shape == BorderKind.PointyHexagon || this.Shape == BorderKind.Circle;
+			// Only a grid larger than the seed that FitGrid starts from (2x2 for FlatHexagon to Circle,
 			// 1x1 otherwise) is shrunk, so one step down never goes below the seed.
 			if ((isSquareLike && this.RowCount > 1 && this.ColumnCount > 1) || (isHexLike && this.RowCount > 2 && this.ColumnCount > 2))
 			{
 				int rows;
 				int columns;
-				if (this.Shape == BorderKind.Value0 || this.Shape == BorderKind.Value1 || this.Shape == BorderKind.Value2)
+				if (this.Shape == BorderKind.FlatHexagon || this.Shape == BorderKind.PointyHexagon || this.Shape == BorderKind.Circle)
 				{
 					rows = 2;
 					columns = 2;
@@ -434,16 +434,16 @@ namespace Collage
 		{
 			if (row >= 0 && row < this.RowCount && column >= 0 && column < this.ColumnCount)
 			{
-				if (this.Shape == BorderKind.Value0 || this.Shape == BorderKind.Value1 || this.Shape == BorderKind.Value2 || this.Shape == BorderKind.Value3)
+				if (this.Shape == BorderKind.FlatHexagon || this.Shape == BorderKind.PointyHexagon || this.Shape == BorderKind.Circle || this.Shape == BorderKind.Diamond)
 				{
 					bool rowEven = row % 2 == 0;
 					bool columnEven = column % 2 == 0;
-					// Value0 to Value3 use a checkerboard: a cell exists only where row and column
+					// FlatHexagon to Diamond use a checkerboard: a cell exists only where row and column
 					// have the same parity. So (0,0), (1,1) and (0,2) are cells and (0,1) is not,
-					// and a 2x2 grid holds 2 cells. Value4 uses every position.
+					// and a 2x2 grid holds 2 cells. Triangle uses every position.
 					return (rowEven && columnEven) || (!rowEven && !columnEven);
 				}
-				if (this.Shape == BorderKind.Value4)
+				if (this.Shape == BorderKind.Triangle)
 				{
 					return true;
 				}
@@ -550,9 +550,9 @@ namespace Collage
 				this.Shape = (BorderKind)((int)((long)data["hxexsh"]));
 				return;
 			}
-			// A save without the shape key falls back to Value0, the same shape the constructor
+			// A save without the shape key falls back to FlatHexagon, the same shape the constructor
 			// starts with.
-			this.Shape = BorderKind.Value0;
+			this.Shape = BorderKind.FlatHexagon;
 		}
 
 		public override PictureItem CreatePhotoItem()
@@ -1149,23 +1149,23 @@ namespace Collage
 
 		public int GetShapeIndex()
 		{
-			if (this.Shape == BorderKind.Value0)
+			if (this.Shape == BorderKind.FlatHexagon)
 			{
 				return 0;
 			}
-			if (this.Shape == BorderKind.Value1)
+			if (this.Shape == BorderKind.PointyHexagon)
 			{
 				return 1;
 			}
-			if (this.Shape == BorderKind.Value2)
+			if (this.Shape == BorderKind.Circle)
 			{
 				return 2;
 			}
-			if (this.Shape == BorderKind.Value3)
+			if (this.Shape == BorderKind.Diamond)
 			{
 				return 3;
 			}
-			if (this.Shape == BorderKind.Value4)
+			if (this.Shape == BorderKind.Triangle)
 			{
 				return 4;
 			}
