@@ -315,11 +315,11 @@ namespace Collage
         {
             switch (zone)
             {
-                case QualityLevel.Level2:
+                case QualityLevel.NorthSouth:
                     return Cursors.SizeNS;
-                case QualityLevel.Level3:
+                case QualityLevel.NorthwestSoutheast:
                     return Cursors.SizeNWSE;
-                case QualityLevel.Level4:
+                case QualityLevel.NortheastSouthwest:
                     return Cursors.SizeNESW;
                 default:
                     return Cursors.SizeWE;

@@ -5,9 +5,9 @@ namespace Collage
     /// </summary>
     public enum QualityLevel
     {
-        Level1 = 1,
-        Level2 = 2,
-        Level3 = 3,
-        Level4 = 4
+        WestEast = 1,
+        NorthSouth = 2,
+        NorthwestSoutheast = 3,
+        NortheastSouthwest = 4
     }
 }

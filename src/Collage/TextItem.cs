@@ -525,9 +525,9 @@ namespace Collage
 
         /// <summary>
         /// Buckets the angle into 45° sectors centred on multiples of 45°, with opposite sectors
-        /// sharing a result. Within 22.5° of 0° or 180° gives Level1, around 45°/225° gives Level3,
-        /// around 135°/315° gives Level4, and around 90°/270° gives Level2. Shared boundaries go to
-        /// the earlier test.
+        /// sharing a result. Within 22.5° of 0° or 180° gives WestEast, around 45°/225° gives
+        /// NorthwestSoutheast, around 135°/315° gives NortheastSouthwest, and around 90°/270° gives
+        /// NorthSouth. Shared boundaries go to the earlier test.
         /// </summary>
         public QualityLevel GetRotationZone()
         {
@@ -548,17 +548,17 @@ namespace Collage
             }
             if ((angle >= 0.0 && angle <= 0.39269908169872414) || (angle >= 2.748893571891069 && angle <= 3.5342917352885173) || (angle >= 5.890486225480862 && angle <= 6.2831853071795862))
             {
-                return QualityLevel.Level1;
+                return QualityLevel.WestEast;
             }
             if ((angle >= 0.39269908169872414 && angle <= 1.1780972450961724) || (angle >= 3.5342917352885173 && angle <= 4.319689898685965))
             {
-                return QualityLevel.Level3;
+                return QualityLevel.NorthwestSoutheast;
             }
             if ((angle >= 1.9634954084936207 && angle <= 2.748893571891069) || (angle >= 5.105088062083414 && angle <= 5.890486225480862))
             {
-                return QualityLevel.Level4;
+                return QualityLevel.NortheastSouthwest;
             }
-            return QualityLevel.Level2;
+            return QualityLevel.NorthSouth;
         }
     }
 }
