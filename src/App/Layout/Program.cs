@@ -21,19 +21,19 @@ namespace App.Layout
         private bool SaveJpegPages(long PicWidth, long PicHeight, long MinResolution, string Filename, double Quality, System.ComponentModel.BackgroundWorker Worker)
         {
             long TileSize = PicHeight;
-            // Tile only when the picture exceeds 1e10 pixels. The tile height is then the largest
-            // multiple of 10000 rows whose area stays within that limit. For example, a width of
-            // 200000 gives 50000 rows, because 60000 rows would make 1.2e10 pixels.
-            if (PicWidth * PicHeight > 100000L * 100000L)
+            // Tile only when the picture exceeds 10240 * 10240 pixels. The tile height is then the
+            // largest multiple of 16 rows whose area stays within that limit. For example, a width
+            // of 20000 gives 5232 rows, because 5248 rows would make 104960000 pixels.
+            if (PicWidth * PicHeight > 10240L * 10240L)
             {
-                TileSize = 10000;
-                while (TileSize * PicWidth <= 100000L * 100000L)
-                    TileSize += 10000;
-                TileSize -= 10000;
+                TileSize = 16;
+                while (TileSize * PicWidth <= 10240L * 10240L)
+                    TileSize += 16;
+                TileSize -= 16;
             }
 
-            // Ceiling division, so a partial last strip still gets a tile. For example, 120000
-            // rows in tiles of 50000 gives 3 tiles.
+            // Ceiling division, so a partial last strip still gets a tile. For example, 20000
+            // rows in tiles of 5232 gives 4 tiles.
             long TileCount = PicHeight / TileSize + ((PicHeight % TileSize > 0) ? 1 : 0);
 
             Console.WriteLine(string.Format("Tile size: {0}", TileSize));
