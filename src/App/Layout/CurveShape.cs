@@ -323,7 +323,7 @@ namespace App.Layout {
                                              OptionCode mode)
         {
             ArrayList gridpoints = BuildOffsetPoints(firstOffset, size, width, height, rows, columns, mode);
-            if (mode == OptionCode.Diamond)
+            if (mode == OptionCode.Square)
             {
                 return new RectangleGeometry(Logger.GetBoundingRect(gridpoints));
             }
