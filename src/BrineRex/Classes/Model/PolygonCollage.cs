@@ -598,7 +598,7 @@ namespace BrineRex.Classes.Model
         }
 
         /// <summary>
-        /// 0 means portrait and 1 landscape; other values do nothing. Width and height swap only
+        /// 0 means landscape and 1 portrait; other values do nothing. Width and height swap only
         /// when the current shape is the other way round. The layout is then rebuilt because the
         /// cuts were chosen from pixel side lengths. A square collage never changes.
         /// </summary>
@@ -606,7 +606,7 @@ namespace BrineRex.Classes.Model
         {
             removeAllSelections();
             if (orientation == 0)
-            {//portrait
+            {//landscape
                 if (height > width)
                 {
                     int temp = height;
@@ -616,7 +616,7 @@ namespace BrineRex.Classes.Model
                 }
             }
             else if (orientation == 1)
-            {//landscape
+            {//portrait
                 if (height < width)
                 {
                     int temp = height;
